@@ -1,0 +1,7 @@
+using Mivatix.Utility.Model.Azure;
+using OMSGateway.Model.Utility;
+using Serilog;
+
+namespace OMSGateway.Model.Azure
+{
+}
