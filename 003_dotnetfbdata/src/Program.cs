@@ -4,6 +4,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -128,7 +129,7 @@ namespace dotnet_fbdata
             String str = JsonConvert.SerializeObject(data_new);
             var contentPost = new StringContent(str, Encoding.UTF8, "application/json");
 
-            string np_1 = "https://www.google-analytics.com/mp/collect?measurement_id=YOUR_MEASUREMENT_ID&api_secret=YOUR_API_SECRET";
+            string np_1 = ConfigurationManager.AppSettings["GACollectUrl"] ?? "https://www.google-analytics.com/mp/collect?measurement_id=YOUR_MEASUREMENT_ID&api_secret=YOUR_API_SECRET";
             // Blocks on the result so events are sent in input order, one at a time.
             var result_1 = httpClient.PostAsync(new Uri(np_1), contentPost).Result.Content.ReadAsStringAsync().Result;
         }
@@ -340,7 +341,7 @@ namespace dotnet_fbdata
         private static TelemetryClient InitAppInsightsClient()
         {                       
             TelemetryConfiguration config = TelemetryConfiguration.CreateDefault();
-            config.ConnectionString = "InstrumentationKey=YOUR_INSTRUMENTATION_KEY;IngestionEndpoint=https://westus-0.in.applicationinsights.azure.com/;LiveEndpoint=https://westus.livediagnostics.monitor.azure.com/";           
+            config.ConnectionString = ConfigurationManager.AppSettings["AppInsightsConnectionString"] ?? "InstrumentationKey=YOUR_INSTRUMENTATION_KEY;IngestionEndpoint=https://westus-0.in.applicationinsights.azure.com/;LiveEndpoint=https://westus.livediagnostics.monitor.azure.com/";           
             TelemetryClient insightsclient = new TelemetryClient(config);          
             // Both clients call this, and the first call stores the GUID, so both sites share one
             // user id.
@@ -357,7 +358,7 @@ namespace dotnet_fbdata
         private static TelemetryClient InitAppInsightsClientCN()
         {
             TelemetryConfiguration config = TelemetryConfiguration.CreateDefault();
-            config.ConnectionString = "InstrumentationKey=YOUR_CN_INSTRUMENTATION_KEY;EndpointSuffix=applicationinsights.azure.cn;IngestionEndpoint=https://chinaeast2-0.in.applicationinsights.azure.cn/;AADAudience=https://monitor.azure.cn/";
+            config.ConnectionString = ConfigurationManager.AppSettings["AppInsightsConnectionStringCN"] ?? "InstrumentationKey=YOUR_CN_INSTRUMENTATION_KEY;EndpointSuffix=applicationinsights.azure.cn;IngestionEndpoint=https://chinaeast2-0.in.applicationinsights.azure.cn/;AADAudience=https://monitor.azure.cn/";
             TelemetryClient insightsclient = new TelemetryClient(config);
             insightsclient.Context.User.Id = Program.GetAppInsightsUserID();
             insightsclient.Context.Session.Id = System.Guid.NewGuid().ToString();
