@@ -25,7 +25,7 @@ namespace Mivatix.Utility.Model.Utility
             return JsonConvert.SerializeObject(obj, Settings);
         }
 
-        public static T CusDeserialize<T>(string json)
+        public static T CusDeserialize<T>(this string json)
         {
             // Uses default settings, not Settings.
             return JsonConvert.DeserializeObject<T>(json);

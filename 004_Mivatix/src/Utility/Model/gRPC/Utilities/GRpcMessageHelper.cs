@@ -9,7 +9,7 @@ namespace Mivatix.Utility.Model.gRPC.Utilities
     /// Static helpers that build StreamToGateway test replies, check gateway messages against their
     /// command, and convert command enums to and from the strings carried on the wire.
     /// </summary>
-    public class GRpcMessageHelper
+    public static class GRpcMessageHelper
     {
         /// <summary>
         /// Fills the header fields every test reply shares; each call gets a new LMsgId while
@@ -251,7 +251,7 @@ namespace Mivatix.Utility.Model.gRPC.Utilities
         /// Checks that a command which carries a payload has the matching oneof set. Commands that
         /// carry no payload pass without a check.
         /// </summary>
-        public static bool IsValid(StreamFromGateway data, out string errMsg)
+        public static bool IsValid(this StreamFromGateway data, out string errMsg)
         {
             errMsg = null;
 
@@ -324,7 +324,7 @@ namespace Mivatix.Utility.Model.gRPC.Utilities
         /// Every outbound command must carry its matching payload, and any command not listed is
         /// rejected.
         /// </summary>
-        public static bool IsValid(StreamToGateway data, out string errMsg)
+        public static bool IsValid(this StreamToGateway data, out string errMsg)
         {
             errMsg = null;
 
@@ -415,7 +415,7 @@ namespace Mivatix.Utility.Model.gRPC.Utilities
         /// Enum.TryParse is case-sensitive and also accepts numeric strings, including ones that
         /// match no named value.
         /// </summary>
-        public static T StrToEnum<T>(string str) where T : struct, IComparable, IConvertible, IFormattable
+        public static T StrToEnum<T>(this string str) where T : struct, IComparable, IConvertible, IFormattable
         {
             if (Enum.TryParse(str, out T result))
             {
@@ -429,7 +429,7 @@ namespace Mivatix.Utility.Model.gRPC.Utilities
         /// Gives the member name, for example PowerON. A value with no name comes back as its
         /// number.
         /// </summary>
-        public static string EnumToStr<T>(T en) where T : struct, IComparable, IConvertible, IFormattable => (string)Convert.ChangeType(en, typeof(string));
+        public static string EnumToStr<T>(this T en) where T : struct, IComparable, IConvertible, IFormattable => (string)Convert.ChangeType(en, typeof(string));
 
         #endregion
 
