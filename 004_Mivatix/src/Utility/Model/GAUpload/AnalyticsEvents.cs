@@ -94,5 +94,20 @@ public enum AnalyticsEvents
     /// Action: error <para />
     /// Label: 錯誤訊息<para />
     /// </summary>
-    G_Error
+    G_Error,
+
+    /// <summary>
+    /// Events that OMSGateway writes by these names (App, MainWindow, MainWindowVM, UserSettingsVM).
+    /// </summary>
+    AppInit,
+    UnhandledException,
+    AppClose_EnterAppExit,
+    AppClose_ExitAppForProgramDuration,
+    OpenAboutPage,
+    PairSuccess,
+    RenameGateway,
+    Switch_UpdateInterval,
+    Switch_MaintenanceMode,
+    Switch_LanguageTag,
+    Switch_Language,
 }

@@ -21,5 +21,11 @@ public enum GatewayConnectionErrorType
     /// <summary>
     /// <para>連線驗證失敗</para>
     /// </summary>
-    HashNotValid
+    HashNotValid,
+    /// <summary>The peer address of the call is not an IPv4 address</summary>
+    UnknownPeer,
+    /// <summary>The peer IP is not one of the allowed local IPs</summary>
+    PermissionDenied,
+    /// <summary>The k2 header or the key answer did not pass the check</summary>
+    BadK2
 }

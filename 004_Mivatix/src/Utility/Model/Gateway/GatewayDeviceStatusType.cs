@@ -14,4 +14,5 @@ public enum GatewayDeviceStatusType
     Disconnected,   // Gateway 狀態連線中斷
     OSDCloneExporting,   // Gateway 狀態OSD Clone匯出中
     OSDCloneImporting,   // Gateway 狀態OSD Clone匯入中
+    Process,        // Gateway 狀態尚未收到資料 (a local row before its first update)
 }

@@ -10,6 +10,7 @@ namespace Mivatix.Utility.Model.Gateway
             switch (val)
             {
                 case GatewayLocalStatus.Connected:
+                case GatewayLocalStatus.Verified:
                     return GatewayDeviceStatusType.PowerON;
                 case GatewayLocalStatus.Connecting:
                     return GatewayDeviceStatusType.PowerWarmup;
