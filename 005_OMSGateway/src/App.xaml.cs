@@ -10,7 +10,6 @@ using OMSGateway.Model;
 using OMSGateway.Model.Data;
 using OMSGateway.Model.SharedTools;
 using OMSGateway.Model.Utility;
-using OMSGateway.Shared;
 using OMSGateway.View.ViewModel;
 
 using Mivatix.Utility.Model;
@@ -119,19 +118,19 @@ namespace OMSGateway
 
                 switch (key)
                 {
-                    case HybridGatewayCommandLineEnum.Switch:
-                        if (v == HybridGatewayCommandLineHelper.GetString(HybridGatewayCommandLineEnum.SwitchTaskbar))
+                    case HybridGatewayCommandLineEnum.CmdKey_Visibility:
+                        if (v == HybridGatewayCommandLineHelper.GetString(HybridGatewayCommandLineEnum.Arg_Hide))
                         {
                             GlobalInstance.I.TheArgSettings.InitTaskbarMode = true;
                         }
                         break;
-                    case HybridGatewayCommandLineEnum.Lang:
+                    case HybridGatewayCommandLineEnum.CmdKey_Language:
                         GlobalInstance.I.TheArgSettings.InitLang = v;
                         break;
-                    case HybridGatewayCommandLineEnum.AccountId:
+                    case HybridGatewayCommandLineEnum.CmdKey_AcctID:
                         GlobalInstance.I.TheArgSettings.InitAccountId = v;
                         break;
-                    case HybridGatewayCommandLineEnum.AccountEmail:
+                    case HybridGatewayCommandLineEnum.CmdKey_AcctEmail:
                         GlobalInstance.I.TheArgSettings.InitAccountEmail = v;
                         break;
                 }
@@ -189,8 +188,8 @@ namespace OMSGateway
 
                 // The prompt names whichever file or files failed.
                 var reply = MessageBox.Show(
-                    LangRescHelper.Get(!us.IsSuccess && !ls.IsSuccess ? lang_Message_AppInit_reset_us_ls_v2 :
-                        !us.IsSuccess ? lang_Message_AppInit_reset_us_v2 : lang_Message_AppInit_reset_ls_v2),
+                    LangRescHelper.Get(!us.IsSuccess && !ls.IsSuccess ? lang_MsgPart_AppInit_all_settings_error_reset :
+                        !us.IsSuccess ? lang_MsgPart_AppInit_user_setting_error_reset : lang_MsgPart_AppInit_gateway_settings_error_reset),
                     LangRescHelper.Get(lang_Msg_title), MessageBoxButton.YesNo, MessageBoxImage.Question);
                 if (reply != MessageBoxResult.Yes)
                 {
@@ -411,7 +410,7 @@ namespace OMSGateway
             Task.Factory.StartNew(async () =>
             {
                 await Task.Delay(1000);
-                GlobalInstance.I.TheAnalytics.StopUploader();
+                GlobalInstance.I.TheAnalytics?.StopUploader();
             });
 
             // The icon is hidden before it is disposed so it does not stay drawn in the tray.

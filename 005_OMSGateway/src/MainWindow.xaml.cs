@@ -207,7 +207,7 @@ namespace OMSGateway
                         GlobalInstance.I.TheUserSettingsVM, GlobalInstance.I.TheRegistryVM)
                 };
                 // The dialog is made 40 units shorter than the window.
-                DialogHelper.ShowDialog(GlobalInstance.I.TheMainWindowVM, aboutPage, height: this.Height - 40);
+                DialogHelper.ShowDialog(GlobalInstance.I.TheMainWindowVM, aboutPage, maxHeight: this.Height - 40);
             }
 
             Debug_CusKeyDown(e);
@@ -235,12 +235,12 @@ namespace OMSGateway
             {
                 switch (key)
                 {
-                    case HybridGatewayCommandLineEnum.Switch:
+                    case HybridGatewayCommandLineEnum.CmdKey_Visibility:
                         var v = parseResult[key];
                         // Any Switch value other than SwitchShowUI hides the window.
-                        SwitchWindowVisibility(v == HybridGatewayCommandLineHelper.GetString(HybridGatewayCommandLineEnum.SwitchShowUI));
+                        SwitchWindowVisibility(v == HybridGatewayCommandLineHelper.GetString(HybridGatewayCommandLineEnum.Arg_Show));
                         break;
-                    case HybridGatewayCommandLineEnum.Lang:
+                    case HybridGatewayCommandLineEnum.CmdKey_Language:
                         var lang = parseResult[key];
                         GlobalInstance.I.TheUserSettingsVM.SetCurrentCulture(new List<string>() { lang });
                         // The dictionaries are reset to CurrentCultureName after
@@ -248,7 +248,7 @@ namespace OMSGateway
                         // rather than the raw argument.
                         GlobalInstance.I.LangHelper.ResetCulture(Application.Current.Resources.MergedDictionaries, GlobalInstance.I.TheUserSettingsVM.CurrentCultureName);
                         break;
-                    case HybridGatewayCommandLineEnum.Exit:
+                    case HybridGatewayCommandLineEnum.CmdKey_Close:
                         ExitWindow("Command");
                         break;
                 }

@@ -146,7 +146,8 @@ namespace OMSGateway.Model
             {
                 LangName = TheArgSettings.InitLang,
             };
-            TheAnalytics.WriteEvent(ev, values, mc);
+            // TheAnalytics exists only after AppInit; an exit before that has no uploader to write to.
+            TheAnalytics?.WriteEvent(ev, values, mc);
         }
 
         /// <summary>
@@ -305,7 +306,7 @@ namespace OMSGateway.Model
             {
                 // Only a keep-alive reply updates the device's last exchange time; other commands
                 // sent to the device leave it unchanged.
-                if (data.Command == GRpcMessageHelper.EnumToStr(FromGatewayCommand.Reply201KeepAlive))
+                if (data.Command == GRpcMessageHelper.EnumToStr(FromGatewayCommand.ExchangeInfo))
                 {
                     lim.SetExchangeTime(localIP, DateTime.Now);
                 }

@@ -3,7 +3,6 @@ using Flurl.Http;
 using OMSGateway.Model.Session;
 using OMSGateway.Model.Utility;
 using OMSGateway.View.ViewModel;
-using Mivatix.Utility.Dependency;
 using Mivatix.Utility.Model.Azure;
 using Mivatix.Utility.Model.RelayItem;
 using Mivatix.Utility.Model.Utility;

@@ -1,5 +1,5 @@
 using OMSGateway.Model.Azure;
-using OMSGateway.Shared;
+using lanlaLia.Tool;
 
 namespace OMSGateway.Model.Data
 {

@@ -26,7 +26,7 @@ namespace OMSGateway.Model.OMSC
             this._logger = GlobalInstance.I.CreateLogger("OmscCtrl");
             this._jsonSettings = new JsonSerializerSettings()
             {
-                NullValueHandling = NullValueHandling.Ignore,
+                NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore,
                 MissingMemberHandling = MissingMemberHandling.Ignore,
             };
 

@@ -94,19 +94,19 @@ namespace OMSGateway.Model.Session
             // 轉換 C2L:IotMessage >> G2L:SessionGatewayMessage
             switch (msgEnum)
             {
-                case IoTMsgNo_ReqType.GM0:
+                case IoTMsgNo_ReqType.T0_GM0:
                     IEnumerable<C2LConvertedSfgPack> sfgGM0 = C2LMsgConverter.IoTMsgToGM0Sfg(azureMsgID, localIPs.ToList());
                     enqueueG2L.Invoke(iotMsgGM.message_no, sfgGM0.ToList());
                     return sfgGM0.Count();
 
-                case IoTMsgNo_ReqType.GC1:
+                case IoTMsgNo_ReqType.T1_GC1:
                     IoTMsgRequest_T1_GC1 iotMsgGC1 = JsonHelper.CusDeserialize<IoTMsgRequest_T1_GC1>(itemJson);
                     IEnumerable<C2LConvertedSfgPack> sfgGC1 = C2LMsgConverter.IoTMsgToSfg(azureMsgID, iotMsgGC1, isDeviceUseGateway);
                     // Re-Place Queue G2L
                     enqueueG2L.Invoke(iotMsgGM.message_no, sfgGC1.ToList());
                     return sfgGC1.Count();
 
-                case IoTMsgNo_ReqType.GW:
+                case IoTMsgNo_ReqType.T2_GW99:
                     // The GW group is split by the exact message_no. Any other GW code falls
                     // through to the ArgumentException below.
                     if (iotMsgGM.message_no == "GW01")
@@ -126,7 +126,7 @@ namespace OMSGateway.Model.Session
                     }
                     throw new ArgumentException($"sn: '{iotMsgGM.sn}', message no: '{iotMsgGM.message_no}' not found");
 
-                case IoTMsgNo_ReqType.GB08:
+                case IoTMsgNo_ReqType.T3_GB08:
                     IoTMsgRequest_T3_GB08 iotMsgGB08 = JsonHelper.CusDeserialize<IoTMsgRequest_T3_GB08>(itemJson);
                     IEnumerable<C2LConvertedSfgPack> sfgGB08 = C2LMsgConverter.IoTMsgToSfg(azureMsgID, iotMsgGB08, isDeviceUseGateway);
                     // Re-Place Queue G2L
@@ -152,7 +152,7 @@ namespace OMSGateway.Model.Session
 
                     // The timestamp is taken before conversion, so it is updated even when the GC1
                     // message later fails to convert.
-                    if (IoTMsgNoTypeHelper.ToReq(messageNo) == IoTMsgNo_ReqType.GC1)
+                    if (IoTMsgNoTypeHelper.ToReq(messageNo) == IoTMsgNo_ReqType.T1_GC1)
                         LastTimeOfC2L_GC_Command = DateTime.Now;
 
                     // HandleG2LMessage registers the Azure message ID with the set of local IPs it
@@ -192,13 +192,13 @@ namespace OMSGateway.Model.Session
                 o => (o.LocalIP, o.Stg));
             switch (targetCmd)
             {
-                case ToGatewayCommand.GM0:
+                case ToGatewayCommand.GM0_Response:
 
                     var gm0T0Array = localIPStgs.Select(item =>
                     {
                         List<object> gm0InfoJsons = L2CMsgConverter.Create(
                             item.Stg.Gm0Pack.JsonRslts,
-                            forL2CMsgConv_GetSubDeviceInFoJson: deviceIP => ConvertIsDeviceUseGateway(item.LocalIP, deviceIP));
+                            isDeviceIPValid: deviceIP => ConvertIsDeviceUseGateway(item.LocalIP, deviceIP));
                         return new IoTMsgResponse_T0_Gateway(item.LocalIP, GatewayLocalStatus.Connect, gm0InfoJsons);
                     }).ToList();
                     string resp = Mivatix.Utility.Model.Utility.JsonHelper.CusSerialize(
@@ -213,13 +213,13 @@ namespace OMSGateway.Model.Session
                         enqueueL2GCmd.Invoke(ii.LocalIP, ii.Stg.Gm0Pack.JsonRslts.ToList());
                     break;
 
-                case ToGatewayCommand.GC1:
+                case ToGatewayCommand.Exec_Response:
 
                     var gc1t1Array = localIPStgs.Select(o => new IoTMsgResponse_T1_Gateway()
                     {
                         local_ip = o.LocalIP,
                         rslt = L2CMsgConverter.Create(o.Stg.ExecPack.JsonRslts,
-                            forL2CMsgConv_GetSubDeviceInFoJson: deviceIP => ConvertIsDeviceUseGateway(o.LocalIP, deviceIP))
+                            isDeviceIPValid: deviceIP => ConvertIsDeviceUseGateway(o.LocalIP, deviceIP))
                     }).ToList();
                     // MsgNoConvert maps the request number to the response number, so a GC1 or
                     // GB08 request is answered under its own matching message number.
@@ -257,12 +257,12 @@ namespace OMSGateway.Model.Session
             }
 
             // Is stg OneOf 誰 ?
-            bool isM0 = gMsgCmd == ToGatewayCommand.GM0 && stg.DataCase == StreamToGateway.DataOneofCase.Gm0Pack;
-            bool isG1 = gMsgCmd == ToGatewayCommand.GC1 && stg.DataCase == StreamToGateway.DataOneofCase.ExecPack;
+            bool isM0 = gMsgCmd == ToGatewayCommand.GM0_Response && stg.DataCase == StreamToGateway.DataOneofCase.Gm0Pack;
+            bool isG1 = gMsgCmd == ToGatewayCommand.Exec_Response && stg.DataCase == StreamToGateway.DataOneofCase.ExecPack;
 
-            // ExchangeInfo_A with ExchangeInfoRPack is also accepted here, besides the GM0 and GC1
+            // ExchangeInfo_R with ExchangeInfoRPack is also accepted here, besides the GM0 and GC1
             // pairs.
-            bool isG2 = gMsgCmd == ToGatewayCommand.ExchangeInfo_A && stg.DataCase == StreamToGateway.DataOneofCase.ExchangeInfoRPack;
+            bool isG2 = gMsgCmd == ToGatewayCommand.ExchangeInfo_R && stg.DataCase == StreamToGateway.DataOneofCase.ExchangeInfoRPack;
 
             bool isValidated = isM0 || isG1 || isG2;
 
@@ -298,12 +298,12 @@ namespace OMSGateway.Model.Session
 
                     switch (target.GetTarget())
                     {
-                        case ToGatewayCommandTarget.Cloud:
-                            // Cloud-target replies are not tied to a pending gMsgId. They are
+                        case ToGatewayCommandTarget.HG:
+                            // HG-target replies are not tied to a pending gMsgId. They are
                             // queued directly as L2G commands, but only when the command and its
                             // oneof payload agree.
-                            bool isGL = target == ToGatewayCommand.ExchangeInfo_A && stg.DataCase == StreamToGateway.DataOneofCase.ExchangeInfoRPack;
-                            bool isG = target == ToGatewayCommand.GetLicenese_A && stg.DataCase == StreamToGateway.DataOneofCase.LicenseInfo;
+                            bool isGL = target == ToGatewayCommand.ExchangeInfo_R && stg.DataCase == StreamToGateway.DataOneofCase.ExchangeInfoRPack;
+                            bool isG = target == ToGatewayCommand.GetLicenese_R && stg.DataCase == StreamToGateway.DataOneofCase.LicenseInfo;
                             if (!isGL && !isG)
                             {
                                 logger.Error($"EnqueueL2GCommand not valid {stg.DataCase}");
@@ -329,8 +329,8 @@ namespace OMSGateway.Model.Session
                             }
                             break;
 
-                        case ToGatewayCommandTarget.Cloud_Part:
-                            // A Cloud_Part reply is one piece of a fan-out. It is stored under its
+                        case ToGatewayCommandTarget.Cloud:
+                            // A Cloud-target reply is one piece of a fan-out. It is stored under its
                             // gMsgId, and the item is completed only after every expected local IP
                             // has either answered or been marked as an error.
                             lock (this.MessageLocker)

@@ -163,7 +163,7 @@ namespace OMSGateway.Model.Utility
 
         internal object Data { get; set; }
 
-        internal LoadingDialogSingleResult(bool canNext, object data)
+        internal LoadingDialogSingleResult(bool canNext, object data = null)
         {
             CanNext = canNext;
             Data = data;

@@ -51,7 +51,7 @@ namespace OMSGateway.Model.gRPC
                 CurrTimetag = DateTimeHelper.GetStrUtcNow(),
                 GMsgId = GRpcMessageHelper.GetMessageId(),
 
-                Command = FromGatewayCommand.Connection.EnumToStr(),
+                Command = FromGatewayCommand.CheckConnection.EnumToStr(),
 
                 Connection = new SfgCheckConnection
                 {
@@ -67,7 +67,7 @@ namespace OMSGateway.Model.gRPC
                 CurrTimetag = DateTimeHelper.GetStrUtcNow(),
                 GMsgId = GRpcMessageHelper.GetMessageId(),
 
-                Command = FromGatewayCommand.GoodConnection.EnumToStr(),
+                Command = FromGatewayCommand.ConnectionSuccess.EnumToStr(),
             };
         }
 
@@ -78,7 +78,7 @@ namespace OMSGateway.Model.gRPC
                 CurrTimetag = DateTimeHelper.GetStrUtcNow(),
                 GMsgId = GRpcMessageHelper.GetMessageId(),
 
-                Command = FromGatewayCommand.BadConnection.EnumToStr(),
+                Command = FromGatewayCommand.ConnectionError.EnumToStr(),
 
                 ConnectionErrorPack = new SfgConnectionError_Pack
                 {
@@ -131,7 +131,7 @@ namespace OMSGateway.Model.gRPC
                     return false;
                 }
                 var command = request.Command.StrToEnum<ToGatewayCommand>();
-                if(command != ToGatewayCommand.Connection || request.DataCase != StreamToGateway.DataOneofCase.Connection)
+                if(command != ToGatewayCommand.CheckConnection_R || request.DataCase != StreamToGateway.DataOneofCase.Connection)
                 {
                     TheLogger.Information($"command is not valid: {command}, {request.DataCase}");
                     return false;
@@ -142,6 +142,12 @@ namespace OMSGateway.Model.gRPC
                     TheLogger.Information("key is not valid");
                     return false;
                 }
+            }
+            else
+            {
+                // The caller closed the stream before it answered the challenge.
+                TheLogger.Information("stream closed before the key was answered");
+                return false;
             }
 
             return true;

@@ -6,9 +6,7 @@ using Mivatix.Utility.Model.Azure;
 using Mivatix.Utility.Model;
 using Mivatix.Utility.Model.Azure.IoTMessages;
 using OMSGateway.View.Component.Element;
-using OMSGateway.Model.UDP.UDPCommands;
 using Mivatix.Utility.Model.Utility;
-using Exting = OMSGateway.Model.Utility.ExtMethods;
 using OMSGateway.Model.Utility;
 using OMSGateway.View.Component;
 using OMSGateway.View.Component.PageElement;
@@ -23,8 +21,6 @@ using Mivatix.Utility.Model.RelayItem;
 using Serilog;
 using Microsoft.Win32;
 using Mivatix.Utility.Model.GAUpload;
-using OMSGateway.Model.Message.OMSCCmd;
-using Mivatix.Utility.Extension;
 
 #nullable enable
 namespace OMSGateway.View.ViewModel
@@ -112,11 +108,13 @@ namespace OMSGateway.View.ViewModel
                         {
                             new LoadingDialogStep<PairLoadingVariables>(
                                 TimeCheck,
-                                showFailDialog: vmh => DialogHelper.ShowOneError(vmh, LangRescTag.lang_MsgPart_ntp_connect_error)),                              
+                                failedAction: vmh => DialogHelper.ShowOneError(vmh, LangRescTag.lang_MsgPart_ntp_connect_error),
+                                timeoutMS: GlobalVariable.AzureActivateLoadingTimeoutMS),                              
 
                             new LoadingDialogStep<PairLoadingVariables>(
                                 AzureActivate,
-                                showFailDialog: vmh => DialogHelper.ShowOneError(vmh, LangRescTag.lang_MsgPart_Azure_activate_error))
+                                failedAction: vmh => DialogHelper.ShowOneError(vmh, LangRescTag.lang_MsgPart_Azure_activate_error),
+                                timeoutMS: GlobalVariable.AzureActivateLoadingTimeoutMS)
                         });
                 // The pairing outcome is logged as an analytics event whether it succeeds or
                 // fails.
@@ -136,10 +134,10 @@ namespace OMSGateway.View.ViewModel
         private void _TheMainPageSettingVM_OnRenameClick()
         {
             DialogHelper.ShowInputDialog(
-                    ivmh: this,
-                    title: LangRescHelper.Get(LangRescTag.lang_settings_rename),
-                    defaultValue: GlobalInstance.I.TheUserSettingsVM.GatewayName,
-                    inputCheck: (vm, text) =>
+                    vmdh: this,
+                    msgTitle: LangRescHelper.Get(LangRescTag.lang_settings_rename),
+                    initInput: GlobalInstance.I.TheUserSettingsVM.GatewayName,
+                    onConfirmCheck: (vm, text) =>
                     {
                         // The new name is stored locally, then queued to the cloud as a rename
                         // message; the check always accepts the text, so empty input is accepted
