@@ -123,10 +123,10 @@ namespace OMSGateway.View.ViewModel
                 });
 
             // After a successful pairing the user is led straight to choosing upload devices for
-            // the first local gateway item; that item may be null if none is local.
-            if (result == true)
+            // the first local gateway item; with no local item yet, the dialog is not shown.
+            var vm = _TheMainPageDeviceGridVM.DeviceWithLocals.OfType<GridItemVM_Local>().Where(o => o.IsLocal).FirstOrDefault();
+            if (result == true && vm != null)
             {
-                var vm = _TheMainPageDeviceGridVM.DeviceWithLocals.OfType<GridItemVM_Local>().Where(o => o.IsLocal).FirstOrDefault();
                 var dlg = new SelectUploadDeviceDailog(vm) { Owner = _view, IsEdit = false };                
                 dlg.ShowDialog();
             }
