@@ -23,6 +23,15 @@ namespace lanlaLia.Interface
         public int commandState = 1;
 
         /// <summary>
+        /// Values of commandState: who is using the link, the poll loop or a user command.
+        /// </summary>
+        public static class CommandState
+        {
+            public const int monitor = 1;
+            public const int external = 2;
+        }
+
+        /// <summary>
         /// Checks a command line against the shapes this class sends: a two-digit id, a 2–4 digit
         /// code, then a signed number of up to four digits. The name form (code 210) takes up to 30
         /// ASCII characters, and codes 78, 00 and 239 carry a "~" plus four digits after a 0–1 or

@@ -19,6 +19,13 @@ namespace lanlaLia.Interface
 			BroadcastStop,
 			CustomSend,
 			DeleteDevice,
+			// Names the gateway commands use for the same commands.
+			BlankScreen = AVMuteON,
+			UnBlankscreen = AVMuteOFF,
+			MuteONOFF = MuteON,
+			UnMuteOnOff = MuteOFF,
+			BroadcastMsg = BroadcastSend,
+			ClearBroadcastMsg = BroadcastStop,
 		}
 
 		public enum ClickEnum

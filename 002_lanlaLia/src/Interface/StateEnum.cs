@@ -2,12 +2,32 @@ namespace lanlaLia.Interface
 {
     public sealed class StateEnum
     {
+        #region Texts and icons shown for device states
+        public const string NoImage = "LAN_icon_23/ic_gray_01.svg";
+        public const string OnImage = "LAN_icon_23/ic_green_01.svg";
+        public const string WarningImage = "LAN_icon_23/ic_orange_01.svg";
+        public const string ErrorImage = "LAN_icon_23/ic_red_01.svg";
+        public const string LampErrorImage = "LAN_icon_23/ic_error_lamp_01.svg";
+        public const string TempErrorImage = "LAN_icon_23/ic_error_temp_01.svg";
+        public const string FanErrorImage = "LAN_icon_23/ic_error_fan_01.svg";
+
+        public const string RuntimeNA = "N/A";
+        public const string RuntimeSymbol = " hrs";
+        public const string OffText = "OFF";
+        public const string SocText = "°C";
+        public const string AVmuteOn = "AV mute";
+        public const string AmuteOn = "Audio mute";
+        public const string VmuteOn = "Video mute";
+        #endregion
+
         public enum PowerStates
         {
             Off = 0,
             Cooling = 1,
             WarmingUp = 2,
-            On = 3
+            On = 3,
+            Unavailable = 4,
+            Failure = 5,
         }
 
         public enum MuteStates
@@ -16,6 +36,54 @@ namespace lanlaLia.Interface
             AmuteOff = 1,
             AVmuteOn = 2,
             AVmuteOff = 3,
+            VmuteOn = 4,
+            VmuteOff = 5,
+            Unavailable = 6,
+            Failure = 7,
+            AudioVideoMuteOff = AVmuteOff,
+        }
+
+        public enum ErrorStates
+        {
+            NoError,
+            Warning,
+            Error,
+            Failure,
+            Unavailable,
+            UnKnown,
+        }
+
+        public enum PortConnectStates
+        {
+            Connected,
+            NotConnected,
+            Unavailable,
+        }
+
+        public enum WorkingStates
+        {
+            PowerOFF,
+            PowerON,
+            PowerWarmup,
+            PowerCooling,
+            Disconnected,
+            ActiveFocus,
+            ActiveColorUniformity,
+            CameraAutoTune,
+            OSDCloneExporting,
+            OSDCloneImporting,
+        }
+
+        /// <summary>
+        /// DeviceVM.Status values (ThreadWithState.mStatus): 1 on, 2 powering off, 3 powering on,
+        /// 5 not reachable.
+        /// </summary>
+        public enum DeviceEnum
+        {
+            PROJECTOR_ON = 1,
+            PROJECTOR_OFF_PROCESSING = 2,
+            PROJECTOR_ON_PROCESSING = 3,
+            NETWORK_ERROR = 5,
         }
 
         public enum InputSource
@@ -63,5 +131,18 @@ namespace lanlaLia.Interface
             OLD,
             NEW
         }
+    }
+
+    /// <summary>
+    /// DeviceVM.Status values as SingletonCmd reads and sets them: after a power-on command the
+    /// device shows StandBy (powering on, 3), after a power-off command On (still on, powering
+    /// off, 2).
+    /// </summary>
+    public enum ProjectorState
+    {
+        Off = 0,
+        On = 2,
+        StandBy = 3,
+        NotConnected = 5,
     }
 }

@@ -1,0 +1,10 @@
+namespace lanlaLia.Interface
+{
+    public enum CgiEnumResponseCode
+    {
+        Unknown,
+        Success,
+        Timeout,
+        HttpError,
+    }
+}
