@@ -15,10 +15,8 @@ using Serilog;
 using lanlaLia.Interface;
 using static lanlaLia.UIClass.CulturesHelper;
 using lanlaLia.UIClass;
-using lanlaLia.Service;
 using lanlaLia.View;
 using lanlaLia.Model;
-using lanlaLia.ViewModel.PJLink;
 
 namespace lanlaLia
 {
@@ -78,7 +76,7 @@ namespace lanlaLia
         }
         public string filename()
         {
-            string myPath = Path.Combine(Environment.CurrentDirectory, "logs");
+            string myPath = Path.Combine(WorkingDirectoryHelper.Instance.GetRootDataDirectory(), "logs");
             return Path.Combine(myPath, _filename);
         }
 
@@ -251,7 +249,7 @@ namespace lanlaLia
             {
                 var v = Application.Current.FindResource("str_ErrorNoProjector") as string;
                 BroadcastMsg(v);
-                MessageDialog.Show(v);
+                MessageDialog.Show(MessageDialog.DefaultAppName, v);
             }
             return tl;
         }
@@ -322,7 +320,7 @@ namespace lanlaLia
             {
                 string warningMessage = (string)Application.Current.FindResource("str_ErrorNoProjector");
                 BroadcastMsg(warningMessage ?? "");
-                MessageDialog.Show(warningMessage);
+                MessageDialog.Show(MessageDialog.DefaultAppName, warningMessage);
             }
 
             return tl;
@@ -473,7 +471,7 @@ namespace lanlaLia
             {
                 string warningMessage = (string)Application.Current.FindResource("str_ErrorNoProjector");
                 BroadcastMsg(warningMessage??"");
-                MessageDialog.Show(warningMessage);
+                MessageDialog.Show(MessageDialog.DefaultAppName, warningMessage);
             }
 
             return tl;
@@ -618,7 +616,7 @@ namespace lanlaLia
                 var v = Application.Current.FindResource("str_ErrorNoProjector") as string;
 
                 BroadcastMsg(v);
-                MessageDialog.Show(v);
+                MessageDialog.Show(MessageDialog.DefaultAppName, v);
             }
         }
 
@@ -728,7 +726,7 @@ namespace lanlaLia
                 var v = Application.Current.FindResource("str_ErrorNoProjector") as string;
 
                 BroadcastMsg(v);
-                MessageDialog.Show(v);
+                MessageDialog.Show(MessageDialog.DefaultAppName, v);
             }
         }
 

@@ -3,6 +3,7 @@ using Grpc.Core.Interceptors;
 using Newtonsoft.Json;
 using Mivatix.GRPC;
 using Mivatix.Utility.Model.Gateway;
+using Mivatix.Utility.Model.gRPC.Utilities;
 using lanlaLia.Model;
 using lanlaLia.Tool;
 using lanlaLia.ViewModel;
@@ -13,11 +14,11 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using static Mivatix.GRPC.gRpcGatewayService;
-using static CommandFromEnumerator;
-using static StateEnum;
+using static lanlaLia.Interface.CommandFromEnumerator;
+using static lanlaLia.Interface.StateEnum;
 using FromGatewayCommand = Mivatix.Utility.Model.gRPC.Utilities.FromGatewayCommand;
 using ToGatewayCommand = Mivatix.Utility.Model.gRPC.Utilities.ToGatewayCommand;
-using OAMControl = lanlaLia.Tool.AccountManager.OAMControl;
+using static lanlaLia.Tool.AccountManager;
 
 namespace lanlaLia.Interface
 {

@@ -20,7 +20,7 @@ namespace lanlaLia.Interface
         {
             _jsonSettings = new JsonSerializerSettings()
             {
-                NullValueHandling = NullValueHandling.Ignore,
+                NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore,
                 MissingMemberHandling = MissingMemberHandling.Ignore
             };
         }

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using lanlaLia.Tool;
 
 namespace lanlaLia.Interface
 {

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Xml.Serialization;
-using static lanlaLia.View.ucScheduleView;
 
 namespace lanlaLia.Model
 {

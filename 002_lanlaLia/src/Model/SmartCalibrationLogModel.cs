@@ -1,6 +1,5 @@
 using System;
 using lanlaLia.Tool;
-using static lanlaLia.Tool.ExifAccessor;
 
 namespace lanlaLia.Model
 {

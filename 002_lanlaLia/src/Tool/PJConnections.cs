@@ -1,5 +1,4 @@
 using lanlaLia.Interface;
-using lanlaLia.View.Control;
 using Serilog;
 using System.Collections.Concurrent;
 

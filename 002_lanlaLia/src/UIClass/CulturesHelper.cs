@@ -235,7 +235,7 @@ namespace lanlaLia.UIClass
         /// but the AM/PM marker always uses the invariant culture, so 14:05 in 12-hour mode gives
         /// "02:05 PM".
         /// </summary>
-        public static string GetLocalTimeFormat(DateTime dt, bool isShowTwentyFour, bool hasSec, bool hasMillisecond)
+        public static string GetLocalTimeFormat(DateTime dt, bool isShowTwentyFour, bool hasSec, bool hasMillisecond = false)
         {
             CultureInfo culture = null;
             try
@@ -260,7 +260,7 @@ namespace lanlaLia.UIClass
             return dateStr;
         }
 
-        public static string GetLocalDateTimeFormat(DateTime dt, bool hasTime, bool isShowTwentyFour, bool hasSec, bool hasMillisecond)
+        public static string GetLocalDateTimeFormat(DateTime dt, bool hasTime = true, bool isShowTwentyFour = true, bool hasSec = true, bool hasMillisecond = false)
         {
             CultureInfo culture = null;
             try
