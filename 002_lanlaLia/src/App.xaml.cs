@@ -17,6 +17,7 @@ using lanlaLia.OAM;
 using lanlaLia.Tool;
 using lanlaLia.UIClass;
 using lanlaLia.View;
+using Mivatix.Utility.Model.Utility;
 
 
 namespace lanlaLia
