@@ -34,7 +34,7 @@ namespace lanlaLia
 		public static void WriteEvent(AnalyticsEvents ev, Dictionary<string, string> parameters = null)
 		{
 			CultureInfo culture = Settings.Default.DefaultCulture;
-			String langName = culture.Name;
+			String langName = culture?.Name;
 
 			// The culture is read on the caller's thread, and the event is serialized and sent on
 			// a worker so UI code never waits on the uploader pipe.

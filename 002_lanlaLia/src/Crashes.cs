@@ -5,10 +5,11 @@ namespace lanlaLia
 	public static class Crashes
 	{
 		/// <summary>
-		/// Has an empty body, so calling it has no effect.
+		/// Records an exception nothing else caught in the app log.
 		/// </summary>
 		internal static void TrackError(Exception e)
 		{
+			SingletonCmd.Instance.BroadcastMsg("Unhandled exception: " + e);
 		}
 	}
 }
