@@ -130,7 +130,6 @@ namespace lanlaLia.ViewModel
         private GroupVM _parentGroup;
         private SelectGroupVM _selectedGroup;
         private MapDataVM _selectedMapData = null;
-        private MapDataVM _bindingMapData = null;
         Thread mThread = null;
 
         ThreadWithState tws = null;
@@ -147,18 +146,6 @@ namespace lanlaLia.ViewModel
         private ViosoRemoteCtrl _viosoRemoteCtrl = null;
         private System.Threading.Timer _deviceGetStatusTimer = null;
         /// <summary>
-        /// 排程作業，不可見，防止使用者隨便使用，或誤用。
-        /// </summary>
-        private Visibility _isScheduled = Visibility.Hidden;
-        /// <summary>
-        /// 投影機電源狀態。
-        /// </summary>
-        private int _status = 0;
-        /// <summary>
-        /// ON:開啟訊號遮斷功能, OFF:關閉訊號遮斷功能
-        /// </summary>
-        private string _muteStatus = "OFF";
-        /// <summary>
         /// 偵測投影機狀態使用Timer(Thread)
         /// </summary>
         private System.Timers.Timer _Timer;
@@ -166,171 +153,20 @@ namespace lanlaLia.ViewModel
         /// 紀錄操作紀錄
         /// </summary>
         private List<TimestampLog> _history_cmd = new List<TimestampLog>();
-        /// <summary>
-        /// 開啟結束排程時間
-        /// </summary>
-        private DateTime _dtFreezeUI = DateTime.Now;
-        /// <summary>
-        /// 在群組中最後啟動關閉機器與查詢機器群組
-        /// </summary>
-        private DateTime _checkedTime = DateTime.Now;
-        /// <summary>
-        /// 設備是否可選取(為了表示可選取時顯示藍框)。
-        /// </summary>
-        private bool _isCheckEnabled = true;
-        /// <summary>
-        /// 目前是否在地圖系統中被使用(True:即已經放置在某個自行設定map上面)。
-        /// </summary>
-        private bool _isChecked_MapCtrl = false;
-        /// <summary>
-        /// 目前設備是否表示在這個地圖系統中(這台設備已經放置在這個地圖上面)。
-        /// </summary>
-        private bool _isInSameMapData = false;
-        /// <summary>
-        /// 目前設備是否表示在另外一個地圖系統中(這台設備已經放置在另外一個地圖上面)。
-        /// </summary>
-        private bool _isInOtherMapData = false;
-        /// <summary>
-        /// 表示為使用者選取的設備。
-        /// </summary>
-        private bool _isSelected = false;
-        /// <summary>
-        /// 表示為拖曳選取設備中。
-        /// </summary>
-        private bool _isDragSelected = false;
-        /// <summary>
-        /// 有工作錯誤發生。
-        /// </summary>
-        private bool _isErrorOccur = false;
-        /// <summary>
-        /// 目前直接使用PJLink Password執行查詢PJLink操作，目前是否回應錯誤密碼。
-        /// </summary>
-        private bool _isPJLinkPasswordError = false;
-        private bool? _isPJLinkConnected = null;
-        private int _isExited = 0;
-        private bool? _isCgiConnect = null;
-        private bool? _isCalibreConnect = null;
-        private string _remindLampHours = "";
-        /// <summary>
-        /// 燈泡使用時數
-        /// </summary>
-        private string _lamp1Runtime = "";
-        private string _lamp2Runtime = "";
-        /// <summary>
-        /// 溫度
-        /// </summary>
-        private string _temperature = "";
-        private string _inputSource = "";
-        private string _modelNumberText = "";
-        private string _fanSpeedText = "";
-        /// <summary>
-        /// 投影機型號
-        /// </summary>
-        private string _modelName = "";
         private int _h1000PresetIndex = 0;
-        /// <summary>
-        /// 是否支持OSD鎖定
-        /// </summary>
-        private bool? _isOSDLockSupport = null;
-        /// <summary>
-        /// OSD已被鎖定
-        /// </summary>
-        private bool? _isOSDLocked = null;
-        private string _protocolText = "";
-        /// <summary>
-        /// 錯誤訊息，目前發生的問題。
-        /// </summary>
-        private string _errorText = "";
-        /// <summary>
-        /// Status Icon Image Path
-        /// </summary>
-        private string _statusImage = "";
-        /// <summary>
-        /// Video Mute Image Path
-        /// </summary>
-        private string _vmuteImage = "";
-        /// <summary>
-        /// Audio Mute Image Path
-        /// </summary>
-        private string _amuteImage = "";
-        /// <summary>
-        /// Lamp Error Image Path
-        /// </summary>
-        private string _lampErrorImage = "";
-        /// <summary>
-        /// Temp Error Image Path
-        /// </summary>
-        private string _tempErrorImage = "";
-        /// <summary>
-        /// Fan Error Image Path
-        /// </summary>
-        private string _fanErrorImage = "";
-        /// <summary>
-        /// Network Error Image Path
-        /// </summary>
-        private string _networkErrorImage = "";
-        /// <summary>
-        /// All Error Image Path
-        /// </summary>
-        private string _allErrorImage = "";
-        /// <summary>
-        /// Last Error Image Path
-        /// </summary>
-        private string _lastErrorImage = "";
-        /// <summary>
-        /// Lamp Image
-        /// </summary>
-        private string _lampImage = "";
-        /// <summary>
-        /// Temp Image
-        /// </summary>
-        private string _tempImage = "";
-        /// <summary>
-        /// Fan Image
-        /// </summary>
-        private string _fanImage = "";
-        /// <summary>
-        /// OCHubGateway啟動Routing功能
-        /// </summary>
-        private bool _hybridGatewayRoutingEnabled = false;
-        /// <summary>
-        /// 直式螢幕屬性
-        /// </summary>
-        private PortraitModeOrientations _portraitModeOrientation = PortraitModeOrientations.None;
-        /// <summary>
-        /// 直式螢幕屬性
-        /// </summary>
-        private PortraitModeOrientations _screenOrientation = PortraitModeOrientations.None;
-        /// <summary>
-        /// 投影機螢幕解析度
-        /// </summary>
-        private string _screenResolution = "";
-        private ImageSource _icon;
         /// <summary>
         /// 網頁控管自動偵測Port，找到可用Port後，動態修改。
         /// </summary>
         private int _webPort = Constant.GetInstance().DefaultRemoteControlPort;
         private System.Threading.Timer _webPortDetectTimer = null;
         private System.Threading.Timer _jsonRpcPortDetectTimer = null;
-        private ObservableCollection<ScheduleVM> _scheduleColle = null;
-        private ObservableCollection<bool> _scheduleEnableColle = new ObservableCollection<bool>();
-        private ObservableCollection<SelectGroupVM> _selectGroupColle = null;
         private object _lockScheduleWorkTableObj { get; set; }
         private Dictionary<ScheduleVM, Worker> _scheduleWorkTable { get; set; }
         /// <summary>
         /// 目前監控連線SN和TWS SN不一致。
         /// </summary>
         private bool _isSnVsTwsSnDifferent = false;
-        /// <summary>
-        /// Grid List 介面物件大小。
-        /// </summary>
-        private bool _isGridViewItemSmall = false;
-        /// <summary>
-        /// Grid List 介面物件大小。
-        /// </summary>
-        private bool _isGridViewItemLarge = false;
         private object _threadLock = new object();
-        private volatile bool _isStop = true;
         private string _lamp1str = "";
         private string _lamp2str = "";
         private string _tempstr = "";
@@ -341,29 +177,11 @@ namespace lanlaLia.ViewModel
         /// </summary>
         private string _pjlinkPassword = "";
         private bool _Terminate = false;
-        /// <summary>
-        /// 解決連續在短時間內切換來源導致投影機無反應之問題
-        /// </summary>
-        private DateTime _switchingInputSource = DateTime.Now;
 
-        private CommandBase _cmdRetryGetSearchInformation;
-        private CommandBase _cmdShowActiveFocusErrorMessage;
-        private CommandBase _cmdRetryActiveFocus;
-        private CommandBase _cmdCloseActiveFocusStatus;
-        private CommandBase _cmdRetryOSDClone;
-        private CommandBase _cmdCloseOSDCloneStatus;
-        private CommandBase _cmdRetryConnectJsonRpc;
-        private CommandBase _cmdH1000Preview;
-        private CommandBase _cmdH1000Preset;
-        private CommandBase _cmdH1000LogoOn;
-        private CommandBase _cmdH1000LogoOff;
-        private CommandBase _cmdH1000UploadLogo;
-        private CommandBase _cmdH1000UploadLogoAutoOn;
         private CommandBase _cmdH1000BroadcastTextImage;
         private OCHubSubDeviceVM _ochubSubDevice;
         private Task _subDeviceMonitorTask;
         private int _subDeviceMonitorToken;
-        private bool _isSubdeviceFirstPollingCompleted;
         private CommandBase _cmdGetPortStatus;
         private CommandBase _cmdSetPorAuto1tStatus;
         private CommandBase _cmdSetPorAuto2tStatus;
