@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using lanlaLia.Common;
 using lanlaLia.Interface;
-using lanlaLia.Interface.DeviceTypeEnum;
+using static lanlaLia.Interface.DeviceTypeEnum;
 using lanlaLia.Model;
 using lanlaLia.Properties;
 using lanlaLia.Tool;

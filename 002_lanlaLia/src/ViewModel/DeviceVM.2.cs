@@ -9,14 +9,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using lanlaLia.Common;
 using lanlaLia.Model;
-using lanlaLia.Service;
-using lanlaLia.View.Setting;
-using lanlaLia.Lib.Mivatix.OpBase;
-using lanlaLia.Service.Ctrlr.PJLink;
-using lanlaLia.Service.Ctrlr;
-using lanlaLia.View.Misc;
-using lanlaLia.Lib.Crestron.Encore_GoogleOpenSourceGrpc;
-using lanlaLia.Lib.Crestron.Encore_GoogleOpenSourceGrpc.Enums;
 
 namespace lanlaLia.ViewModel
 {

@@ -12,7 +12,7 @@ using System.Windows;
 using System.Windows.Media;
 using lanlaLia.Common;
 using lanlaLia.Interface;
-using lanlaLia.Interface.StateEnum;
+using static lanlaLia.Interface.StateEnum;
 using lanlaLia.Model;
 using lanlaLia.Tool;
 using lanlaLia.View;

@@ -1,11 +1,7 @@
 using CsvHelper;
 using lanlaLia.Model;
-using static lanlaLia.Model.SensorModel;
-using lanlaLia.Utility;
 using lanlaLia.View;
 using lanlaLia.View.Component;
-using lanlaLia.View.NPWindow;
-using lanlaLia.ViewTestModel;
 using Serilog;
 using Serilog.Filters;
 using System.Collections.ObjectModel;

@@ -1,5 +1,4 @@
 using lanlaLia.Common;
-using lanlaLia.Contract;
 using lanlaLia.Tool;
 using lanlaLia.UIClass;
 using lanlaLia.View;
