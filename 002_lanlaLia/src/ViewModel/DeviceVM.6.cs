@@ -25,6 +25,17 @@ namespace lanlaLia.ViewModel
         public delegate void ActiveFocusStatusChangedEventDelegate(DeviceVM sender, ActiveFocusStatusEnums status);
 
         /// <summary>
+        /// Camera auto-tune result codes as the device reports them (0 to 12, cast directly by
+        /// CameraAutoTuneVM.TryParseCAStatus); Unknown is set by the app.
+        /// </summary>
+        public enum CAStatusEnums
+        {
+            Processing = 0,
+            Success = 1,
+            Unknown = 13,
+        }
+
+        /// <summary>
         /// Regulatory model names whose web page is opened by web control.
         /// </summary>
         public static readonly HashSet<string> WebControlModelSet = new HashSet<string>
