@@ -235,14 +235,40 @@ namespace lanlaLia.ViewModel
             });
         }
 
+        /// <summary>
+        /// Reads the screen orientation and resolution (advanced broadcast); false when the device
+        /// is not connected or does not answer.
+        /// </summary>
+        public Task<bool> GetPortraitModeStatusAsync()
+        {
+            return Task.Run(() =>
+            {
+                if (_jsonRpcCtrl == null || IsJsonRpcConnected != true)
+                    return false;
+                JsonRpcResponseModel resp = _jsonRpcCtrl.GetPortraitModeStatusAsync().Result;
+                if (resp == null || resp.Code != JsonRpcEnumConnectionCode.Success)
+                    return false;
+                PortraitModeStatusModel status = new PortraitModeStatusModel();
+                status.OrientationString = GetJsonRpcResult(resp, "Orientation");
+                status.ResolutionString = GetJsonRpcResult(resp, "Resolution");
+                ScreenOrientation = status.Orientation;
+                ScreenResolution = status.ResolutionString;
+                return true;
+            });
+        }
+
         private static string GetJsonRpcResult(JsonRpcResponseModel resp, string key = "result")
         {
-            string value = null;
+            // Keys are matched without regard to case, as the Active Focus pictures are read.
             if (resp != null && resp.result != null)
             {
-                resp.result.TryGetValue(key, out value);
+                foreach (var pair in resp.result)
+                {
+                    if (string.Equals(pair.Key, key, StringComparison.OrdinalIgnoreCase))
+                        return pair.Value ?? "";
+                }
             }
-            return value ?? "";
+            return "";
         }
         #endregion
 
@@ -371,6 +397,7 @@ namespace lanlaLia.ViewModel
         {
             ACUDataContext.ShowACUCalibrating();
             ACUDataContext.ACUStartTime = DateTime.Now;
+            ACUDataModel acuData = ACUDataModel.Create(IpAddress, Name, x, y);
             return Task.Run(() =>
             {
                 string code = "";
@@ -390,6 +417,11 @@ namespace lanlaLia.ViewModel
                 if (code == "") code = "-1";
                 ACUDataContext.ACUFinishTime = DateTime.Now;
                 ACUDataContext.ShowACUStatus(code);
+                acuData.EndTime = DateTime.Now;
+                acuData.ResultCode = code;
+                acuData.IsSuccess = code == "1";
+                acuData.IsError = code != "1";
+                SaveSmartCalibrationLog(SmartCalibrationLogModel.CreateLog(acuData), () => SmartCalibrationFileHelper.Instance.Save(acuData));
                 return code == "1";
             });
         }
@@ -426,6 +458,7 @@ namespace lanlaLia.ViewModel
         {
             CADataContext.ShowCACalibrating();
             CADataContext.CAStartTime = DateTime.Now;
+            CameraAutoTuneDataModel caData = CameraAutoTuneDataModel.Create(IpAddress, Name, threshold);
             return Task.Run(() =>
             {
                 string code = "";
@@ -443,8 +476,29 @@ namespace lanlaLia.ViewModel
                 if (code == "") code = "-1";
                 CADataContext.CAFinishTime = DateTime.Now;
                 CADataContext.ShowCAResult(code == "1", code);
+                caData.EndTime = DateTime.Now;
+                caData.ResultCode = code;
+                caData.IsSuccess = code == "1";
+                caData.IsError = code != "1";
+                SaveSmartCalibrationLog(SmartCalibrationLogModel.CreateLog(caData), () => SmartCalibrationFileHelper.Instance.Save(caData));
                 return code == "1";
             });
+        }
+
+        /// <summary>
+        /// The log is created first, since it gives the data record its LogID.
+        /// </summary>
+        private void SaveSmartCalibrationLog(SmartCalibrationLogModel log, Action saveData)
+        {
+            try
+            {
+                saveData();
+                SmartCalibrationFileHelper.Instance.Save(log);
+            }
+            catch (Exception ex)
+            {
+                LogWriteLine("SaveSmartCalibrationLog", "Exception:" + ex.Message, CommandFromEnumerator.TypeEnum.Menu);
+            }
         }
 
         /// <summary>

@@ -156,6 +156,7 @@ namespace lanlaLia.ViewModel
             CustomCommandColle = customColle;
             MonitorGridColumnFilterDataContext.LoadSettings(MonitorGridColumnFilterVM.SaveFileName);
             SettinsViewDataContext.LoadSettings();
+            SmartCalibrationFileHelper.Instance.Initialize("");
         }
 
         /// <summary>
@@ -168,6 +169,10 @@ namespace lanlaLia.ViewModel
             List<object> rootItems = LoadSaveFile(FileName, FileNameV3);
             InitGroups(rootItems);
             LoadErrorLog();
+            MapControlVM.LoadLocationDataSource();
+            MapControlVM mapControl = new MapControlVM();
+            mapControl.LoadData(MapControlVM.DefaultFileName, RootGroup.DeviceColle.ToList());
+            MapViewDataContext.MapControl = mapControl;
             foreach (DeviceVM device in ProjectorList)
             {
                 device.InitGroupTag(GroupTagColle);

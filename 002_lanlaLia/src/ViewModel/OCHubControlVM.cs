@@ -1,0 +1,89 @@
+using lanlaLia.Common;
+using lanlaLia.Model;
+using lanlaLia.Tool;
+using lanlaLia.View;
+using System;
+using System.Collections.ObjectModel;
+using System.Windows;
+
+namespace lanlaLia.ViewModel
+{
+    /// <summary>
+    /// Data context of OChubControlDialog: the device behind an OC hub port, its input sources,
+    /// its console log and the OC hub custom commands.
+    /// </summary>
+    public class OCHubControlVM : ViewModelBase
+    {
+        private readonly OCHubSubDeviceVM _subDevice;
+        private CommandBase _cmdClose;
+        private CommandBase _cmdLogClear;
+        private CommandBase _cmdShowCustomCommandList;
+
+        public OCHubControlVM(OCHubSubDeviceVM subDevice, object owner)
+        {
+            _subDevice = subDevice;
+            InputSourceColle = new ObservableCollection<InputSourceEnum>(InputSourceEnumerator.CreateInputSourceHeaderList());
+            CustomCommandColle = new ObservableCollection<CustomCommandVM>();
+            var list = SettingsManager.Instance.GetOCHubCustomCommandList();
+            if (list != null)
+            {
+                foreach (var model in list.Items)
+                {
+                    CustomCommandColle.Add(new CustomCommandVM(model));
+                }
+            }
+        }
+
+        public OCHubSubDeviceVM SubDevice { get { return _subDevice; } }
+        /// <summary>
+        /// The OC hub itself (the device the sub-device hangs on).
+        /// </summary>
+        public DeviceVM OCHubDevice { get { return _subDevice.ParentDevice; } }
+        public ObservableCollection<InputSourceEnum> InputSourceColle { get; private set; }
+        public ObservableCollection<CustomCommandVM> CustomCommandColle { get; private set; }
+
+        public CommandBase CmdClose { get { return _cmdClose ?? (_cmdClose = new CommandBase(x => CommandAction?.Invoke("CmdClose", this), null)); } }
+        public CommandBase CmdLogClear { get { return _cmdLogClear ?? (_cmdLogClear = new CommandBase(x => CommandAction?.Invoke("CmdLogClear", this), null)); } }
+        public CommandBase CmdShowCustomCommandList { get { return _cmdShowCustomCommandList ?? (_cmdShowCustomCommandList = new CommandBase(x => CommandAction?.Invoke("CmdShowCustomCommandList", this), null)); } }
+        public Func<string, OCHubControlVM, bool> CommandAction { get; set; }
+
+        /// <summary>
+        /// Starts polling the sub-device through the hub; isFirst also connects the hub first.
+        /// </summary>
+        public void StartMonitorSubDevice(bool isFirst)
+        {
+            if (isFirst && OCHubDevice.IsJsonRpcConnected != true)
+            {
+                OCHubDevice.ConnectJsonRpcAsync(DeviceVM.DefaultJsonRPCHotLine).Wait();
+            }
+            OCHubDevice.StartMonitorSubDevice();
+        }
+
+        public void StopMonitorSubDevice()
+        {
+            OCHubDevice.StopMonitorSubDevice();
+        }
+
+        public void ClearConsoleLog()
+        {
+            _subDevice.ConsoleLog?.ClearLog();
+        }
+
+        public void ShowCustomCommandListDialog(Window owner)
+        {
+            CustomCommandListDialog dlg = new CustomCommandListDialog(CustomCommandColle);
+            dlg.Owner = owner;
+            if (dlg.ShowDialog() == true)
+            {
+                CustomCommandListModel model = new CustomCommandListModel();
+                foreach (CustomCommandVM vm in CustomCommandColle)
+                {
+                    model.Items.Add(vm.GetModel());
+                }
+                model.LastUpdateTime = DateTime.Now;
+                model.LastUpdateUTCTime = DateTime.UtcNow;
+                SettingsManager.Instance.SaveOCHubCustomCommandList(model);
+            }
+        }
+    }
+}
