@@ -23,6 +23,14 @@ namespace lanlaLia.View
         public const string DefaultAppName = "Mivatix Management Suite";
 
         /// <summary>
+        /// Shows message with the application name as title and a single OK button.
+        /// </summary>
+        public static bool? Show(string message)
+        {
+            return Show(DefaultAppName, message);
+        }
+
+        /// <summary>
         /// The owner falls back to the last open window that isn't a MessageDialog.
         /// </summary>
         public static bool? Show(string title, string message, bool isOKCancel = false, Window owner = null)

@@ -140,7 +140,20 @@ namespace lanlaLia.View.Component
             // focus call below.
             PART_Password = Template.FindName("PART_Password", this) as PasswordBox;
             PART_ShowPassword = Template.FindName("PART_ShowPassword", this) as TextBox;
+            if (PART_Password != null && Password != null)
+                PART_Password.Password = Password;
             SetFocusToInputBox();
+        }
+
+        /// <summary>
+        /// The PasswordBox's text cannot be bound, so it is copied into Password on each change
+        /// (the visible TextBox is bound to Password directly).
+        /// </summary>
+        private void On_PART_Password_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            PasswordBox pb = (PasswordBox)sender;
+            if (Password != pb.Password)
+                Password = pb.Password;
         }
 
         private void On_GotFocus(object sender, RoutedEventArgs e)
