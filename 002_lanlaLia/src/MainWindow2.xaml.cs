@@ -362,6 +362,11 @@ namespace lanlaLia
 			_mainVM.CloseApplication(true);
 		}
 
+		private void BTN_HybridGateway_Click(object sender, RoutedEventArgs e)
+		{
+			_mainVM.OpenHybridGatewayProcess(auto_open: true);
+		}
+
 		private void BTN_VisualSuite_Click(object sender, RoutedEventArgs e)
 		{
 			_mainVM.OpenVisualSuite();
