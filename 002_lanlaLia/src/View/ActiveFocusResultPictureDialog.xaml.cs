@@ -1,5 +1,4 @@
 using lanlaLia.View.Component;
-using lanlaLia.View.Setting;
 using lanlaLia.ViewModel;
 using System.Windows;
 using System.Windows.Controls;

@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
-using lanlaLia.UICommand;
 using lanlaLia.UIClass;
 using lanlaLia.ViewModel;
 using lanlaLia.View.Component;

@@ -1,5 +1,5 @@
 using lanlaLia.Model;
-using lanlaLia.Tool.HistoryManager;
+using static lanlaLia.Tool.HistoryManager;
 using lanlaLia.ViewModel;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

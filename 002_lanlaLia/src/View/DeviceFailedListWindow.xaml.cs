@@ -1,4 +1,4 @@
-using lanlaLia.Interface.CommandFromEnumerator;
+using static lanlaLia.Interface.CommandFromEnumerator;
 using lanlaLia.Model;
 using lanlaLia.Tool;
 using lanlaLia.View.Component;

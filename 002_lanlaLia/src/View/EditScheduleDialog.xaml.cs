@@ -19,7 +19,6 @@ using lanlaLia.Model;
 using lanlaLia.ViewModel;
 using lanlaLia.UIClass;
 using lanlaLia.Interface;
-using lanlaLia.ModelIO;
 using lanlaLia.Common;
 
 namespace lanlaLia.View

@@ -1,8 +1,6 @@
 using Serilog;
 using System.Windows;
 using System.Windows.Controls;
-using lanlaLia.Model.CommonInfoManage;
-using lanlaLia.Model.CommonInfoManage.Security;
 using lanlaLia.ViewModel;
 
 namespace lanlaLia.View

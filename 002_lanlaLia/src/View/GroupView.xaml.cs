@@ -1,4 +1,3 @@
-using lanlaLia.Control;
 using lanlaLia.Interface;
 using lanlaLia.Model;
 using lanlaLia.Tool;

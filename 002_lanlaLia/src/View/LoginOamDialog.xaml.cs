@@ -5,7 +5,6 @@ using lanlaLia.Model;
 using lanlaLia.OMSC;
 using lanlaLia.Properties;
 using lanlaLia.Tool;
-using lanlaLia.Tool.Message.Model;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;

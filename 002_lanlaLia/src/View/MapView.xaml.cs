@@ -3,7 +3,6 @@ using lanlaLia.Model;
 using lanlaLia.Tool;
 using lanlaLia.UIClass;
 using lanlaLia.View.Component;
-using lanlaLia.View.ComponentSetting;
 using lanlaLia.ViewModel;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using lanlaLia.Interface;
-using lanlaLia.Lang;
 using lanlaLia.Model;
 using lanlaLia.View;
 using lanlaLia.View.Component;

@@ -1,5 +1,4 @@
 using lanlaLia.Model;
-using lanlaLia.Tool.HttpApiFunc;
 using lanlaLia.Tool;
 using lanlaLia.ViewModel;
 using lanlaLia.View.Component;

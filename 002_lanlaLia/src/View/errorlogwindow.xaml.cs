@@ -1,6 +1,5 @@
 using lanlaLia.UIClass;
 using lanlaLia.ViewModel;
-using ProjectorDAL.Model;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -9,7 +9,6 @@ using lanlaLia.Model;
 using lanlaLia.UIClass;
 using System.Windows.Threading;
 using lanlaLia.ViewModel;
-using lanlaLia.Function;
 
 namespace lanlaLia.View
 {
