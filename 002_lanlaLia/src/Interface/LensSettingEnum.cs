@@ -1,4 +1,4 @@
-namespace lanlaLia.Interface
+namespace lanlaLia.Enums
 {
     /// <summary>
     /// Members take implicit values 0 to 8; reordering renumbers them.
