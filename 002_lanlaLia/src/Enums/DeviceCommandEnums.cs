@@ -26,10 +26,6 @@ namespace lanlaLia.Enums
         MuteOFF,
         SendBroadcast,
         StopBroadcast,
-        AVMUTE_ON = AVMuteON,
-        AVMUTE_OFF = AVMuteOFF,
-        MUTE_ON = MuteON,
-        MUTE_OFF = MuteOFF,
         #region VIOSO
         VIOSO_ChangeVolume,
         VIOSO_MuteON,
@@ -46,5 +42,9 @@ namespace lanlaLia.Enums
         VIOSO_ShowModeON,
         VIOSO_ShowModeOFF,
         #endregion
+        AVMUTE_ON = AVMuteON,
+        AVMUTE_OFF = AVMuteOFF,
+        MUTE_ON = MuteON,
+        MUTE_OFF = MuteOFF,
     }
 }

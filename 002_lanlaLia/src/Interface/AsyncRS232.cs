@@ -73,6 +73,23 @@ namespace lanlaLia.Interface
             return;
         }
 
+        /// <summary>
+        /// Whether the init packet is sent on connecting. Changing it reconnects, so the next
+        /// command goes over a link opened the new way.
+        /// </summary>
+        public bool WriteInitPacket
+        {
+            get { return _WriteInitPacket; }
+            set
+            {
+                if (_WriteInitPacket == value)
+                    return;
+                _WriteInitPacket = value;
+                _tclong.CloseClient();
+                _tclong.OpenClient(_Hostname, _Port, _WriteInitPacket);
+            }
+        }
+
         public bool Alive()
         {
             return _tclong.OpenPort();

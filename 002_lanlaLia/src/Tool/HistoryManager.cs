@@ -500,7 +500,7 @@ namespace lanlaLia.Tool
         /// <summary>
         /// Convert IP string to UInt
         /// </summary>
-        public static UInt32 IPString2UInt(string ip)
+        public static UInt32 IPString2UInt(this string ip)
         {
             // byte.Parse throws for a part that is not numeric or lies outside 0–255. With fewer
             // than four parts, too few bytes are left and ToUInt32 throws.
