@@ -12,27 +12,28 @@ namespace lanlaLia.Interface
 
     /// <summary>
     /// Commands of the gateway's exec JSON ({"&lt;command&gt;": "&lt;setting&gt;"}); [Description] is
-    /// the key.
+    /// the key, named like the matching field of the device status lanlaLia reports
+    /// (DeviceStatusModel).
     /// </summary>
     public enum HybridGatewayExecCmdEnum
     {
-        [Description("Power")]
+        [Description("power_onoff")]
         Power,
-        [Description("InputSource")]
+        [Description("cur_source")]
         InputSource,
-        [Description("Mute")]
+        [Description("mute")]
         Mute,
-        [Description("AVMute")]
+        [Description("av_mute")]
         AVMute,
-        [Description("VideoMute")]
+        [Description("videomute")]
         VideoMute,
-        [Description("WOL")]
+        [Description("wol")]
         WOL,
-        [Description("Broadcast")]
+        [Description("broadcast")]
         Broadcast,
-        [Description("CustomSend")]
+        [Description("custom_send")]
         CustomSend,
-        [Description("DeleteDevice")]
+        [Description("delete_device")]
         DeleteDevice,
     }
 }

@@ -60,13 +60,17 @@ namespace lanlaLia.Interface
             Unavailable,
         }
 
+        /// <summary>
+        /// The power states take the DeviceVM.Status codes, which HybridGatewayCtrl compares them
+        /// with.
+        /// </summary>
         public enum WorkingStates
         {
-            PowerOFF,
-            PowerON,
-            PowerWarmup,
-            PowerCooling,
-            Disconnected,
+            PowerOFF = 0,
+            PowerON = 1,
+            PowerCooling = 2,
+            PowerWarmup = 3,
+            Disconnected = 5,
             ActiveFocus,
             ActiveColorUniformity,
             CameraAutoTune,
