@@ -172,6 +172,7 @@ namespace lanlaLia.ViewModel
             MapControlVM.LoadLocationDataSource();
             MapControlVM mapControl = new MapControlVM();
             mapControl.LoadData(MapControlVM.DefaultFileName, RootGroup.DeviceColle.ToList());
+            mapControl.CommandAction = On_MapControl_CommandAction;
             MapViewDataContext.MapControl = mapControl;
             foreach (DeviceVM device in ProjectorList)
             {
@@ -970,6 +971,94 @@ namespace lanlaLia.ViewModel
                     break;
             }
             return true;
+        }
+
+        private bool On_MapControl_CommandAction(string cmdKey, MapControlVM sender)
+        {
+            switch (cmdKey)
+            {
+                case "CmdAddNewMap":
+                    AddNewMap(sender);
+                    break;
+                case "CmdApplyGroupToMap":
+                    ApplyGroupToMap(sender);
+                    break;
+                case "CmdEditMap":
+                    EditMap(sender);
+                    break;
+                case "CmdDelteMap":
+                    DeleteMap(sender);
+                    break;
+            }
+            return true;
+        }
+
+        private void AddNewMap(MapControlVM mapControl)
+        {
+            mapControl.IsAddMapEnable = false;
+            MapDataDialog dialog = new MapDataDialog(null, Groups);
+            dialog.Owner = MainOwner as Window;
+            if (dialog.ShowDialog().GetValueOrDefault() && dialog.ResultData != null)
+            {
+                mapControl.AddMap(dialog.ResultData);
+                mapControl.SelectedMapData = dialog.ResultData;
+                mapControl.SaveData();
+            }
+            mapControl.IsAddMapEnable = true;
+        }
+
+        /// <summary>
+        /// One map per group tag, its devices placed unlocated side by side.
+        /// </summary>
+        private void ApplyGroupToMap(MapControlVM mapControl)
+        {
+            foreach (GroupTagVM groupTag in GroupTagColle)
+            {
+                MapDataVM map = new MapDataVM();
+                map.HasUnlocatedDevice = true;
+                map.Name = groupTag.Name;
+                int offsetIndex = 0;
+                foreach (DeviceVM device in groupTag.ChildDeviceColle.Where(x => x.BindingMapData == null).ToList())
+                {
+                    device.IsUnlocatedOnMap = true;
+                    MapDeviceModel mapDevice = new MapDeviceModel();
+                    mapDevice.DeviceUID = device.IpAddress;
+                    mapDevice.PositionX = offsetIndex++ * 30;
+                    mapDevice.PositionY = 20;
+                    mapDevice.OriginalDevice = device;
+                    map.AddDevice(mapDevice);
+                }
+                mapControl.AddMap(map);
+            }
+            mapControl.SelectedMapData = mapControl.MapDataColle.FirstOrDefault();
+            mapControl.SaveData();
+        }
+
+        private void EditMap(MapControlVM mapControl)
+        {
+            MapDataVM selectedMap = mapControl.SelectedMapData;
+            if (selectedMap == null)
+                return;
+            mapControl.IsEditMapEnable = false;
+            MapDataDialog dialog = new MapDataDialog(selectedMap, Groups);
+            dialog.Owner = MainOwner as Window;
+            if (dialog.ShowDialog().GetValueOrDefault())
+            {
+                mapControl.ReplaceMap(selectedMap, dialog.ResultData);
+            }
+            mapControl.IsEditMapEnable = true;
+        }
+
+        private void DeleteMap(MapControlVM mapControl)
+        {
+            MapDataVM selectedMap = mapControl.SelectedMapData;
+            if (selectedMap == null)
+                return;
+            string question = (string)Application.Current.FindResource("str_Delete") + " " + selectedMap.Name + "?";
+            if (MessageDialog.Show(question, "", true, null).GetValueOrDefault())
+            {
+                mapControl.DeleteMap(selectedMap);
+            }
         }
         #endregion
 
