@@ -83,6 +83,7 @@ namespace lanlaLia.View
         /// </summary>
         public void CloseView()
         {
+            this.Visibility = Visibility.Hidden;
             IsOpen = false;
             this.RaiseEvent(new RoutedEventArgs(CloseEvent));
         }
