@@ -14,6 +14,9 @@ namespace Microsoft.Azure.Devices.Client
     {
         Connection_Ok,
         Client_Close,
+        Communication_Error,
+        Retry_Expired,
+        Bad_Credential,
     }
 
     public delegate void ConnectionStatusChangesHandler(ConnectionStatus status, ConnectionStatusChangeReason reason);

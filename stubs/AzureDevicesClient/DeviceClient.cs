@@ -1,6 +1,9 @@
 // Stand-in for Microsoft.Azure.Devices.Client (Azure IoT device SDK, not served here).
-// Only the types and members that the suite's code names; the IoT hub it would talk to is not rebuilt.
+// Only the types and members that the suite's code names; it talks to the stubs/IoTHub stand-in.
 using System;
+using System.Globalization;
+using System.Net;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -11,9 +14,10 @@ namespace Microsoft.Azure.Devices.Client
     /// </summary>
     public class DeviceClient : IDisposable
     {
-        // Members the gateway calls. No IoT hub stand-in is attached yet, so each operation that
-        // would reach the hub fails as an unreachable hub would.
-        private const string NoHub = "No IoT hub is reachable from this stand-in.";
+        /// <summary>
+        /// How long one receive call waits at the hub for a message before it returns null.
+        /// </summary>
+        private const int ReceiveWaitMS = 5000;
 
         public string HostName { get; }
         public IAuthenticationMethod Authentication { get; }
@@ -21,6 +25,9 @@ namespace Microsoft.Azure.Devices.Client
         public ClientOptions Options { get; }
         public ConnectionStatusChangesHandler StatusChangesHandler { get; private set; }
         public IRetryPolicy RetryPolicy { get; private set; }
+
+        private DeviceAuthenticationWithRegistrySymmetricKey Device => (DeviceAuthenticationWithRegistrySymmetricKey)Authentication;
+        private string DeviceUrl => ServiceCall.BaseUrl(HostName) + "devices/" + Uri.EscapeDataString(Device.DeviceId) + "/";
 
         private DeviceClient(string hostname, IAuthenticationMethod authenticationMethod, TransportType transportType, ClientOptions options)
         {
@@ -45,33 +52,106 @@ namespace Microsoft.Azure.Devices.Client
             RetryPolicy = retryPolicy;
         }
 
-        public Task OpenAsync(CancellationToken cancellationToken)
+        public async Task OpenAsync(CancellationToken cancellationToken)
         {
-            return Task.FromException(new InvalidOperationException(NoHub));
+            (await Call(HttpMethod.Post, "open", null, cancellationToken)).Dispose();
+            StatusChangesHandler?.Invoke(ConnectionStatus.Connected, ConnectionStatusChangeReason.Connection_Ok);
         }
 
         public Task CloseAsync()
         {
+            StatusChangesHandler?.Invoke(ConnectionStatus.Disabled, ConnectionStatusChangeReason.Client_Close);
             return Task.CompletedTask;
         }
 
-        public Task SendEventAsync(Message message, CancellationToken cancellationToken)
+        public async Task SendEventAsync(Message message, CancellationToken cancellationToken)
         {
-            return Task.FromException(new InvalidOperationException(NoHub));
+            (await Call(HttpMethod.Post, "messages/events", message, cancellationToken)).Dispose();
         }
 
-        public Task<Message> ReceiveAsync(CancellationToken cancellationToken)
+        /// <summary>
+        /// The next cloud-to-device message, or null when none came within the wait.
+        /// </summary>
+        public async Task<Message> ReceiveAsync(CancellationToken cancellationToken)
         {
-            return Task.FromException<Message>(new InvalidOperationException(NoHub));
+            using (var response = await Call(HttpMethod.Get, "messages/deviceBound?timeout=" + ReceiveWaitMS, null, cancellationToken))
+            {
+                if (response.StatusCode == HttpStatusCode.NoContent)
+                {
+                    return null;
+                }
+                return new Message(await response.Content.ReadAsByteArrayAsync())
+                {
+                    MessageId = Header(response, "message-id"),
+                    LockToken = Header(response, "lock-token"),
+                    EnqueuedTimeUtc = DateTime.Parse(Header(response, "enqueued-time"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind),
+                };
+            }
         }
 
-        public Task CompleteAsync(Message message, CancellationToken cancellationToken)
+        public async Task CompleteAsync(Message message, CancellationToken cancellationToken)
         {
-            return Task.FromException(new InvalidOperationException(NoHub));
+            (await Call(HttpMethod.Delete, "messages/deviceBound/" + Uri.EscapeDataString(message.LockToken), null, cancellationToken)).Dispose();
         }
 
         public void Dispose()
         {
+        }
+
+        private static string Header(HttpResponseMessage response, string name)
+        {
+            return response.Headers.TryGetValues(name, out var values) ? string.Join(",", values) : null;
+        }
+
+        /// <summary>
+        /// One signed call to the hub. While the hub cannot be reached it is tried again as the
+        /// retry policy says, the status being Disconnected_Retrying meanwhile; a refusal throws at once.
+        /// </summary>
+        private async Task<HttpResponseMessage> Call(HttpMethod method, string path, Message message, CancellationToken cancellationToken)
+        {
+            for (int retry = 0; ; retry++)
+            {
+                var request = new HttpRequestMessage(method, DeviceUrl + path);
+                request.Headers.TryAddWithoutValidation("Authorization", ServiceCall.Signature(Device.Key, HostName + "/devices/" + Device.DeviceId));
+                if (message != null)
+                {
+                    request.Content = new ByteArrayContent(message.GetBytes());
+                    request.Headers.TryAddWithoutValidation("message-id", message.MessageId);
+                }
+                HttpResponseMessage response;
+                try
+                {
+                    response = await ServiceCall.Http.SendAsync(request, cancellationToken);
+                }
+                catch (HttpRequestException ex)
+                {
+                    cancellationToken.ThrowIfCancellationRequested();
+                    TimeSpan wait = TimeSpan.Zero;
+                    if (RetryPolicy == null || !RetryPolicy.ShouldRetry(retry, ex, out wait))
+                    {
+                        StatusChangesHandler?.Invoke(ConnectionStatus.Disconnected, ConnectionStatusChangeReason.Retry_Expired);
+                        throw;
+                    }
+                    StatusChangesHandler?.Invoke(ConnectionStatus.Disconnected_Retrying, ConnectionStatusChangeReason.Communication_Error);
+                    await Task.Delay(wait, cancellationToken);
+                    continue;
+                }
+                if (retry > 0)
+                {
+                    StatusChangesHandler?.Invoke(ConnectionStatus.Connected, ConnectionStatusChangeReason.Connection_Ok);
+                }
+                if (!response.IsSuccessStatusCode)
+                {
+                    var status = response.StatusCode;
+                    response.Dispose();
+                    if (status == HttpStatusCode.Unauthorized || status == HttpStatusCode.NotFound)
+                    {
+                        StatusChangesHandler?.Invoke(ConnectionStatus.Disconnected, ConnectionStatusChangeReason.Bad_Credential);
+                    }
+                    throw new InvalidOperationException($"IoT hub refused {method} {path}: {(int)status}");
+                }
+                return response;
+            }
         }
     }
 

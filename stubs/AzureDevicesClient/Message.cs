@@ -17,6 +17,10 @@ namespace Microsoft.Azure.Devices.Client
         public DateTime EnqueuedTimeUtc { get; set; }
         public string ContentType { get; set; }
         public string ContentEncoding { get; set; }
+        /// <summary>
+        /// Given by the hub with a received message; completing the message hands it back.
+        /// </summary>
+        public string LockToken { get; internal set; }
 
         public byte[] GetBytes()
         {

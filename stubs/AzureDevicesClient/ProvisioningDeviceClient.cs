@@ -1,9 +1,15 @@
 // Stand-in for Microsoft.Azure.Devices.Provisioning.Client and Microsoft.Azure.Devices.Shared
-// (Azure DPS device SDK, not served here): registering a device with a symmetric key.
+// (Azure DPS device SDK, not served here): registering a device with a symmetric key, at the
+// stubs/IoTHub stand-in server.
+using System;
+using System.Net.Http;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Azure.Devices.Provisioning.Client.Transport;
 using Microsoft.Azure.Devices.Shared;
+using Microsoft.Azure.Devices.Client;
+using Newtonsoft.Json.Linq;
 
 namespace Microsoft.Azure.Devices.Shared
 {
@@ -80,13 +86,42 @@ namespace Microsoft.Azure.Devices.Provisioning.Client
         }
 
         /// <summary>
-        /// No provisioning service stand-in is attached yet, so registration fails as it does when
-        /// the service cannot be reached.
+        /// Registers at the service with a signature made with the device's key; the result names
+        /// the hub and the device id. Throws ProvisioningTransportException when the service cannot
+        /// be reached or refuses the device.
         /// </summary>
-        public Task<DeviceRegistrationResult> RegisterAsync(CancellationToken cancellationToken = default)
+        public async Task<DeviceRegistrationResult> RegisterAsync(CancellationToken cancellationToken = default)
         {
-            return Task.FromException<DeviceRegistrationResult>(
-                new ProvisioningTransportException($"No provisioning service is reachable at '{GlobalDeviceEndpoint}' from this stand-in."));
+            var symmetricKey = (SecurityProviderSymmetricKey)Security;
+            string resource = IdScope + "/registrations/" + symmetricKey.RegistrationId;
+            var request = new HttpRequestMessage(HttpMethod.Put, ServiceCall.BaseUrl(GlobalDeviceEndpoint) + resource + "/register")
+            {
+                Content = new StringContent(new JObject { ["registrationId"] = symmetricKey.RegistrationId }.ToString(), Encoding.UTF8, "application/json"),
+            };
+            try
+            {
+                request.Headers.TryAddWithoutValidation("Authorization", ServiceCall.Signature(symmetricKey.PrimaryKey, resource));
+                using (var response = await ServiceCall.Http.SendAsync(request, cancellationToken))
+                {
+                    string text = await response.Content.ReadAsStringAsync();
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        throw new ProvisioningTransportException($"Registration of '{symmetricKey.RegistrationId}' refused: {(int)response.StatusCode} {text}");
+                    }
+                    var json = JObject.Parse(text);
+                    return new DeviceRegistrationResult
+                    {
+                        RegistrationId = (string)json["registrationId"],
+                        AssignedHub = (string)json["assignedHub"],
+                        DeviceId = (string)json["deviceId"],
+                        Status = (ProvisioningRegistrationStatusType)Enum.Parse(typeof(ProvisioningRegistrationStatusType), (string)json["status"], true),
+                    };
+                }
+            }
+            catch (Exception ex) when (ex is HttpRequestException || ex is FormatException)
+            {
+                throw new ProvisioningTransportException($"No provisioning service is reachable at '{GlobalDeviceEndpoint}'.", ex);
+            }
         }
     }
 }

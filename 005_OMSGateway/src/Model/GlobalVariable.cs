@@ -1,5 +1,7 @@
+using System.Configuration;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace OMSGateway.Model
 {
@@ -161,6 +163,12 @@ namespace OMSGateway.Model
        
         #region ExternalInteractionString
         /// <summary>
+        /// The appSettings value of OMSGateway.exe.config under the caller's name, else the default.
+        /// </summary>
+        internal static string Setting(string defaultValue, [CallerMemberName] string key = null)
+        => ConfigurationManager.AppSettings[key] ?? defaultValue;
+
+        /// <summary>
         /// Activation endpoints for each environment; only one is meant to be in use at a time.
         /// </summary>
         internal static string Url_AzureActivateQA
@@ -168,28 +176,28 @@ namespace OMSGateway.Model
         internal static string Url_AzureActivateTest
         => "https://test-device-api.example/GatewayActivate";
         internal static string Url_AzureActivate
-        => "https://device-api.example/GatewayActivate";
+        => Setting("https://device-api.example/GatewayActivate");
 
         /// <summary>
         /// Provisioning host used outside mainland China, where the .cn host is used instead.
         /// </summary>
         internal static string Url_AzureDpsGlobal
-        => "global.azure-devices-provisioning.net";
+        => Setting("global.azure-devices-provisioning.net");
 
         internal static string Url_AzureDpsGlobalCN
-        => "global.azure-devices-provisioning.cn";
+        => Setting("global.azure-devices-provisioning.cn");
 
         /// <summary>
         /// NTP server for common timestomp
         /// </summary>
         internal static string Url_NtpServer
-        => "time.google.com";
+        => Setting("time.google.com");
 
         /// <summary>
         /// NTP server for China (Mainland)
         /// </summary>
         internal static string Url_NtpServerCN
-        => "cn.pool.ntp.org";
+        => Setting("cn.pool.ntp.org");
         #endregion
     }
 }

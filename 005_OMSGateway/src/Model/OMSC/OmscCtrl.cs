@@ -52,7 +52,7 @@ namespace OMSGateway.Model.OMSC
                     case EnvironmentEnums.QA:
                         return "https://webapi-qa.example";
                     case EnvironmentEnums.Production:
-                        return "https://webapi.example";
+                        return GlobalVariable.Setting("https://webapi.example", nameof(OMSC_Base_URL));
                     default:
                         return "https://webapi-staging.example";
 

@@ -493,10 +493,11 @@ namespace OMSGateway.Model.Session
             List<string> notSuccessMsgs = new List<string>();
             foreach (var z0 in zz)
             {
-                // When any IP failed or gave an invalid payload, only the error action runs.
-                // Nothing is converted for the cloud, not even the IPs that succeeded.
-                if (!z0.Result.IsSuccess)
-                    notSuccessMsgs.Add($"('{z0.LocalIP}' failed: {z0.Result.ErrorMessage})");
+                // When any IP failed, gave an invalid payload or (on a timeout) never answered, only
+                // the error action runs. Nothing is converted for the cloud, not even the IPs that
+                // succeeded.
+                if (z0.Result?.IsSuccess != true)
+                    notSuccessMsgs.Add($"('{z0.LocalIP}' failed: {z0.Result?.ErrorMessage ?? "no answer"})");
             }
 
             // 且取出其內含值轉為 StreamToGateway型態
