@@ -47,6 +47,9 @@ namespace OMSGateway.Tests
         private readonly Channel _channel;
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
         internal Task Link { get; private set; }
+        /// <summary>The OMSC token the lanlaLia-like client holds and hands on with its licence.</summary>
+        internal volatile string OmscToken;
+        internal const string Licence = "{\"data\":{\"organizationName\":\"Org\",\"plan\":\"pro\",\"planDesc\":\"Pro plan\",\"deviceLimit\":3},\"version\":\"1\"}";
 
         public CloudGateway()
         {
@@ -54,6 +57,8 @@ namespace OMSGateway.Tests
             // Settings files are saved under relative names, as in the working directory App sets.
             Directory.SetCurrentDirectory(Dir);
             StandIns.StartCloud();
+            StandIns.StartOmsc();
+            OmscToken = StandIns.OmscLogin();
 
             var registryVM = new RegistryVM(Dir, Guid_, "acct-1", "owner@example.com");
             G.TheRegistryVM = registryVM;
@@ -146,9 +151,10 @@ namespace OMSGateway.Tests
 
         /// <summary>
         /// Answers like lanlaLia's HybridGatewayCtrl: the k2 challenge, GM0 with one status per
-        /// device, Exec with one result per device it was sent; nothing else.
+        /// device, Exec with one result per device it was sent, GetLicense with the licence and its
+        /// OMSC token (signing in again when the gateway says OMSC rejected that token); nothing else.
         /// </summary>
-        private static async Task RunLanlaLia(Channel channel, CancellationToken ct)
+        private async Task RunLanlaLia(Channel channel, CancellationToken ct)
         {
             string connID = Guid.NewGuid().ToString();
             var client = new gRpcGatewayService.gRpcGatewayServiceClient(channel.Intercept(new AuthorizationHeaderInterceptor(connID)));
@@ -176,6 +182,12 @@ namespace OMSGateway.Tests
                         reply.ExecPack = new StgExec_Pack();
                         foreach (var ip in request.ExecPack.DeviceIp)
                             reply.ExecPack.JsonRslts.Add(new StgRsltInfo { DeviceIp = ip, JsonRslt = new JObject { ["DeviceIP"] = ip, ["Exec"] = request.ExecPack.ExecJson, ["Result"] = "OK" }.ToString() });
+                    }
+                    else if (request.Command == FromGatewayCommand.GetLicense.ToString())
+                    {
+                        if (request.LicensePack?.RejectedToken == OmscToken) OmscToken = StandIns.OmscLogin();
+                        reply.Command = ToGatewayCommand.GetLicenese_R.ToString();
+                        reply.LicenseInfo = new StgLicenseInfo { JsonRaw = Licence, OmscToken = OmscToken };
                     }
                     else
                     {
