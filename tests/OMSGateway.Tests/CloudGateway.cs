@@ -224,6 +224,7 @@ namespace OMSGateway.Tests
             G.Ach?.CancelConnection();
             _channel.ShutdownAsync().Wait(TimeSpan.FromSeconds(5));
             StandIns.Dispose();
+            try { Directory.Delete(Dir, true); } catch (Exception) { }
         }
     }
 }

@@ -62,8 +62,8 @@ namespace OMSGateway.Tests
         public void ExecRequestNoLanlaLiaAnswers_BecomesGf01AfterTheTimeout()
         {
             var started = DateTime.UtcNow;
-            _gw.PostToGateway("{\"message_no\":\"GC1\",\"message_type\":\"control\",\"sn\":\"req-lost\",\"gateway\":[{\"local_ip\":\"127.0.0.9\",\"device_ip\":[\"10.0.9.1\"],\"exec\":{\"Mute\":\"1\"}}]}");
             _gw.G.LdsVM.GetDeviceSettingVM("127.0.0.9", "10.0.9.1").Val = true;
+            _gw.PostToGateway("{\"message_no\":\"GC1\",\"message_type\":\"control\",\"sn\":\"req-lost\",\"gateway\":[{\"local_ip\":\"127.0.0.9\",\"device_ip\":[\"10.0.9.1\"],\"exec\":{\"Mute\":\"1\"}}]}");
 
             var gf01 = _gw.WaitForEvent(e => (string)e["message_no"] == "GF01" && e.ToString().Contains("Timeout err"), 30);
             Assert.Equal("5", (string)gf01["rslt"]["ErrorType"]);
