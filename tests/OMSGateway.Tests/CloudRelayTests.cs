@@ -80,6 +80,21 @@ namespace OMSGateway.Tests
             CloudGateway.WaitFor(() => CountGm0() > before, "no GM0 status was sent");
         }
 
+        [Theory]
+        [InlineData(119, false, false)]
+        [InlineData(121, false, true)]
+        [InlineData(121, true, false)]
+        public void PeriodicPoll_WaitsTheUpdateIntervalAndFiveSecondsAfterAnExec(int elapsedSeconds, bool execJustRelayed, bool due)
+        {
+            var logger = _gw.Logger;
+            var sms = new Model.Session.SessionManagers(logger, _gw.G.TheRegistryVM, new Model.Session.C2GSessionManager(logger),
+                new Model.Session.G2LSessionManager(logger), new Model.Session.L2GSessionManager(), new Model.Session.G2CSessionManager(logger));
+            if (execJustRelayed) sms.LastTimeOfC2L_GC_Command = DateTime.Now;
+            Assert.Equal(2, _gw.G.TheUserSettingsVM.UpdateInterval);
+
+            Assert.Equal(due, TaskHelper.G2CGM0IntervalTime(TimeSpan.FromSeconds(elapsedSeconds), sms, _gw.G.TheUserSettingsVM));
+        }
+
         private int CountGm0()
         {
             var events = JArray.Parse(StandIns.Http.GetStringAsync(StandIns.HubBase + "service/devices/" + _gw.Guid_ + "/events").Result);
