@@ -38,7 +38,7 @@ namespace lanlaLia.ViewModel
         private ObservableCollection<FavoriteCommandVM> _favoriteCommandColle = new ObservableCollection<FavoriteCommandVM>();
         private ObservableCollection<CustomCommandVM> _customCommandColle = new ObservableCollection<CustomCommandVM>();
         private MonitorGridColumnFilterVM _monitorGridColumnFilterDataContext = new MonitorGridColumnFilterVM();
-        private object _mainOwner;
+        private Window _mainOwner;
         private bool _isDeviceViewChecked = true;
         private bool _isGroupViewChecked;
         private bool _isMapViewChecked;
@@ -103,7 +103,7 @@ namespace lanlaLia.ViewModel
         /// <summary>
         /// The shell window; dialogs opened from the views are owned by it.
         /// </summary>
-        public object MainOwner
+        public Window MainOwner
         {
             get { return _mainOwner; }
             set { _mainOwner = value; RaisePropertyChanged("MainOwner"); }
@@ -527,7 +527,7 @@ namespace lanlaLia.ViewModel
                 dialogVM.GroupNameVisibility = Visibility.Visible;
                 dialogVM.ErrorTextVisibility = Visibility.Visible;
                 ErrorListDialog dialog = new ErrorListDialog(dialogVM);
-                dialog.Owner = MainOwner as Window;
+                dialog.Owner = MainOwner;
                 dialog.ShowDialog();
                 foreach (DeviceVM device in dialogVM.ErrorDeviceColle)
                 {
@@ -552,7 +552,7 @@ namespace lanlaLia.ViewModel
                     dialogVM.ErrorDeviceColle.Add(device);
                 }
                 ErrorListDialog dialog = new ErrorListDialog(dialogVM);
-                dialog.Owner = MainOwner as Window;
+                dialog.Owner = MainOwner;
                 dialog.ShowDialog();
             }
             else if (errorDeviceList.Count == 1)
@@ -570,14 +570,14 @@ namespace lanlaLia.ViewModel
         public void ShowLensSettingDialog(LensSettingControlVM vm)
         {
             LensSettingDialog dlg = new LensSettingDialog(vm);
-            dlg.Owner = MainOwner as Window;
+            dlg.Owner = MainOwner;
             dlg.ShowDialog();
         }
 
         public void ShowFavoriteSelectDialog()
         {
             FavoriteSelectDialog dlg = new FavoriteSelectDialog(FavoriteCommandColle);
-            dlg.Owner = MainOwner as Window;
+            dlg.Owner = MainOwner;
             if (dlg.ShowDialog() == true)
             {
                 SettingsManager.Instance.UpdateFavoriteCommandList(FavoriteCommandColle);
@@ -591,7 +591,7 @@ namespace lanlaLia.ViewModel
         public string ShowInputBroadcastMessageDialog()
         {
             BroadcastTextInputDialog dlg = new BroadcastTextInputDialog();
-            dlg.Owner = MainOwner as Window;
+            dlg.Owner = MainOwner;
             if (dlg.ShowDialog() == true)
             {
                 return dlg.TXTBOX_BroadcastText.Text;
@@ -607,7 +607,7 @@ namespace lanlaLia.ViewModel
         {
             Analytics.WriteEvent(AnalyticsEvents.MainWnd_AddDevice, null);
             NewProjectorWindow window = new NewProjectorWindow(RootGroup, MapViewDataContext.MapControl.MapDataColle);
-            window.Owner = MainOwner as Window;
+            window.Owner = MainOwner;
             window.ShowDialog();
             if (!window.IsOKCancle)
                 return;
@@ -618,7 +618,7 @@ namespace lanlaLia.ViewModel
             if (failedDevices.Count > 0)
             {
                 DeviceFailedListWindow failedWindow = new DeviceFailedListWindow(failedDevices);
-                failedWindow.Owner = MainOwner as Window;
+                failedWindow.Owner = MainOwner;
                 failedWindow.ShowDialog();
                 if (failedWindow.IsOKCancle)
                 {
@@ -676,7 +676,7 @@ namespace lanlaLia.ViewModel
         public void ShowCustomCommandListDialog()
         {
             CustomCommandListDialog dlg = new CustomCommandListDialog(CustomCommandColle);
-            dlg.Owner = MainOwner as Window;
+            dlg.Owner = MainOwner;
             if (dlg.ShowDialog() == true)
             {
                 CustomCommandListModel model = new CustomCommandListModel();
@@ -693,7 +693,7 @@ namespace lanlaLia.ViewModel
         public void ShowAddGroupTagDialog()
         {
             AddGroupTagDialog dlg = new AddGroupTagDialog();
-            dlg.Owner = MainOwner as Window;
+            dlg.Owner = MainOwner;
             if (dlg.ShowDialog() == true && dlg.Result != null)
             {
                 GroupViewDataContext.AddGroup(dlg.Result);
@@ -703,7 +703,7 @@ namespace lanlaLia.ViewModel
         public void SignInByOam()
         {
             LoginOamDialog dlg = new LoginOamDialog();
-            dlg.Owner = MainOwner as Window;
+            dlg.Owner = MainOwner;
             DialogMask.ShowDialogWithMask(dlg);
         }
 
@@ -772,7 +772,7 @@ namespace lanlaLia.ViewModel
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     PremiumTrialAlertDialog dlg = new PremiumTrialAlertDialog();
-                    dlg.Owner = MainOwner as Window;
+                    dlg.Owner = MainOwner;
                     dlg.SetTextOfFreeUntil(expiry.HasValue ? expiry.Value.LocalDateTime.ToShortDateString() : "");
                     DialogMask.ShowDialogWithMask(dlg);
                 });
@@ -835,7 +835,7 @@ namespace lanlaLia.ViewModel
         {
             if (AccountManager.Instance.IsLocalMode || !AccountManager.Instance.IsLoginOAM)
             {
-                if (!auto_open && GatewaySignInDialog.Show(MainOwner as Window))
+                if (!auto_open && GatewaySignInDialog.Show(MainOwner))
                 {
                     SignInByOam();
                 }
@@ -845,7 +845,7 @@ namespace lanlaLia.ViewModel
             {
                 if (!auto_open)
                 {
-                    GatewayLicenseHintDialog.Show(MainOwner as Window);
+                    GatewayLicenseHintDialog.Show(MainOwner);
                 }
                 return;
             }
@@ -997,7 +997,7 @@ namespace lanlaLia.ViewModel
         {
             mapControl.IsAddMapEnable = false;
             MapDataDialog dialog = new MapDataDialog(null, Groups);
-            dialog.Owner = MainOwner as Window;
+            dialog.Owner = MainOwner;
             if (dialog.ShowDialog().GetValueOrDefault() && dialog.ResultData != null)
             {
                 mapControl.AddMap(dialog.ResultData);
@@ -1041,7 +1041,7 @@ namespace lanlaLia.ViewModel
                 return;
             mapControl.IsEditMapEnable = false;
             MapDataDialog dialog = new MapDataDialog(selectedMap, Groups);
-            dialog.Owner = MainOwner as Window;
+            dialog.Owner = MainOwner;
             if (dialog.ShowDialog().GetValueOrDefault())
             {
                 mapControl.ReplaceMap(selectedMap, dialog.ResultData);
