@@ -864,6 +864,7 @@ namespace lanlaLia.ViewModel
                 return;
             _hybridGatewayCtrl = new HybridGatewayCtrl();
             _hybridGatewayCtrl.DeviceEnabledUpdated += On_HybridGateway_DeviceEnabledUpdated;
+            _hybridGatewayCtrl.DeviceCommandExecuted += On_HybridGateway_DeviceCommandExecuted;
             HybridGatewayCtrl ctrl = _hybridGatewayCtrl;
             Task.Run(() =>
             {
@@ -888,6 +889,85 @@ namespace lanlaLia.ViewModel
                     device.HybridGatewayRoutingEnabled = isEnabled;
                 }
             }
+        }
+
+        /// <summary>
+        /// A command from the cloud, relayed by the gateway: it runs on each named device (by IP)
+        /// and every device answers "OK" or "F".
+        /// </summary>
+        private List<GatewayExecuteCmdResultModel> On_HybridGateway_DeviceCommandExecuted(GatewayExecuteCmdModel cmdModel)
+        {
+            string cmdFrom = CommandFromEnumerator.TypeEnum.HybridGateway.ToString();
+            var results = new List<GatewayExecuteCmdResultModel>();
+            foreach (string ip in cmdModel.DeviceList ?? new List<string>())
+            {
+                DeviceVM device = ProjectorList.FirstOrDefault(x => x.IpAddress == ip);
+                var result = new GatewayExecuteCmdResultModel(cmdModel) { DeviceIP = ip, Protocol = device?.ProtocolText ?? "" };
+                bool isOK = false;
+                if (device != null)
+                {
+                    try
+                    {
+                        isOK = ExecuteGatewayCommand(device, cmdModel, cmdFrom);
+                    }
+                    catch (Exception ex)
+                    {
+                        WriteLog("DeviceCommandExecuted", ip + " " + ex.Message);
+                    }
+                }
+                result.Recv = isOK ? "OK" : "F";
+                result.IsTimeout = (device == null || device.Status == (int)StateEnum.DeviceEnum.NETWORK_ERROR) && !isOK ? 1 : 0;
+                results.Add(result);
+            }
+            return results;
+        }
+
+        private bool ExecuteGatewayCommand(DeviceVM device, GatewayExecuteCmdModel cmdModel, string cmdFrom)
+        {
+            var devices = new ObservableCollection<DeviceVM>() { device };
+            switch (cmdModel.CommandType)
+            {
+                case CommandFromEnumerator.CommandEnum.PowerON:
+                case CommandFromEnumerator.CommandEnum.PowerOFF:
+                    var powerTasks = SingletonCmd.Instance.SendPowerCommand(cmdModel.CommandType == CommandFromEnumerator.CommandEnum.PowerON ? StateEnum.PowerStates.On : StateEnum.PowerStates.Off, devices, cmdFrom);
+                    Task.WaitAll(powerTasks.ToArray());
+                    return powerTasks.All(x => x.Result);
+                case CommandFromEnumerator.CommandEnum.AVMuteON:
+                    return SingletonCmd.Instance.SendMuteCommandSingle(StateEnum.MuteStates.AVmuteOn, device, cmdFrom);
+                case CommandFromEnumerator.CommandEnum.AVMuteOFF:
+                    return SingletonCmd.Instance.SendMuteCommandSingle(StateEnum.MuteStates.AVmuteOff, device, cmdFrom);
+                case CommandFromEnumerator.CommandEnum.MuteON:
+                    return SingletonCmd.Instance.SendMuteCommandSingle(StateEnum.MuteStates.AmuteOn, device, cmdFrom);
+                case CommandFromEnumerator.CommandEnum.MuteOFF:
+                    return SingletonCmd.Instance.SendMuteCommandSingle(StateEnum.MuteStates.AmuteOff, device, cmdFrom);
+                case CommandFromEnumerator.CommandEnum.InputSource:
+                    return SingletonCmd.Instance.SendCommandSingle("~0012 " + cmdModel.CommandParameter, device, cmdFrom);
+                case CommandFromEnumerator.CommandEnum.CustomSend:
+                    return SingletonCmd.Instance.SendCommandSingle(cmdModel.CommandParameter, device, cmdFrom);
+                case CommandFromEnumerator.CommandEnum.BroadcastSend:
+                    SingletonCmd.Instance.SendBroadcastCommandSingle(device, cmdModel.CommandParameter, cmdFrom);
+                    return true;
+                case CommandFromEnumerator.CommandEnum.BroadcastStop:
+                    return SingletonCmd.Instance.SendClearBroadcastCommandSingle(device, cmdFrom);
+                case CommandFromEnumerator.CommandEnum.WOL:
+                    if (device.MacAddressList.Count == 0)
+                        return false;
+                    device.SendWOL(cmdFrom);
+                    return true;
+                case CommandFromEnumerator.CommandEnum.DeleteDevice:
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        device.ParentGroup?.DeleteDevice(device, true);
+                        foreach (GroupTagVM groupTag in device.GroupTagColle.ToList())
+                        {
+                            device.DeleteGroupTag(groupTag);
+                        }
+                        ProjectorList.Remove(device);
+                        SaveSetting();
+                    });
+                    return true;
+            }
+            return false;
         }
 
         /// <summary>
