@@ -295,7 +295,6 @@ namespace lanlaLia.ViewModel
                 if (GroupTagColle.Any(x => x.Name == group.Name))
                     continue;
                 GroupTagVM groupTag = new GroupTagVM();
-                groupTag.ID = Guid.NewGuid().ToString();
                 groupTag.Name = group.Name;
                 GroupTagColle.Add(groupTag);
                 foreach (DeviceVM device in group.DeviceColle)
