@@ -1,5 +1,6 @@
 using lanlaLia.Common;
 using lanlaLia.Enums;
+using lanlaLia.Interface;
 using System;
 
 namespace lanlaLia.ViewModel

@@ -227,12 +227,12 @@ namespace lanlaLia.ViewModel
                 }
                 else if (result == "F")
                 {
-                    Status = isLock ? OSDLockStatusEnum.LockFail : OSDLockStatusEnum.UnlockFail;
+                    Status = isLock ? OSDLockStatusEnum.LockFailed : OSDLockStatusEnum.UnlockFailed;
                     historyModel.IsFail = true;
                 }
                 else
                 {
-                    Status = isLock ? OSDLockStatusEnum.LockFail : OSDLockStatusEnum.UnlockFail;
+                    Status = isLock ? OSDLockStatusEnum.LockFailed : OSDLockStatusEnum.UnlockFailed;
                     historyModel.IsTimeout = true;
                 }
 
