@@ -148,10 +148,12 @@ namespace lanlaLia.ViewModel
         #region Methods JsonRpc
         /// <summary>
         /// Connects (or reconnects) the JSON-RPC control port with the given password and updates
-        /// the connection, password and support flags from the result.
+        /// the connection, password and support flags from the result; without a password the
+        /// stored one is used.
         /// </summary>
-        public Task<JsonRpcEnumConnectionCode> ConnectJsonRpcAsync(string pw)
+        public Task<JsonRpcEnumConnectionCode> ConnectJsonRpcAsync(string pw = null)
         {
+            pw = pw ?? JsonRpcPassword ?? "";
             if (_jsonRpcCtrl == null)
             {
                 _jsonRpcCtrl = new JsonRpcCtrl();

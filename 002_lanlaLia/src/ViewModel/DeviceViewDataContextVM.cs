@@ -263,7 +263,7 @@ namespace lanlaLia.ViewModel
             foreach (DeviceVM device in deviceCheckList)
             {
                 //Group Remove Device
-                device.ParentGroup.DeleteDevice(device, isRemove: true);
+                device.ParentGroup.DeleteDevice(device, true);
 
                 //群組Tag移除該DeviceTag
                 List<GroupTagVM> deviceGroupTagList = device.GroupTagColle.ToList();

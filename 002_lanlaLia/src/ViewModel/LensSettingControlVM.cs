@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Input;
 using lanlaLia.Common;
 using lanlaLia.Enums;
+using lanlaLia.Interface;
 using lanlaLia.View;
 using lanlaLia.Tool;
 
