@@ -148,15 +148,15 @@ namespace lanlaLia.UIClass
         }
 
         /// <summary>
-        /// Maps a native display name such as "Deutsch" back to its CultureInfo, or null if that
-        /// culture was not found at startup.
+        /// Maps a native display name such as "Deutsch" back to its CultureInfo. Init is not run
+        /// on the startup path, so a culture missing from the startup list is looked up directly.
         /// </summary>
         public static CultureInfo getCulture(string fullname)
         {
             // An unknown display name gives a default tuple, so Item1 throws
             // NullReferenceException here.
             string pname = lang.Find(p => (p.Item2 == fullname)).Item1;
-            CultureInfo result = _supportedCultures.Find(p => p.Name == pname);
+            CultureInfo result = _supportedCultures.Find(p => p.Name == pname) ?? CultureInfo.GetCultureInfo(pname);
 
             return result;
         }
