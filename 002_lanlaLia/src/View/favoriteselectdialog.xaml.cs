@@ -52,9 +52,9 @@ namespace lanlaLia.View
             _favoriteCommandColle.Clear();
             foreach (FavoriteCommandVM vm in _tempCommandColle)
             {
-                // Slots left as None are not saved, so the collection holds only the chosen
+                // Slots left Empty are not saved, so the collection holds only the chosen
                 // commands, at most five.
-                if (vm.FavoriteType != Model.FavoriteType.None)
+                if (vm.FavoriteType != Interface.FavoriteEnum.Empty)
                 {
                     _favoriteCommandColle.Add(vm);
                 }
