@@ -38,7 +38,10 @@ namespace lanlaLia.ViewModel
         private ObservableCollection<FavoriteCommandVM> _favoriteCommandColle = new ObservableCollection<FavoriteCommandVM>();
         private ObservableCollection<CustomCommandVM> _customCommandColle = new ObservableCollection<CustomCommandVM>();
         private MonitorGridColumnFilterVM _monitorGridColumnFilterDataContext = new MonitorGridColumnFilterVM();
-        private Window _mainOwner;
+        /// <summary>
+        /// Kept as object, so the class (and its file loading) loads where WPF does not.
+        /// </summary>
+        private object _mainOwner;
         private bool _isDeviceViewChecked = true;
         private bool _isGroupViewChecked;
         private bool _isMapViewChecked;
@@ -105,7 +108,7 @@ namespace lanlaLia.ViewModel
         /// </summary>
         public Window MainOwner
         {
-            get { return _mainOwner; }
+            get { return _mainOwner as Window; }
             set { _mainOwner = value; RaisePropertyChanged("MainOwner"); }
         }
 
