@@ -829,15 +829,15 @@ namespace lanlaLia.ViewModel
         }
 
         /// <summary>
-        /// Starts the Hybrid Gateway and connects to it. It needs an OAM sign-in with a licence:
-        /// auto_open (the start-up call) starts it only then; a user's request shows the sign-in
-        /// or licence notice otherwise.
+        /// Starts the Hybrid Gateway and connects to it. It needs an OAM sign-in with a licence;
+        /// auto_open (the Hybrid Gateway button) also shows its window, or else the sign-in or
+        /// licence notice; the start-up call starts it hidden, and only when allowed.
         /// </summary>
         public void OpenHybridGatewayProcess(bool auto_open)
         {
             if (AccountManager.Instance.IsLocalMode || !AccountManager.Instance.IsLoginOAM)
             {
-                if (!auto_open && GatewaySignInDialog.Show(MainOwner))
+                if (auto_open && GatewaySignInDialog.Show(MainOwner))
                 {
                     SignInByOam();
                 }
@@ -845,7 +845,7 @@ namespace lanlaLia.ViewModel
             }
             if (!AccountManager.OAMControl.HasLicense)
             {
-                if (!auto_open)
+                if (auto_open)
                 {
                     GatewayLicenseHintDialog.Show(MainOwner);
                 }
@@ -853,7 +853,7 @@ namespace lanlaLia.ViewModel
             }
             string path = Path.Combine(App.ExecuteDirectory, HybridGatewayManager.DefaultExecuteFolderName, HybridGatewayManager.DefaultExecuteFileName);
             _hybridGatewayManager.StartProcess(path);
-            if (!auto_open)
+            if (auto_open)
             {
                 _hybridGatewayManager.SendWindowVisibility(true);
             }
