@@ -702,6 +702,16 @@ namespace lanlaLia.ViewModel
             }
         }
 
+        /// <summary>
+        /// The last commands sent from a view (device, group or map).
+        /// </summary>
+        public void ShowHistoryDialog(CommandFromEnumerator.ViewEnum view)
+        {
+            DeviceHistoryDialog dlg = new DeviceHistoryDialog(view);
+            dlg.Owner = MainOwner;
+            dlg.ShowDialog();
+        }
+
         public void SignInByOam()
         {
             LoginOamDialog dlg = new LoginOamDialog();
@@ -1018,7 +1028,7 @@ namespace lanlaLia.ViewModel
                     ShowCustomCommandListDialog();
                     break;
                 case "CmdHistory":
-                    IsHistoryViewChecked = true;
+                    ShowHistoryDialog(CommandFromEnumerator.ViewEnum.DeviceView);
                     break;
             }
             return true;
@@ -1035,7 +1045,7 @@ namespace lanlaLia.ViewModel
                     ShowCustomCommandListDialog();
                     break;
                 case "CmdHistory":
-                    IsHistoryViewChecked = true;
+                    ShowHistoryDialog(CommandFromEnumerator.ViewEnum.Groupview);
                     break;
             }
             return true;
@@ -1049,7 +1059,7 @@ namespace lanlaLia.ViewModel
                     ShowCustomCommandListDialog();
                     break;
                 case "CmdHistory":
-                    IsHistoryViewChecked = true;
+                    ShowHistoryDialog(CommandFromEnumerator.ViewEnum.MapView);
                     break;
             }
             return true;
