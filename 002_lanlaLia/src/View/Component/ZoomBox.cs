@@ -45,8 +45,6 @@ namespace lanlaLia.View.Component
             IsEnableWheelZoom = true;
         }
 
-        public ZoomBoxModes Mode { get; set; }
-
         public bool IsEnableWheelZoom { get; set; }
 
         public bool IsEnableMoveBorder { get; set; }
@@ -100,7 +98,6 @@ namespace lanlaLia.View.Component
             if (factor <= 0 || Zoom * factor < 0.1)
                 return;
 
-            Mode = ZoomBoxModes.Custom;
             Zoom = Zoom * factor;
             TranslateX = physicalPosition.X * factor - mousePosition.X;
             TranslateY = physicalPosition.Y * factor - mousePosition.Y;
@@ -108,7 +105,6 @@ namespace lanlaLia.View.Component
 
         public void ZoomToOriginal()
         {
-            Mode = ZoomBoxModes.Original;
             Zoom = 1.0;
             TranslateX = 0;
             TranslateY = 0;
