@@ -472,7 +472,7 @@ namespace lanlaLia.ViewModel
         {
             WriteLog("SendSwitchInputSourceCommands", name + " " + index);
             SingletonCmd.Instance.SwtichingInputSource(devices);
-            SingletonCmd.Instance.SendCommand("~0012 " + index, devices, cmdFrom);
+            SendCommand(devices, "~0012 " + index, cmdFrom);
         }
 
         public void SendBroadcastMessageCommand(ObservableCollection<DeviceVM> devices, string message, string cmdFrom)
