@@ -286,17 +286,15 @@ namespace lanlaLia.ViewModel
 
         /// <summary>
         /// The sub-groups of version 2.x become group tags of the same name, holding the same
-        /// devices; a tag of that name already there is kept.
+        /// devices. This runs while there are no group tags yet, that is once, after the import.
         /// </summary>
         public void ConvertGroupToGroupTag()
         {
-            if (RootGroup == null)
+            if (RootGroup == null || GroupTagColle.Count > 0)
                 return;
             bool isChanged = false;
             foreach (GroupVM group in RootGroup.GetAllSubGroups())
             {
-                if (GroupTagColle.Any(x => x.Name == group.Name))
-                    continue;
                 GroupTagVM groupTag = new GroupTagVM();
                 groupTag.Name = group.Name;
                 GroupTagColle.Add(groupTag);
