@@ -373,6 +373,10 @@ namespace lanlaLia.ViewModel
             }
         }
 
+        /// <summary>
+        /// The error list saved at the last close (it already holds the errors the device file
+        /// brought), so it takes the list's place.
+        /// </summary>
         private void LoadErrorLog()
         {
             if (RootGroup == null || !File.Exists(ErrorFileName))
@@ -383,6 +387,7 @@ namespace lanlaLia.ViewModel
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
                     var errors = (ObservableCollection<ErrorProjector>)formatter.Deserialize(stream);
+                    RootGroup.ErrorColle.Clear();
                     foreach (ErrorProjector error in errors)
                     {
                         RootGroup.ErrorColle.Add(error);
