@@ -35,7 +35,7 @@ namespace lanlaLia.UIClass
         /// <summary>
         /// Top-left corner of element in the coordinates of relativeTo.
         /// </summary>
-        public static Point GetPosition(Visual element, Visual relativeTo)
+        public static Point GetPosition(this Visual element, Visual relativeTo)
         {
             return element.TransformToAncestor(relativeTo).Transform(new Point(0, 0));
         }
