@@ -249,7 +249,7 @@ namespace lanlaLia
             {
                 var v = Application.Current.FindResource("str_ErrorNoProjector") as string;
                 BroadcastMsg(v);
-                MessageDialog.Show(MessageDialog.DefaultAppName, v);
+                MessageDialog.Show(v);
             }
             return tl;
         }
@@ -320,7 +320,7 @@ namespace lanlaLia
             {
                 string warningMessage = (string)Application.Current.FindResource("str_ErrorNoProjector");
                 BroadcastMsg(warningMessage ?? "");
-                MessageDialog.Show(MessageDialog.DefaultAppName, warningMessage);
+                MessageDialog.Show(warningMessage);
             }
 
             return tl;
@@ -471,7 +471,7 @@ namespace lanlaLia
             {
                 string warningMessage = (string)Application.Current.FindResource("str_ErrorNoProjector");
                 BroadcastMsg(warningMessage??"");
-                MessageDialog.Show(MessageDialog.DefaultAppName, warningMessage);
+                MessageDialog.Show(warningMessage);
             }
 
             return tl;
@@ -616,7 +616,7 @@ namespace lanlaLia
                 var v = Application.Current.FindResource("str_ErrorNoProjector") as string;
 
                 BroadcastMsg(v);
-                MessageDialog.Show(MessageDialog.DefaultAppName, v);
+                MessageDialog.Show(v);
             }
         }
 
@@ -726,7 +726,7 @@ namespace lanlaLia
                 var v = Application.Current.FindResource("str_ErrorNoProjector") as string;
 
                 BroadcastMsg(v);
-                MessageDialog.Show(MessageDialog.DefaultAppName, v);
+                MessageDialog.Show(v);
             }
         }
 
