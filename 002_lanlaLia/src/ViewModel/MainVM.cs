@@ -38,6 +38,9 @@ namespace lanlaLia.ViewModel
         private ObservableCollection<FavoriteCommandVM> _favoriteCommandColle = new ObservableCollection<FavoriteCommandVM>();
         private ObservableCollection<CustomCommandVM> _customCommandColle = new ObservableCollection<CustomCommandVM>();
         private MonitorGridColumnFilterVM _monitorGridColumnFilterDataContext = new MonitorGridColumnFilterVM();
+        /// <summary>
+        /// Kept as object, so the class (and its file loading) loads where WPF does not.
+        /// </summary>
         private object _mainOwner;
         private bool _isDeviceViewChecked = true;
         private bool _isGroupViewChecked;
@@ -103,9 +106,9 @@ namespace lanlaLia.ViewModel
         /// <summary>
         /// The shell window; dialogs opened from the views are owned by it.
         /// </summary>
-        public object MainOwner
+        public Window MainOwner
         {
-            get { return _mainOwner; }
+            get { return _mainOwner as Window; }
             set { _mainOwner = value; RaisePropertyChanged("MainOwner"); }
         }
 
@@ -283,19 +286,16 @@ namespace lanlaLia.ViewModel
 
         /// <summary>
         /// The sub-groups of version 2.x become group tags of the same name, holding the same
-        /// devices; a tag of that name already there is kept.
+        /// devices. This runs while there are no group tags yet, that is once, after the import.
         /// </summary>
         public void ConvertGroupToGroupTag()
         {
-            if (RootGroup == null)
+            if (RootGroup == null || GroupTagColle.Count > 0)
                 return;
             bool isChanged = false;
             foreach (GroupVM group in RootGroup.GetAllSubGroups())
             {
-                if (GroupTagColle.Any(x => x.Name == group.Name))
-                    continue;
                 GroupTagVM groupTag = new GroupTagVM();
-                groupTag.ID = Guid.NewGuid().ToString();
                 groupTag.Name = group.Name;
                 GroupTagColle.Add(groupTag);
                 foreach (DeviceVM device in group.DeviceColle)
@@ -373,6 +373,10 @@ namespace lanlaLia.ViewModel
             }
         }
 
+        /// <summary>
+        /// The error list saved at the last close (it already holds the errors the device file
+        /// brought), so it takes the list's place.
+        /// </summary>
         private void LoadErrorLog()
         {
             if (RootGroup == null || !File.Exists(ErrorFileName))
@@ -383,6 +387,7 @@ namespace lanlaLia.ViewModel
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
                     var errors = (ObservableCollection<ErrorProjector>)formatter.Deserialize(stream);
+                    RootGroup.ErrorColle.Clear();
                     foreach (ErrorProjector error in errors)
                     {
                         RootGroup.ErrorColle.Add(error);
@@ -470,7 +475,7 @@ namespace lanlaLia.ViewModel
         {
             WriteLog("SendSwitchInputSourceCommands", name + " " + index);
             SingletonCmd.Instance.SwtichingInputSource(devices);
-            SingletonCmd.Instance.SendCommand("~0012 " + index, devices, cmdFrom);
+            SendCommand(devices, "~0012 " + index, cmdFrom);
         }
 
         public void SendBroadcastMessageCommand(ObservableCollection<DeviceVM> devices, string message, string cmdFrom)
@@ -527,7 +532,7 @@ namespace lanlaLia.ViewModel
                 dialogVM.GroupNameVisibility = Visibility.Visible;
                 dialogVM.ErrorTextVisibility = Visibility.Visible;
                 ErrorListDialog dialog = new ErrorListDialog(dialogVM);
-                dialog.Owner = MainOwner as Window;
+                dialog.Owner = MainOwner;
                 dialog.ShowDialog();
                 foreach (DeviceVM device in dialogVM.ErrorDeviceColle)
                 {
@@ -552,7 +557,7 @@ namespace lanlaLia.ViewModel
                     dialogVM.ErrorDeviceColle.Add(device);
                 }
                 ErrorListDialog dialog = new ErrorListDialog(dialogVM);
-                dialog.Owner = MainOwner as Window;
+                dialog.Owner = MainOwner;
                 dialog.ShowDialog();
             }
             else if (errorDeviceList.Count == 1)
@@ -570,14 +575,14 @@ namespace lanlaLia.ViewModel
         public void ShowLensSettingDialog(LensSettingControlVM vm)
         {
             LensSettingDialog dlg = new LensSettingDialog(vm);
-            dlg.Owner = MainOwner as Window;
+            dlg.Owner = MainOwner;
             dlg.ShowDialog();
         }
 
         public void ShowFavoriteSelectDialog()
         {
             FavoriteSelectDialog dlg = new FavoriteSelectDialog(FavoriteCommandColle);
-            dlg.Owner = MainOwner as Window;
+            dlg.Owner = MainOwner;
             if (dlg.ShowDialog() == true)
             {
                 SettingsManager.Instance.UpdateFavoriteCommandList(FavoriteCommandColle);
@@ -591,7 +596,7 @@ namespace lanlaLia.ViewModel
         public string ShowInputBroadcastMessageDialog()
         {
             BroadcastTextInputDialog dlg = new BroadcastTextInputDialog();
-            dlg.Owner = MainOwner as Window;
+            dlg.Owner = MainOwner;
             if (dlg.ShowDialog() == true)
             {
                 return dlg.TXTBOX_BroadcastText.Text;
@@ -607,7 +612,7 @@ namespace lanlaLia.ViewModel
         {
             Analytics.WriteEvent(AnalyticsEvents.MainWnd_AddDevice, null);
             NewProjectorWindow window = new NewProjectorWindow(RootGroup, MapViewDataContext.MapControl.MapDataColle);
-            window.Owner = MainOwner as Window;
+            window.Owner = MainOwner;
             window.ShowDialog();
             if (!window.IsOKCancle)
                 return;
@@ -618,7 +623,7 @@ namespace lanlaLia.ViewModel
             if (failedDevices.Count > 0)
             {
                 DeviceFailedListWindow failedWindow = new DeviceFailedListWindow(failedDevices);
-                failedWindow.Owner = MainOwner as Window;
+                failedWindow.Owner = MainOwner;
                 failedWindow.ShowDialog();
                 if (failedWindow.IsOKCancle)
                 {
@@ -676,7 +681,7 @@ namespace lanlaLia.ViewModel
         public void ShowCustomCommandListDialog()
         {
             CustomCommandListDialog dlg = new CustomCommandListDialog(CustomCommandColle);
-            dlg.Owner = MainOwner as Window;
+            dlg.Owner = MainOwner;
             if (dlg.ShowDialog() == true)
             {
                 CustomCommandListModel model = new CustomCommandListModel();
@@ -693,17 +698,27 @@ namespace lanlaLia.ViewModel
         public void ShowAddGroupTagDialog()
         {
             AddGroupTagDialog dlg = new AddGroupTagDialog();
-            dlg.Owner = MainOwner as Window;
+            dlg.Owner = MainOwner;
             if (dlg.ShowDialog() == true && dlg.Result != null)
             {
                 GroupViewDataContext.AddGroup(dlg.Result);
             }
         }
 
+        /// <summary>
+        /// The last commands sent from a view (device, group or map).
+        /// </summary>
+        public void ShowHistoryDialog(CommandFromEnumerator.ViewEnum view)
+        {
+            DeviceHistoryDialog dlg = new DeviceHistoryDialog(view);
+            dlg.Owner = MainOwner;
+            dlg.ShowDialog();
+        }
+
         public void SignInByOam()
         {
             LoginOamDialog dlg = new LoginOamDialog();
-            dlg.Owner = MainOwner as Window;
+            dlg.Owner = MainOwner;
             DialogMask.ShowDialogWithMask(dlg);
         }
 
@@ -772,7 +787,7 @@ namespace lanlaLia.ViewModel
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     PremiumTrialAlertDialog dlg = new PremiumTrialAlertDialog();
-                    dlg.Owner = MainOwner as Window;
+                    dlg.Owner = MainOwner;
                     dlg.SetTextOfFreeUntil(expiry.HasValue ? expiry.Value.LocalDateTime.ToShortDateString() : "");
                     DialogMask.ShowDialogWithMask(dlg);
                 });
@@ -827,15 +842,15 @@ namespace lanlaLia.ViewModel
         }
 
         /// <summary>
-        /// Starts the Hybrid Gateway and connects to it. It needs an OAM sign-in with a licence:
-        /// auto_open (the start-up call) starts it only then; a user's request shows the sign-in
-        /// or licence notice otherwise.
+        /// Starts the Hybrid Gateway and connects to it. It needs an OAM sign-in with a licence;
+        /// auto_open (the Hybrid Gateway button) also shows its window, or else the sign-in or
+        /// licence notice; the start-up call starts it hidden, and only when allowed.
         /// </summary>
         public void OpenHybridGatewayProcess(bool auto_open)
         {
             if (AccountManager.Instance.IsLocalMode || !AccountManager.Instance.IsLoginOAM)
             {
-                if (!auto_open && GatewaySignInDialog.Show(MainOwner as Window))
+                if (auto_open && GatewaySignInDialog.Show(MainOwner))
                 {
                     SignInByOam();
                 }
@@ -843,15 +858,15 @@ namespace lanlaLia.ViewModel
             }
             if (!AccountManager.OAMControl.HasLicense)
             {
-                if (!auto_open)
+                if (auto_open)
                 {
-                    GatewayLicenseHintDialog.Show(MainOwner as Window);
+                    GatewayLicenseHintDialog.Show(MainOwner);
                 }
                 return;
             }
             string path = Path.Combine(App.ExecuteDirectory, HybridGatewayManager.DefaultExecuteFolderName, HybridGatewayManager.DefaultExecuteFileName);
             _hybridGatewayManager.StartProcess(path);
-            if (!auto_open)
+            if (auto_open)
             {
                 _hybridGatewayManager.SendWindowVisibility(true);
             }
@@ -864,6 +879,7 @@ namespace lanlaLia.ViewModel
                 return;
             _hybridGatewayCtrl = new HybridGatewayCtrl();
             _hybridGatewayCtrl.DeviceEnabledUpdated += On_HybridGateway_DeviceEnabledUpdated;
+            _hybridGatewayCtrl.DeviceCommandExecuted += On_HybridGateway_DeviceCommandExecuted;
             HybridGatewayCtrl ctrl = _hybridGatewayCtrl;
             Task.Run(() =>
             {
@@ -888,6 +904,85 @@ namespace lanlaLia.ViewModel
                     device.HybridGatewayRoutingEnabled = isEnabled;
                 }
             }
+        }
+
+        /// <summary>
+        /// A command from the cloud, relayed by the gateway: it runs on each named device (by IP)
+        /// and every device answers "OK" or "F".
+        /// </summary>
+        private List<GatewayExecuteCmdResultModel> On_HybridGateway_DeviceCommandExecuted(GatewayExecuteCmdModel cmdModel)
+        {
+            string cmdFrom = CommandFromEnumerator.TypeEnum.HybridGateway.ToString();
+            var results = new List<GatewayExecuteCmdResultModel>();
+            foreach (string ip in cmdModel.DeviceList ?? new List<string>())
+            {
+                DeviceVM device = ProjectorList.FirstOrDefault(x => x.IpAddress == ip);
+                var result = new GatewayExecuteCmdResultModel(cmdModel) { DeviceIP = ip, Protocol = device?.ProtocolText ?? "" };
+                bool isOK = false;
+                if (device != null)
+                {
+                    try
+                    {
+                        isOK = ExecuteGatewayCommand(device, cmdModel, cmdFrom);
+                    }
+                    catch (Exception ex)
+                    {
+                        WriteLog("DeviceCommandExecuted", ip + " " + ex.Message);
+                    }
+                }
+                result.Recv = isOK ? "OK" : "F";
+                result.IsTimeout = (device == null || device.Status == (int)StateEnum.DeviceEnum.NETWORK_ERROR) && !isOK ? 1 : 0;
+                results.Add(result);
+            }
+            return results;
+        }
+
+        private bool ExecuteGatewayCommand(DeviceVM device, GatewayExecuteCmdModel cmdModel, string cmdFrom)
+        {
+            var devices = new ObservableCollection<DeviceVM>() { device };
+            switch (cmdModel.CommandType)
+            {
+                case CommandFromEnumerator.CommandEnum.PowerON:
+                case CommandFromEnumerator.CommandEnum.PowerOFF:
+                    var powerTasks = SingletonCmd.Instance.SendPowerCommand(cmdModel.CommandType == CommandFromEnumerator.CommandEnum.PowerON ? StateEnum.PowerStates.On : StateEnum.PowerStates.Off, devices, cmdFrom);
+                    Task.WaitAll(powerTasks.ToArray());
+                    return powerTasks.All(x => x.Result);
+                case CommandFromEnumerator.CommandEnum.AVMuteON:
+                    return SingletonCmd.Instance.SendMuteCommandSingle(StateEnum.MuteStates.AVmuteOn, device, cmdFrom);
+                case CommandFromEnumerator.CommandEnum.AVMuteOFF:
+                    return SingletonCmd.Instance.SendMuteCommandSingle(StateEnum.MuteStates.AVmuteOff, device, cmdFrom);
+                case CommandFromEnumerator.CommandEnum.MuteON:
+                    return SingletonCmd.Instance.SendMuteCommandSingle(StateEnum.MuteStates.AmuteOn, device, cmdFrom);
+                case CommandFromEnumerator.CommandEnum.MuteOFF:
+                    return SingletonCmd.Instance.SendMuteCommandSingle(StateEnum.MuteStates.AmuteOff, device, cmdFrom);
+                case CommandFromEnumerator.CommandEnum.InputSource:
+                    return SingletonCmd.Instance.SendCommandSingle("~0012 " + cmdModel.CommandParameter, device, cmdFrom);
+                case CommandFromEnumerator.CommandEnum.CustomSend:
+                    return SingletonCmd.Instance.SendCommandSingle(cmdModel.CommandParameter, device, cmdFrom);
+                case CommandFromEnumerator.CommandEnum.BroadcastSend:
+                    SingletonCmd.Instance.SendBroadcastCommandSingle(device, cmdModel.CommandParameter, cmdFrom);
+                    return true;
+                case CommandFromEnumerator.CommandEnum.BroadcastStop:
+                    return SingletonCmd.Instance.SendClearBroadcastCommandSingle(device, cmdFrom);
+                case CommandFromEnumerator.CommandEnum.WOL:
+                    if (device.MacAddressList.Count == 0)
+                        return false;
+                    device.SendWOL(cmdFrom);
+                    return true;
+                case CommandFromEnumerator.CommandEnum.DeleteDevice:
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        device.ParentGroup?.DeleteDevice(device, true);
+                        foreach (GroupTagVM groupTag in device.GroupTagColle.ToList())
+                        {
+                            device.DeleteGroupTag(groupTag);
+                        }
+                        ProjectorList.Remove(device);
+                        SaveSetting();
+                    });
+                    return true;
+            }
+            return false;
         }
 
         /// <summary>
@@ -936,7 +1031,7 @@ namespace lanlaLia.ViewModel
                     ShowCustomCommandListDialog();
                     break;
                 case "CmdHistory":
-                    IsHistoryViewChecked = true;
+                    ShowHistoryDialog(CommandFromEnumerator.ViewEnum.DeviceView);
                     break;
             }
             return true;
@@ -953,7 +1048,7 @@ namespace lanlaLia.ViewModel
                     ShowCustomCommandListDialog();
                     break;
                 case "CmdHistory":
-                    IsHistoryViewChecked = true;
+                    ShowHistoryDialog(CommandFromEnumerator.ViewEnum.Groupview);
                     break;
             }
             return true;
@@ -967,7 +1062,7 @@ namespace lanlaLia.ViewModel
                     ShowCustomCommandListDialog();
                     break;
                 case "CmdHistory":
-                    IsHistoryViewChecked = true;
+                    ShowHistoryDialog(CommandFromEnumerator.ViewEnum.MapView);
                     break;
             }
             return true;
@@ -997,7 +1092,7 @@ namespace lanlaLia.ViewModel
         {
             mapControl.IsAddMapEnable = false;
             MapDataDialog dialog = new MapDataDialog(null, Groups);
-            dialog.Owner = MainOwner as Window;
+            dialog.Owner = MainOwner;
             if (dialog.ShowDialog().GetValueOrDefault() && dialog.ResultData != null)
             {
                 mapControl.AddMap(dialog.ResultData);
@@ -1041,7 +1136,7 @@ namespace lanlaLia.ViewModel
                 return;
             mapControl.IsEditMapEnable = false;
             MapDataDialog dialog = new MapDataDialog(selectedMap, Groups);
-            dialog.Owner = MainOwner as Window;
+            dialog.Owner = MainOwner;
             if (dialog.ShowDialog().GetValueOrDefault())
             {
                 mapControl.ReplaceMap(selectedMap, dialog.ResultData);
