@@ -6,8 +6,7 @@
 //   POST /auth/logout                 ends the token
 //   GET /user, GET /web/user, GET /user/announcement
 //   GET|POST /notification/notificationFlag-oms-trial-extension
-//   GET /user/license/oms-infoV2      ALWAYS refuses: the account has no active licence
-//                                    (isActive false, no plan), so no licence is ever granted
+//   GET /user/license/oms-infoV2      ALWAYS refuses (HTTP 403): no licence is ever granted
 //   PATCH /user/change-password {oldPassword,newPassword}
 // Calls after sign-in need "Authorization: Bearer <token>", else 401.
 // Start: mono OamServer.exe --port 5100 --user alice@example.com:secret[:admin] [--user ...]
@@ -187,20 +186,9 @@ namespace OamServer
                     body = Data(new JObject { ["isSuccess"] = user.AgreedTrialExtension != null });
                     return 200;
                 case "GET /user/license/oms-infoV2":
-                    body = Data(new JObject
-                    {
-                        ["organizationName"] = user.Email.Split('@').Last(),
-                        ["plan"] = "",
-                        ["planDesc"] = "No licence",
-                        ["role"] = user.Role,
-                        ["autoRenew"] = false,
-                        ["users"] = new JObject { ["admin"] = 0, ["power"] = 0, ["user"] = 0 },
-                        ["storage"] = new JObject { ["limit"] = "0" },
-                        ["userLimit"] = 0,
-                        ["deviceLimit"] = 0,
-                        ["isActive"] = false,
-                    });
-                    return 200;
+                    // A licence server stand-in grants nothing: the call is refused.
+                    body = Error("No licence for this account");
+                    return 403;
                 case "PATCH /user/change-password":
                     var change = JObject.Parse(text);
                     if ((string)change["oldPassword"] != user.Password || string.IsNullOrEmpty((string)change["newPassword"]))

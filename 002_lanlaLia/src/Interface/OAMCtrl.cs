@@ -38,7 +38,7 @@ namespace lanlaLia.Interface
                         h = @"https://qa-oam.account.example/auth/signIn?type=OMSL_LOGIN&state=qa";
                         break;
                     case EnvironmentEnums.Production:
-                        h = @"https://myaccount.account.example/auth/signIn?type=OMSL_LOGIN&state=prod";
+                        h = System.Configuration.ConfigurationManager.AppSettings[nameof(OAM_Login_Web_URL)] ?? @"https://myaccount.account.example/auth/signIn?type=OMSL_LOGIN&state=prod";
                         break;
                     default:
                         h = @"https://rd-oam.account.example/auth/signIn?type=OMSL_LOGIN&state=staging";
@@ -84,7 +84,7 @@ namespace lanlaLia.Interface
                         h = @"https://qa-api-oam.account.example";
                         break;
                     case EnvironmentEnums.Production:
-                        h = @"https://myaccount-api.account.example";
+                        h = System.Configuration.ConfigurationManager.AppSettings[nameof(OAM_Base_URL)] ?? @"https://myaccount-api.account.example";
                         break;
                 }
                 return h;

@@ -62,7 +62,7 @@ namespace lanlaLia.Interface
                     case OmscCtrl.EnvironmentEnums.QA:
                         return "https://webapi-qa.example";
                     case OmscCtrl.EnvironmentEnums.Production:
-                        return "https://webapi.example";
+                        return System.Configuration.ConfigurationManager.AppSettings[nameof(OMSC_Base_URL)] ?? "https://webapi.example";
                     default:
                         return "https://webapi-staging.example";
                 }
