@@ -1,3 +1,4 @@
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("OMSGateway.Tests")]
+[assembly: InternalsVisibleTo("lanlaLia.Tests")]
