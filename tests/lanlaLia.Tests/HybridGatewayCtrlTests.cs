@@ -1,3 +1,4 @@
+extern alias gateway;
 using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
@@ -7,9 +8,9 @@ using lanlaLia.Tool;
 using Mivatix.Utility.Model.Gateway;
 using Mivatix.Utility.Model.gRPC.Utilities;
 using Mivatix.Utility.Model.RelayItem;
-using OMSGateway.Model;
-using OMSGateway.Model.gRPC;
-using OMSGateway.Model.Session;
+using gateway::OMSGateway.Model;
+using gateway::OMSGateway.Model.gRPC;
+using gateway::OMSGateway.Model.Session;
 using Serilog;
 using Xunit;
 

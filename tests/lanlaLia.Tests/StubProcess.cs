@@ -2,6 +2,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using Xunit;
+
+// One test at a time: the clients block pool threads while they wait (Task.Wait), and the tests
+// use fixed loopback ports (16888, the stand-ins' ports in App.config).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace lanlaLia.Tests
 {
