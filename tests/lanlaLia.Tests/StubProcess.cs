@@ -2,11 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using Xunit;
-
-// One test at a time: the clients block pool threads while they wait (Task.Wait), and the tests
-// use fixed loopback ports (16888, the stand-ins' ports in App.config).
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace lanlaLia.Tests
 {
@@ -26,8 +21,8 @@ namespace lanlaLia.Tests
             process.BeginOutputReadLine();
             if (!ready.Wait(TimeSpan.FromSeconds(20)))
             {
-                process.Kill();
-                throw new TimeoutException(name + " did not start");
+                if (!process.HasExited) process.Kill();
+                throw new TimeoutException(name + " did not start (is its port in use?)");
             }
             return process;
         }
