@@ -21,8 +21,8 @@ namespace lanlaLia.Tests
             process.BeginOutputReadLine();
             if (!ready.Wait(TimeSpan.FromSeconds(20)))
             {
-                process.Kill();
-                throw new TimeoutException(name + " did not start");
+                if (!process.HasExited) process.Kill();
+                throw new TimeoutException(name + " did not start (is its port in use?)");
             }
             return process;
         }
