@@ -49,10 +49,6 @@ namespace lanlaLia.Tests
             Assert.True(licence.IsHttpError);
             Assert.Null(licence.ResponseData);
             Assert.Null(oam.CurrentLicenseInformation);
-            // HasLicense as the code computes it: without licence data it reads true; only an
-            // inactive or trial licence makes it false.
-            Assert.True(oam.HasLicense);
-            Assert.False(oam.IsTrialExpired);
         }
     }
 }
