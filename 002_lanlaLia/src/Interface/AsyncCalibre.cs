@@ -83,8 +83,8 @@ namespace lanlaLia.Interface
         }
 
         /// <summary>
-        /// The response from Read is never assigned to rtnStr, and exceptions are swallowed, so the
-        /// caller always receives an empty string.
+        /// Returns the reply to the command; exceptions are swallowed, so a failed read gives an
+        /// empty string.
         /// </summary>
         public string ReadCore(string cmd)
         {
@@ -93,7 +93,7 @@ namespace lanlaLia.Interface
             try
             {
                 var cmd2 = cmd + EndingCharacter;
-                var inbuf = _tclong.Read(cmd2);
+                rtnStr = _tclong.Read(cmd2);
             }
             catch (Exception)
             {
@@ -250,9 +250,9 @@ namespace lanlaLia.Interface
         }
 
         /// <summary>
-        /// Everything from the last comma onwards is returned with CR and LF removed, and the comma
-        /// itself is kept. When there is no comma, or the comma is the first character, failReturn
-        /// is returned. A null rawResp throws.
+        /// Everything after the last comma is returned with CR and LF removed. When there is no
+        /// comma, or the comma is the first character, failReturn is returned. A null rawResp
+        /// throws.
         /// </summary>
         private string TryParseResponse(string rawResp, string failReturn = "")
         {
@@ -260,7 +260,7 @@ namespace lanlaLia.Interface
             int LastIndex = rawResp.LastIndexOf(',');
             if (LastIndex > 0)
             {
-                rtnStr = rawResp.Substring(LastIndex).Replace("\r", "").Replace("\n", "");
+                rtnStr = rawResp.Substring(LastIndex + 1).Replace("\r", "").Replace("\n", "");
             }
             return rtnStr;
         }

@@ -1,0 +1,35 @@
+using lanlaLia.Interface;
+using Xunit;
+
+namespace lanlaLia.Tests
+{
+    /// <summary>
+    /// CGI over HTTP (http://&lt;ip&gt;/rpc_call, port 80) as DeviceVM.CgiConnect and its status
+    /// pass call CgiCtrl.
+    /// </summary>
+    public class CgiTests
+    {
+        [Fact]
+        public void VersionThenAVMuteReadsBack()
+        {
+            using (new ProjectorStandIn("--ip 127.0.0.5 --cgi 80"))
+            {
+                var cgi = new CgiCtrl("127.0.0.5");
+                try
+                {
+                    CgiResponseModel version = cgi.GetSoftwareVersionAsync().Result;
+                    Assert.Equal(CgiEnumResponseCode.Success, version.ResponseCode);
+                    Assert.Equal("val=1.0.0", version.RawString.Trim());
+
+                    Assert.StartsWith("val=0", cgi.GetMuteStatus().Result.RawString);
+                    Assert.Equal(CgiEnumResponseCode.Success, cgi.SetAVMute().Result.ResponseCode);
+                    Assert.StartsWith("val=1", cgi.GetMuteStatus().Result.RawString);
+                }
+                finally
+                {
+                    cgi.Close();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using lanlaLia.Interface;
+using Xunit;
+
+namespace lanlaLia.Tests
+{
+    /// <summary>
+    /// PJLink as DeviceVM drives PJLinkCtrl: BeginConnect with the device's password, the result
+    /// through Connected, commands queued and answered through the command's Response.
+    /// </summary>
+    public class PJLinkTests
+    {
+        private static PJLinkEnumConnectionCode Connect(PJLinkCtrl ctrl, string ip, string password)
+        {
+            var result = new TaskCompletionSource<PJLinkEnumConnectionCode>();
+            ctrl.Connected += (sender, code) => result.TrySetResult(code);
+            ctrl.BeginConnect(ip, password);
+            Assert.True(result.Task.Wait(TimeSpan.FromSeconds(15)), "no connect result");
+            return result.Task.Result;
+        }
+
+        private static PJLinkResponse Wait(PJLinkCommand cmd)
+        {
+            Assert.True(SpinWait.SpinUntil(() => cmd.IsCompleted, TimeSpan.FromSeconds(15)), "no reply to " + cmd.CommandLine);
+            return cmd.Response;
+        }
+
+        [Fact]
+        public void PowerOnThenThePowerStatusReadsOn()
+        {
+            using (new ProjectorStandIn("--ip 127.0.0.2 --pjlink 4352 --password x"))
+            {
+                var ctrl = new PJLinkCtrl();
+                try
+                {
+                    Assert.Equal(PJLinkEnumConnectionCode.Success, Connect(ctrl, "127.0.0.2", "x"));
+                    Assert.Equal("0", Wait(ctrl.GetPowerStatus("Timer", 2000)).ResponseParameter);
+
+                    PJLinkResponse set = Wait(ctrl.SetPowerStatus(1, "Menu"));
+                    Assert.Equal(PJLinkEnumResponseCode.Success, set.ResponseCode);
+
+                    PJLinkResponse status = Wait(ctrl.GetPowerStatus("Timer", 2000));
+                    Assert.Equal(PJLinkEnumResponseCode.Success, status.ResponseCode);
+                    Assert.Equal("1", status.ResponseParameter);
+                }
+                finally
+                {
+                    ctrl.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void AWrongPasswordIsRefused()
+        {
+            using (new ProjectorStandIn("--ip 127.0.0.7 --pjlink 4352 --password x"))
+            {
+                var ctrl = new PJLinkCtrl();
+                try
+                {
+                    Assert.Equal(PJLinkEnumConnectionCode.PasswordError, Connect(ctrl, "127.0.0.7", "wrong"));
+                    Assert.False(ctrl.IsConnected);
+                }
+                finally
+                {
+                    ctrl.Close();
+                }
+            }
+        }
+    }
+}
