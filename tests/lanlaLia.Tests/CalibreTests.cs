@@ -12,7 +12,7 @@ namespace lanlaLia.Tests
         [Fact]
         public void ConnectThenReadTheStatus()
         {
-            using (new ProjectorStandIn("--ip 127.0.0.6 --calibre 30000 --mac 02:00:7F:00:00:06"))
+            using (new DeviceStandIn("Projector", "--ip 127.0.0.6 --calibre 30000 --mac 02:00:7F:00:00:06"))
             {
                 var calibre = new AsyncCalibre("127.0.0.6", 30000);
                 try

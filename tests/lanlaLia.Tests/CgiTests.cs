@@ -12,7 +12,7 @@ namespace lanlaLia.Tests
         [Fact]
         public void VersionThenAVMuteReadsBack()
         {
-            using (new ProjectorStandIn("--ip 127.0.0.5 --cgi 80"))
+            using (new DeviceStandIn("Projector", "--ip 127.0.0.5 --cgi 80"))
             {
                 var cgi = new CgiCtrl("127.0.0.5");
                 try

@@ -30,7 +30,7 @@ namespace lanlaLia.Tests
         [Fact]
         public void PowerOnThenThePowerStatusReadsOn()
         {
-            using (new ProjectorStandIn("--ip 127.0.0.2 --pjlink 4352 --password x"))
+            using (new DeviceStandIn("Projector", "--ip 127.0.0.2 --pjlink 4352 --password x"))
             {
                 var ctrl = new PJLinkCtrl();
                 try
@@ -55,7 +55,7 @@ namespace lanlaLia.Tests
         [Fact]
         public void AWrongPasswordIsRefused()
         {
-            using (new ProjectorStandIn("--ip 127.0.0.7 --pjlink 4352 --password x"))
+            using (new DeviceStandIn("Projector", "--ip 127.0.0.7 --pjlink 4352 --password x"))
             {
                 var ctrl = new PJLinkCtrl();
                 try

@@ -14,7 +14,7 @@ namespace lanlaLia.Tests
         [Fact]
         public void ThePollReadsTheStateAPowerOnCommandSets()
         {
-            using (new ProjectorStandIn("--ip 127.0.0.3 --telnet 23"))
+            using (new DeviceStandIn("Projector", "--ip 127.0.0.3 --telnet 23"))
             {
                 var tws = new ThreadWithState("127.0.0.3", "Projector 1", null)
                 {

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using lanlaLia.Interface;
 using Xunit;
@@ -8,24 +6,22 @@ namespace lanlaLia.Tests
 {
     /// <summary>
     /// The VIOSO search counts a station as found when its remote control port accepts the
-    /// connection.
+    /// connection (ViosoRemoteCtrl on its default port, as DeviceVM.ViosoConnect calls it).
     /// </summary>
     public class ViosoRemoteCtrlTests
     {
         [Fact]
         public async Task AStationIsFoundOnlyWhenItsPortAnswers()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             var ctrl = new ViosoRemoteCtrl();
+            using (new DeviceStandIn("ViosoStation", "--ip 127.0.0.8 --port 8080"))
+            {
+                Assert.True(await ctrl.Connect("127.0.0.8"));
+                Assert.True(ctrl.IsConnected);
+            }
 
-            Assert.True(await ctrl.Connect("127.0.0.1", port));
-            Assert.True(ctrl.IsConnected);
-
-            listener.Stop();
             ctrl.Close();
-            Assert.False(await ctrl.Connect("127.0.0.1", port, 1000));
+            Assert.False(await ctrl.Connect("127.0.0.8", ViosoRemoteCtrl.DEFAULT_PORT, 1000));
             Assert.False(ctrl.IsConnected);
         }
     }

@@ -10,18 +10,18 @@ using System.Threading;
 namespace lanlaLia.Tests
 {
     /// <summary>
-    /// One stubs/Projector process: a device on its own loopback address, started with the
-    /// protocols' ports; it is killed when disposed.
+    /// One device stand-in of stubs/ (Projector, ViosoStation) run as a process on its own
+    /// loopback address; it is killed when disposed.
     /// </summary>
-    internal sealed class ProjectorStandIn : IDisposable
+    internal sealed class DeviceStandIn : IDisposable
     {
         private readonly Process _process;
 
-        internal ProjectorStandIn(string args)
+        internal DeviceStandIn(string name, string args)
         {
             string baseDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
             string configuration = Path.GetFileName(Path.GetDirectoryName(baseDir));
-            string exe = Path.Combine(baseDir, "..", "..", "..", "..", "..", "stubs", "Projector", "bin", configuration, "net48", "Projector.exe");
+            string exe = Path.Combine(baseDir, "..", "..", "..", "..", "..", "stubs", name, "bin", configuration, "net48", name + ".exe");
             _process = Process.Start(new ProcessStartInfo(exe, args) { UseShellExecute = false, RedirectStandardOutput = true });
             var ready = new ManualResetEventSlim();
             _process.OutputDataReceived += (s, e) => { if (e.Data == "Ready") ready.Set(); };
@@ -29,7 +29,7 @@ namespace lanlaLia.Tests
             if (!ready.Wait(TimeSpan.FromSeconds(20)))
             {
                 Dispose();
-                throw new TimeoutException("Projector " + args + " did not start");
+                throw new TimeoutException(name + " " + args + " did not start");
             }
         }
 
