@@ -28,5 +28,12 @@ namespace lanlaLia.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ADeviceThatDoesNotAnswerIsNotConnected()
+        {
+            var calibre = new AsyncCalibre("127.0.0.9", 30000);
+            Assert.False(calibre.Connect());
+        }
     }
 }

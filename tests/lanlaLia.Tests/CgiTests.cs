@@ -31,5 +31,19 @@ namespace lanlaLia.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ADeviceThatDoesNotAnswerIsNotConnected()
+        {
+            var cgi = new CgiCtrl("127.0.0.9");
+            try
+            {
+                Assert.NotEqual(CgiEnumResponseCode.Success, cgi.GetSoftwareVersionAsync().Result.ResponseCode);
+            }
+            finally
+            {
+                cgi.Close();
+            }
+        }
     }
 }

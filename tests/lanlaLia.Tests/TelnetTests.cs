@@ -42,5 +42,28 @@ namespace lanlaLia.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ADeviceThatDoesNotAnswerIsShownUnknown()
+        {
+            var tws = new ThreadWithState("127.0.0.9", "Projector 2", null)
+            {
+                DeviceType = DeviceTypeEnum.DeviceType.MivatixProjectorRS232,
+                mPort = 23,
+            };
+            var thread = new Thread(tws.ThreadProc) { IsBackground = true };
+            thread.Start();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => tws.monitor_round > 0 && tws.IsErrorOccur, TimeSpan.FromSeconds(15)));
+                Assert.Equal(5, tws.mStatus);
+                Assert.Equal("N/A", tws.mInputSource);
+            }
+            finally
+            {
+                tws.RequestTerminate();
+                thread.Join(TimeSpan.FromSeconds(15));
+            }
+        }
     }
 }
