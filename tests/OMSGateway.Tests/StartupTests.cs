@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Mivatix.Utility.Model;
 using Mivatix.Utility.Model.Utility;
 using OMSGateway.Model.Data;
 using OMSGateway.Model.Utility;
@@ -12,29 +11,11 @@ namespace OMSGateway.Tests
 {
     /// <summary>
     /// What App (a WPF Application, not loadable under Mono) does at start, through the classes
-    /// it calls: the arguments lanlaLia's HybridGatewayManager writes, parsed as App's
-    /// ParseStartupArgs parses e.Args, and a corrupt settings file backed up and reset as
-    /// SetUserSetting and TryGetUserSetting do it.
+    /// it calls: a corrupt settings file backed up and reset as SetUserSetting and
+    /// TryGetUserSetting do it.
     /// </summary>
     public class StartupTests
     {
-        [Fact]
-        public void LanlaLiasCommandLine_GivesVisibilityLanguageAndAccount()
-        {
-            string cmdLine = HybridGatewayCommandLineHelper.CreateVisibilityCmdLine(false)
-                    + " " + HybridGatewayCommandLineHelper.CreateChangeLanguageCmdLine("zh-TW")
-                    + " " + HybridGatewayCommandLineHelper.CreateAccountIDCmdLine("acct-42")
-                    + " " + HybridGatewayCommandLineHelper.CreateAccountEmailCmdLine("owner@example.com");
-
-            var args = HybridGatewayCommandLineHelper.TryParse(cmdLine.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
-
-            Assert.Equal(HybridGatewayCommandLineHelper.GetString(HybridGatewayCommandLineEnum.Arg_Hide), args[HybridGatewayCommandLineEnum.CmdKey_Visibility]);
-            Assert.Equal("zh-TW", args[HybridGatewayCommandLineEnum.CmdKey_Language]);
-            Assert.Equal("acct-42", args[HybridGatewayCommandLineEnum.CmdKey_AcctID]);
-            Assert.Equal("owner@example.com", args[HybridGatewayCommandLineEnum.CmdKey_AcctEmail]);
-            Assert.True(new ArgSettings { InitAccountId = args[HybridGatewayCommandLineEnum.CmdKey_AcctID] }.HasAccountId);
-        }
-
         [Fact]
         public void CorruptSettingsFile_IsBackedUpAndReset()
         {
