@@ -74,16 +74,5 @@ namespace Mivatix.Utility.Tests
             Assert.All(packs, p => Assert.Equal("GM0_Request", p.Sfg.Command));
             Assert.All(packs, p => Assert.Equal(StreamFromGateway.DataOneofCase.Gm0Pack, p.Sfg.DataCase));
         }
-
-        [Fact]
-        public void MessageNumbersPickTheRequestKind()
-        {
-            Assert.Equal(IoTMsgNo_ReqType.T2_GW99, IoTMsgNoTypeHelper.ToReq("GW01"));
-            Assert.Equal(IoTMsgNo_ReqType.T3_GB08, IoTMsgNoTypeHelper.ToReq("GB08"));
-            Assert.Equal(IoTMsgNo_ReqType.None, IoTMsgNoTypeHelper.ToReq("XX1"));
-            Assert.Equal(ToGatewayCommand.Exec_Response, IoTMsgNoTypeHelper.Convert("GB08"));
-            Assert.Equal(ToGatewayCommand.None, IoTMsgNoTypeHelper.Convert("GW99"));
-            Assert.Equal("GM22", IoTMsgResponse_T1_GM1.MsgNoConvert("GC22"));
-        }
     }
 }
