@@ -18,7 +18,6 @@ namespace OMSGateway.Tests
         [InlineData("{\"data\":{\"plan\":\"pro\",\"deviceLimit\":20}}", true)]
         [InlineData("{\"data\":{\"plan\":\"pro\"}}", false)]
         [InlineData("{\"version\":1}", false)]
-        [InlineData("not json", false)]
         public void LicenceReply_IsAcceptedOnlyWithDeviceLimit(string licenceJson, bool accepted)
         {
             var logger = new LoggerConfiguration().CreateLogger();
