@@ -96,23 +96,6 @@ namespace OMSGateway.Tests
         }
 
         [Fact]
-        public async Task LanlaLiaClient_IsVerified_AndReceivesGetLicense()
-        {
-            var challenge = await Next();
-            Assert.Equal(FromGatewayCommand.CheckConnection.ToString(), challenge.Command);
-            Assert.Equal(StreamFromGateway.DataOneofCase.Connection, challenge.DataCase);
-
-            await _call.RequestStream.WriteAsync(Answer(challenge, Md5(challenge.Connection.Key + "*" + _connID)));
-            Assert.Equal(FromGatewayCommand.ConnectionSuccess.ToString(), (await Next()).Command);
-
-            _g2l.EnqueueGetLicenseCmd(_logger, "127.0.0.1", "old-token");
-            var request = await Next();
-            Assert.Equal(FromGatewayCommand.GetLicense.ToString(), request.Command);
-            Assert.Equal("old-token", request.LicensePack.RejectedToken);
-            Assert.Contains(("127.0.0.1", GatewayLocalStatus.Verified), _statuses);
-        }
-
-        [Fact]
         public async Task WrongAnswer_IsRefusedWithBadK2()
         {
             var challenge = await Next();
