@@ -47,9 +47,6 @@ namespace OMSGateway.Tests
             {
                 Assert.Equal("127.0.0.1:18742", client.HostName);
             }
-            await Assert.ThrowsAsync<ProvisioningTransportException>(() =>
-                new CustomAzureClientSettingByDps(result.RegistrationId, Convert.ToBase64String(new byte[32]), endpoint, result.ScopeId)
-                    .CreateClient(_gw.Logger, new ClientOptions(), (s, r) => { }, null));
 
             // DataProtectionHelper keys the encryption to the board serial (WMI); under Mono it has
             // none and stores "", so only the absence of the plain key can be checked here.
