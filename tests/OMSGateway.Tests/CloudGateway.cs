@@ -47,9 +47,14 @@ namespace OMSGateway.Tests
         private readonly Channel _channel;
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
         internal Task Link { get; private set; }
-        /// <summary>The OMSC token the lanlaLia-like client holds and hands on with its licence.</summary>
+        /// <summary>The OMSC token the lanlaLia-like client holds and hands on in its licence reply.</summary>
         internal volatile string OmscToken;
-        internal const string Licence = "{\"data\":{\"organizationName\":\"Org\",\"plan\":\"pro\",\"planDesc\":\"Pro plan\",\"deviceLimit\":3},\"version\":\"1\"}";
+        /// <summary>
+        /// The licence lanlaLia hands on when it has none, as HybridGatewayCtrl serializes it: the
+        /// OAM stand-in refuses every licence, so no test grants the gateway one.
+        /// </summary>
+        internal const string Licence = "null";
+        internal int LicenceRequests;
 
         public CloudGateway()
         {
@@ -151,7 +156,7 @@ namespace OMSGateway.Tests
 
         /// <summary>
         /// Answers like lanlaLia's HybridGatewayCtrl: the k2 challenge, GM0 with one status per
-        /// device, Exec with one result per device it was sent, GetLicense with the licence and its
+        /// device, Exec with one result per device it was sent, GetLicense with no licence and its
         /// OMSC token (signing in again when the gateway says OMSC rejected that token); nothing else.
         /// </summary>
         private async Task RunLanlaLia(Channel channel, CancellationToken ct)
@@ -185,6 +190,7 @@ namespace OMSGateway.Tests
                     }
                     else if (request.Command == FromGatewayCommand.GetLicense.ToString())
                     {
+                        Interlocked.Increment(ref LicenceRequests);
                         if (request.LicensePack?.RejectedToken == OmscToken) OmscToken = StandIns.OmscLogin();
                         reply.Command = ToGatewayCommand.GetLicenese_R.ToString();
                         reply.LicenseInfo = new StgLicenseInfo { JsonRaw = Licence, OmscToken = OmscToken };

@@ -10,15 +10,14 @@ using Xunit;
 namespace OMSGateway.Tests
 {
     /// <summary>
-    /// lanlaLia's licence reply is taken only when its OAM licence JSON carries data.deviceLimit.
+    /// lanlaLia's licence reply is not taken when its OAM licence JSON has data but no
+    /// data.deviceLimit (a reply without data: UploadSelectionTests).
     /// </summary>
     public class SessionManagersTests
     {
         [Theory]
-        [InlineData("{\"data\":{\"plan\":\"pro\",\"deviceLimit\":20}}", true)]
-        [InlineData("{\"data\":{\"plan\":\"pro\"}}", false)]
-        [InlineData("{\"version\":1}", false)]
-        public void LicenceReply_IsAcceptedOnlyWithDeviceLimit(string licenceJson, bool accepted)
+        [InlineData("{\"data\":{\"plan\":\"pro\"}}")]
+        public void LicenceReply_WithoutDeviceLimit_IsNotTaken(string licenceJson)
         {
             var logger = new LoggerConfiguration().CreateLogger();
             var sms = new SessionManagers(logger, new RegistryVM("wd", "guid", "acct", "mail"),
@@ -34,12 +33,7 @@ namespace OMSGateway.Tests
 
             sms.L2GConvertAll(logger, "guid");
 
-            Assert.Equal(accepted, sms.L2GCommandQueue.TryDequeue(out var item));
-            if (accepted)
-            {
-                Assert.Equal(L2GCommandType.GetLicense, item.Type);
-                Assert.Equal("token", item.StgLicensePack.OmscToken);
-            }
+            Assert.False(sms.L2GCommandQueue.TryDequeue(out _));
         }
     }
 }

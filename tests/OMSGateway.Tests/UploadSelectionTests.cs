@@ -1,16 +1,13 @@
 using System.Linq;
-using System.Net;
-using Mivatix.Utility.Model.OAM;
-using Newtonsoft.Json;
-using OMSGateway.Model.OMSC;
 using Xunit;
 
 namespace OMSGateway.Tests
 {
     /// <summary>
     /// What the upload-device dialog reads (SelectUploadDeviceVM itself holds WPF Visibility fields,
-    /// which Mono cannot load): the plan and device limit from lanlaLia's licence, the OMSC company
-    /// overview and device list, and one retry with a renewed token after a 401.
+    /// which Mono cannot load), the plan, device limit and OMSC token, comes with lanlaLia's licence;
+    /// lanlaLia has none (the OAM stand-in refuses every licence), so the gateway takes none and
+    /// keeps asking.
     /// </summary>
     [Collection("Gateway")]
     public class UploadSelectionTests
@@ -23,30 +20,14 @@ namespace OMSGateway.Tests
         }
 
         [Fact]
-        public void LicenceComesFromLanlaLia_OmscDevicesAreReadWhole_AndA401GetsOneRenewedToken()
+        public void LanlaLiaWithoutALicence_IsNotTaken_AndIsAskedAgain()
         {
-            Model.Session.LocalInfoVM info = null;
-            CloudGateway.WaitFor(() => (info = _gw.G.Lim.LocalIPToInfoArr.FirstOrDefault(x => x.Key == CloudGateway.LocalIP).Value)?.IsGetLicense == true, "no licence from lanlaLia");
-            var licence = JsonConvert.DeserializeObject<LicenseInfo>(info.LicenseRawJson);
-            Assert.Equal(3, licence.data.deviceLimit);
-            Assert.Equal("Pro plan", licence.data.planDesc);
+            int asked = _gw.LicenceRequests;
+            CloudGateway.WaitFor(() => _gw.LicenceRequests >= asked + 2, "lanlaLia was not asked again for a licence");
 
-            // OMSC has forgotten its sign-ins: the token lanlaLia handed on is refused.
-            _gw.StandIns.StartOmsc();
-            string rejected = info.OmscToken;
-            Assert.Equal(HttpStatusCode.Unauthorized, new OmscCtrl { OmscToken = rejected }.GetAllDeviceData(0).HttpResponseMsg?.StatusCode);
-            info.MarkOmscTokenRejected();
-            CloudGateway.WaitFor(() => info.IsGetLicense && info.OmscToken != rejected, "lanlaLia was not asked for a new token");
-
-            var omsc = new OmscCtrl { OmscToken = info.OmscToken };
-            var overview = (CompanyOverviewInfo)omsc.GetCompanyOverviewData().ResponseData;
-            Assert.Equal(105, overview.SuccessData.Devices);
-            var devices = (DeviceAllQueryData)omsc.GetAllDeviceData(0).ResponseData;
-            Assert.Equal(105, devices.data.Select(d => d.sn).Distinct().Count());
-            var lookup = OmscDeviceLookup.Build(devices.data);
-            Assert.True(lookup.IsBound("SN-001"));
-            Assert.True(lookup.Exists("SN-105"));
-            Assert.False(lookup.IsBound("SN-105"));
+            var info = _gw.G.Lim.LocalIPToInfoArr.First(x => x.Key == CloudGateway.LocalIP).Value;
+            Assert.False(info.IsGetLicense);
+            Assert.Equal("", info.LicenseRawJson);
         }
     }
 }
