@@ -46,18 +46,13 @@ namespace OMSGateway.Tests
             Start("GatewayActivation", $"--port 18741 --scope {Scope} --key {GroupKey}");
         }
 
-        private Process _omsc;
-
         /// <summary>
-        /// The OMSC web API stand-in (and the OAM one it checks sign-ins at); started again, it has
-        /// forgotten every token it gave, as when they expire.
+        /// The OMSC web API stand-in (and the OAM one it checks sign-ins at).
         /// </summary>
         internal void StartOmsc()
         {
-            if (_omsc == null) Start("OamServer", "--port 18744 --user owner@example.com:secret:admin");
-            else _omsc.Kill();
-            _omsc?.WaitForExit(10000);
-            _omsc = Start("OmscApi", "--port 18743 --oam " + OamBase + string.Concat(OmscDevices.Select(d => " --device " + d)));
+            Start("OamServer", "--port 18744 --user owner@example.com:secret:admin");
+            Start("OmscApi", "--port 18743 --oam " + OamBase + string.Concat(OmscDevices.Select(d => " --device " + d)));
         }
 
         /// <summary>
