@@ -9,10 +9,7 @@ namespace OMSGateway.Model.Utility
         /// </summary>
         internal static void CreateDirectory(string path)
         {
-            if (!Directory.Exists(path))
-            {
-                Directory.CreateDirectory(path);
-            }
+            Directory.CreateDirectory(path);
         }
     }
 }
