@@ -68,7 +68,7 @@ namespace lanlaLia.ViewModel
             GroupViewDataContext.CommandAction = On_GroupView_CommandAction;
             MapViewDataContext = new MapViewDataContextVM() { ParentVM = this };
             MapViewDataContext.CommandAction = On_MapView_CommandAction;
-            ScheduleViewDataContext = new ScheduleViewDataContextVM() { ParentVM = this };
+            ScheduleViewDataContext = new ScheduleViewDataContextVM() { ParentVM = this, ScheduleCalendarVM = new CalendarVM() };
             AdvBroadcastViewDataContext = new AdvBroadcastViewDataContextVM() { ParentVM = this };
             SmartCalibrationViewDataContext = new SmartCalibrationViewDataContextVM() { ParentVM = this };
             OSDCloneViewDataContext = new OSDCloneViewDataContextVM() { ParentVM = this };
@@ -1162,6 +1162,19 @@ namespace lanlaLia.ViewModel
             if (field == value)
                 return;
             field = value;
+            // The view's data context learns first, so the view's IsVisibleChanged handler reads it.
+            switch (propertyName)
+            {
+                case nameof(IsDeviceViewChecked): DeviceViewDataContext.IsVisible = value; break;
+                case nameof(IsGroupViewChecked): GroupViewDataContext.IsVisible = value; break;
+                case nameof(IsMapViewChecked): MapViewDataContext.IsVisible = value; break;
+                case nameof(IsScheduleViewChecked): ScheduleViewDataContext.IsVisible = value; break;
+                case nameof(IsAdvBroadcastViewChecked): AdvBroadcastViewDataContext.IsVisible = value; break;
+                case nameof(IsSmartCalibrationViewChecked): SmartCalibrationViewDataContext.IsVisible = value; break;
+                case nameof(IsOSDCloneViewChecked): OSDCloneViewDataContext.IsVisible = value; break;
+                case nameof(IsOSDLockViewChecked): OSDLockViewDataContext.IsVisible = value; break;
+                case nameof(IsHistoryViewChecked): HistoryViewDataContext.IsVisible = value; break;
+            }
             RaisePropertyChanged(propertyName);
         }
 
