@@ -1,5 +1,7 @@
+using lanlaLia.Enums;
 using lanlaLia.Interface;
 using lanlaLia.Model;
+using lanlaLia.Tool;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -45,45 +47,86 @@ namespace lanlaLia.ViewModel
                 }
                 isFirst = false;
                 SingletonCmd.Instance.BroadcastMsg($"{_ipAddress} {_device.Name} <{cmdFrom}> [{_schedule.Title}]:{cmd.CommandType} {cmd.CommandParameter}");
-                Send(cmd, cmdFrom);
+                DateTime sendTime = DateTime.Now;
+                bool? result = Send(cmd, cmdFrom);
+                InsertHistory(cmd, sendTime, result);
             }
         }
 
-        private void Send(ScheduleCommandData cmd, string cmdFrom)
+        /// <summary>
+        /// Returns whether the device took the command: null when no reply came (an RS232 hub
+        /// command without an answer).
+        /// </summary>
+        private bool? Send(ScheduleCommandData cmd, string cmdFrom)
         {
             var devices = new ObservableCollection<DeviceVM>() { _device };
             if (cmd.IsOCHubRS232Command)
             {
-                _device.SendSubDeviceRS232RawCommand(cmd.CommandType).Wait();
-                return;
+                JsonRpcResponseModel resp = _device.SendSubDeviceRS232RawCommand(cmd.CommandStr).Result;
+                return resp == null ? (bool?)null : resp.Code == JsonRpcEnumConnectionCode.Success;
             }
             if (cmd.IsCustomCommand)
             {
-                SingletonCmd.Instance.SendCommandSingle(cmd.CommandType, _device, cmdFrom);
-                return;
+                return SingletonCmd.Instance.SendCommandSingle(cmd.CommandStr, _device, cmdFrom);
             }
             bool isOn = cmd.CommandParameter == "1";
             switch (ScheduleVM.Convert2CommandType(cmd.CommandType))
             {
                 case ScheduleVM.CommandType.Power:
-                    Task.WaitAll(SingletonCmd.Instance.SendPowerCommand(isOn ? StateEnum.PowerStates.On : StateEnum.PowerStates.Off, devices, cmdFrom).ToArray());
+                    return SingletonCmd.Instance.SendPowerCommand(isOn ? StateEnum.PowerStates.On : StateEnum.PowerStates.Off, devices, cmdFrom).All(t => t.Result);
+                case ScheduleVM.CommandType.Mute:
+                    return SingletonCmd.Instance.SendMuteCommand(isOn ? StateEnum.MuteStates.AmuteOn : StateEnum.MuteStates.AmuteOff, devices, cmdFrom).All(t => t.Result);
+                case ScheduleVM.CommandType.AVMute:
+                    return SingletonCmd.Instance.SendMuteCommand(isOn ? StateEnum.MuteStates.AVmuteOn : StateEnum.MuteStates.AVmuteOff, devices, cmdFrom).All(t => t.Result);
+                case ScheduleVM.CommandType.InputSource:
+                    return SingletonCmd.Instance.SendCommandSingle("~0012 " + cmd.CommandParameter, _device, cmdFrom);
+                case ScheduleVM.CommandType.Preset:
+                    return SingletonCmd.Instance.SendSwitchPresetCommandSingle(cmd.CommandParameter, _device, cmdFrom);
+                case ScheduleVM.CommandType.Custom:
+                    return SingletonCmd.Instance.SendCommandSingle(cmd.CommandParameter, _device, cmdFrom);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// One schedule history entry per command sent; the kinds the history names (power, mute,
+        /// AV mute, input) are shown by name, the others by the command text.
+        /// </summary>
+        private void InsertHistory(ScheduleCommandData cmd, DateTime sendTime, bool? result)
+        {
+            bool isOn = cmd.CommandParameter == "1";
+            DeviceCommandKindEnum kind = DeviceCommandKindEnum.Unknown;
+            switch (ScheduleVM.Convert2CommandType(cmd.CommandType))
+            {
+                case ScheduleVM.CommandType.Power:
+                    kind = isOn ? DeviceCommandKindEnum.PowerON : DeviceCommandKindEnum.PowerOFF;
                     break;
                 case ScheduleVM.CommandType.Mute:
-                    Task.WaitAll(SingletonCmd.Instance.SendMuteCommand(isOn ? StateEnum.MuteStates.AmuteOn : StateEnum.MuteStates.AmuteOff, devices, cmdFrom).ToArray());
+                    kind = isOn ? DeviceCommandKindEnum.MuteON : DeviceCommandKindEnum.MuteOFF;
                     break;
                 case ScheduleVM.CommandType.AVMute:
-                    Task.WaitAll(SingletonCmd.Instance.SendMuteCommand(isOn ? StateEnum.MuteStates.AVmuteOn : StateEnum.MuteStates.AVmuteOff, devices, cmdFrom).ToArray());
+                    kind = isOn ? DeviceCommandKindEnum.AVMuteON : DeviceCommandKindEnum.AVMuteOFF;
                     break;
                 case ScheduleVM.CommandType.InputSource:
-                    SingletonCmd.Instance.SendCommandSingle("~0012 " + cmd.CommandParameter, _device, cmdFrom);
-                    break;
-                case ScheduleVM.CommandType.Preset:
-                    SingletonCmd.Instance.SendSwitchPresetCommandSingle(cmd.CommandParameter, _device, cmdFrom);
-                    break;
-                case ScheduleVM.CommandType.Custom:
-                    SingletonCmd.Instance.SendCommandSingle(cmd.CommandParameter, _device, cmdFrom);
+                    kind = DeviceCommandKindEnum.InputSource;
                     break;
             }
+            HistoryManager.ScheduleCommandHistory.InsertHistory(new ScheduleCommandHistoryModel()
+            {
+                ScheduleName = _schedule.Title,
+                DeviceName = _device.Name,
+                IP = _device.IpAddress,
+                DeviceType = _device.DeviceType,
+                CommandKind = kind,
+                RawCommand = (cmd.IsCustomCommand || cmd.IsOCHubRS232Command) ? cmd.CommandStr : $"{cmd.CommandType} {cmd.CommandParameter}",
+                CommandParam = cmd.CommandParameter,
+                IsSuccess = result == true,
+                IsFail = result == false,
+                IsTimeout = result == null,
+                SendTime = sendTime,
+                ResponseTime = DateTime.Now,
+                CreatorName = AccountManager.Instance.CurrentAccount.Username
+            });
         }
     }
 }
