@@ -13,6 +13,7 @@ using System.Windows.Threading;
 using System.Reflection;
 
 using lanlaLia.UIClass;
+using lanlaLia.Tool;
 using lanlaLia.Model;
 using lanlaLia.ViewModel;
 using lanlaLia.View.Component;
@@ -379,6 +380,8 @@ namespace lanlaLia.View
             AddScheduleDialog dialog = new AddScheduleDialog();
             dialog.Owner = this;
             dialog.IsUsePJLink = _isUsePJLink;
+            dialog.CMB_Device.ItemsSource = GlobalControl.MainViewModel.ProjectorList;
+            dialog.CMB_GroupTag.ItemsSource = GlobalControl.MainViewModel.GroupTagColle;
             dialog.ComeFrom = _vm.SelectObject;
             dialog.TimeBox.IsTwentyFourFormat = _vm.IsUse24HoreTimeFormat;
             dialog.TBOX_FinishTime.IsTwentyFourFormat = _vm.IsUse24HoreTimeFormat;
@@ -398,6 +401,8 @@ namespace lanlaLia.View
                 commandInterval = Int32.Parse(((dialog.Command_Interval.SelectedItem as Label).Content as string));
             if (dialog.RB_CustomCmd.IsChecked == true)
                 commandInterval = Int32.Parse(((dialog.CustomCmd_Interval.SelectedItem as Label).Content as string));
+            if (dialog.RB_RS232Cmd.IsChecked == true)
+                commandInterval = Int32.Parse(((dialog.RS232Cmd_Interval.SelectedItem as Label).Content as string));
             ScheduleVM newschedule = new ScheduleVM
             {
                 Title = dialog.TXTBOX_Title.Text,
@@ -475,8 +480,11 @@ namespace lanlaLia.View
                 DateTime dt = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, ed.Hours, ed.Minutes, 0);
                 newschedule.CheckedTime = de + " " + CulturesHelper.GetLocalTimeFormat(dt, newschedule.IsShowTwentyFourFormat, false, false);
             }
-            // Command text and icons are filled only for predefined commands. The custom tab
-            // leaves them to other code.
+            // CommandList holds what Worker sends, five entries as ScheduleView makes them; the
+            // active tab fills it with the command text and icons.
+            newschedule.GetModel().CommandList = new List<ScheduleCommandData>();
+            for (int i = 0; i < 5; i++)
+                newschedule.GetModel().CommandList.Add(new ScheduleCommandData() { CommandIndex = i });
             if (dialog.RB_PredefinedCmd.IsChecked == true)
             {
                 newschedule.CustomCommand = false;
@@ -486,7 +494,11 @@ namespace lanlaLia.View
                 schCommandBox.Add(dialog.Command3_Type, new List<ComboBox> { dialog.Command3_CmdSet1, dialog.Command3_CmdSet2, dialog.Command3_CmdSet3 });
                 schCommandBox.Add(dialog.Command4_Type, new List<ComboBox> { dialog.Command4_CmdSet1, dialog.Command4_CmdSet2, dialog.Command4_CmdSet3 });
                 schCommandBox.Add(dialog.Command5_Type, new List<ComboBox> { dialog.Command5_CmdSet1, dialog.Command5_CmdSet2, dialog.Command5_CmdSet3 });
-                ApplyCommands(schCommandBox, newschedule);
+                ScheduleView.ApplyCommands(schCommandBox, newschedule);
+            }
+            else
+            {
+                ApplyCustomCommands(dialog.RB_RS232Cmd.IsChecked == true, dialog.ResultViewModel, newschedule);
             }
             _vm.AddSchedule(owner, newschedule);
 
@@ -504,6 +516,8 @@ namespace lanlaLia.View
                 dialog.Owner = this;
                 dialog.IsUsePJLink = this._isUsePJLink;
                 dialog.TimeBox.IsTwentyFourFormat = _vm.IsUse24HoreTimeFormat;
+                dialog.CMB_Device.ItemsSource = GlobalControl.MainViewModel.ProjectorList;
+                dialog.CMB_GroupTag.ItemsSource = GlobalControl.MainViewModel.GroupTagColle;
 
 
 
@@ -586,13 +600,18 @@ namespace lanlaLia.View
                 if (dialog.RB_PredefinedCmd.IsChecked == true)
                 {
                     selectSchedule.CustomCommand = false;
+                    selectSchedule.IsOCHubRS232Command = false;
                     Dictionary<ComboBox, List<ComboBox>> schCommandBox = new Dictionary<ComboBox, List<ComboBox>>();
                     schCommandBox.Add(dialog.Command1_Type, new List<ComboBox> { dialog.Command1_CmdSet1, dialog.Command1_CmdSet2, dialog.Command1_CmdSet3 });
                     schCommandBox.Add(dialog.Command2_Type, new List<ComboBox> { dialog.Command2_CmdSet1, dialog.Command2_CmdSet2, dialog.Command2_CmdSet3 });
                     schCommandBox.Add(dialog.Command3_Type, new List<ComboBox> { dialog.Command3_CmdSet1, dialog.Command3_CmdSet2, dialog.Command3_CmdSet3 });
                     schCommandBox.Add(dialog.Command4_Type, new List<ComboBox> { dialog.Command4_CmdSet1, dialog.Command4_CmdSet2, dialog.Command4_CmdSet3 });
                     schCommandBox.Add(dialog.Command5_Type, new List<ComboBox> { dialog.Command5_CmdSet1, dialog.Command5_CmdSet2, dialog.Command5_CmdSet3 });
-                    ApplyCommands(schCommandBox, selectSchedule);
+                    ScheduleView.ApplyCommands(schCommandBox, selectSchedule);
+                }
+                else
+                {
+                    ApplyCustomCommands(dialog.RB_RS232Cmd.IsChecked == true, dialog.ResultViewModel, selectSchedule);
                 }
             }
             else
@@ -655,6 +674,17 @@ namespace lanlaLia.View
         #endregion
 
         #region InputTV & ProjectorLan
+        /// <summary>
+        /// The custom or OC hub RS232 tab's commands go into the schedule as ScheduleView puts them.
+        /// </summary>
+        private void ApplyCustomCommands(bool isRS232, ScheduleDialogVM dialogVM, ScheduleVM schedule)
+        {
+            schedule.CustomCommand = !isRS232;
+            schedule.IsOCHubRS232Command = isRS232;
+            var items = isRS232 ? dialogVM.RS232CommandColle : dialogVM.CustomCommandColle;
+            ScheduleView.ApplyCommands(items.Select(x => x.SelectedCustomCommandItem).ToList(), schedule);
+        }
+
         private void ApplyCommands(Dictionary<ComboBox, List<ComboBox>> schCommandBox, ScheduleVM newschedule)
         {
             // Keys and Values are read by position, so this relies on the dictionary keeping the

@@ -778,7 +778,7 @@ namespace lanlaLia.View
         /// CommandN or CommandImageN property makes GetProperty return null, and SetValue then
         /// throws.
         /// </summary>
-        private void ApplyCommands(Dictionary<ComboBox, List<ComboBox>> schCommandBox, ScheduleVM newschedule)
+        internal static void ApplyCommands(Dictionary<ComboBox, List<ComboBox>> schCommandBox, ScheduleVM newschedule)
         {
             // 取出裡面的scheduleModel，存殊裡面的command
             ScheduleModel newscheduleModel = newschedule.GetModel();
@@ -876,7 +876,7 @@ namespace lanlaLia.View
         /// stays there. A disabled item is stored with type None but keeps its name and text.
         /// cmdList must not be longer than CommandList.
         /// </summary>
-        private void ApplyCommands(List<CustomCommandVM> cmdList, ScheduleVM newschedule)
+        internal static void ApplyCommands(List<CustomCommandVM> cmdList, ScheduleVM newschedule)
         {
             // 取出裡面的scheduleModel，存殊裡面的command
             ScheduleModel newscheduleModel = newschedule.GetModel();
