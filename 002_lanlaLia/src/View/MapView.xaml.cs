@@ -435,8 +435,8 @@ namespace lanlaLia.View
             Analytics.WriteEvent(AnalyticsEvents.MapView_ZoomOut);
             Point pu = new Point(ZB_MapViewBox.ActualWidth / 2, ZB_MapViewBox.ActualHeight / 2);
             Point pm = new Point(pu.X + ZB_MapViewBox.TranslateX, pu.Y + ZB_MapViewBox.TranslateY);
-            // This handler is wired to the zoom-out button but raises the zoom by 0.1. The factor
-            // is relative to the current zoom: at 1.0 it gives 1.1, at 0.5 it gives 1.2. Zooming
+            // Despite its name this handler zooms in (its button is labelled so): it raises the
+            // zoom by 0.1. The factor is relative to the current zoom: at 1.0 it gives 1.1, at 0.5 it gives 1.2. Zooming
             // happens around the viewport centre mapped into content space.
             double zoomFactor = (ZB_MapViewBox.Zoom + 0.1) / ZB_MapViewBox.Zoom;
             ZB_MapViewBox.DoZoom(zoomFactor, pu, pm, pm);

@@ -115,6 +115,8 @@ namespace lanlaLia.View.Component
         {
             _mapDevice = mapDevice;
             DeviceUID = mapDevice.DeviceUID;
+            // The tile's name and buttons bind to the device it stands for, not to the map.
+            DataContext = mapDevice.OriginalDevice;
             Zoom = mapDevice.Zoom;
             TranslateX = -mapDevice.PositionX;
             TranslateY = -mapDevice.PositionY;
