@@ -98,6 +98,21 @@ namespace lanlaLia.View
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri));
             e.Handled = true;
         }
+        private void On_BTN_SelectImage_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
+            dlg.Filter = "Image files (*.jpg, *.jpeg, *.bmp, *.png) | *.jpg; *.jpeg; *.bmp; *.png";
+            if (dlg.ShowDialog(_parentWnd) == true)
+            {
+                TXTBOX_ImageFile.Text = dlg.FileName;
+            }
+        }
+        private void On_BTN_History_Click(object sender, RoutedEventArgs e)
+        {
+            AdvBroadcastHisotryDialog dlg = new AdvBroadcastHisotryDialog();
+            dlg.Owner = _parentWnd;
+            dlg.ShowDialog();
+        }
 
         #endregion
 

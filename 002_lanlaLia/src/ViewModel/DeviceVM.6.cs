@@ -259,6 +259,16 @@ namespace lanlaLia.ViewModel
             });
         }
 
+        /// <summary>
+        /// Sends an advanced broadcast; null when JSON-RPC is not connected.
+        /// </summary>
+        public JsonRpcResponseModel SendAdvBroadcast(BroadcastRequestModel request)
+        {
+            if (_jsonRpcCtrl == null || IsJsonRpcConnected != true)
+                return null;
+            return _jsonRpcCtrl.SendAdvBroadcastAsync(request).Result;
+        }
+
         private static string GetJsonRpcResult(JsonRpcResponseModel resp, string key = "result")
         {
             // Keys are matched without regard to case, as the Active Focus pictures are read.
