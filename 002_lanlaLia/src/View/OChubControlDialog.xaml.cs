@@ -20,7 +20,19 @@ namespace lanlaLia.View
             InitializeComponent();
             this.DataContext = _vm;
             _vm.CommandAction = this.On_CommandAction;
-            this.LB_InputSource.ItemsSource = _vm.InputSourceColle;
+            // One button per input source, as the device view lists them: the name shown, the
+            // write number sent.
+            foreach (Model.InputSourceEnum source in _vm.InputSourceColle)
+            {
+                Button button = new Button() { Content = Model.InputSourceEnumerator.GetString(source), Tag = Model.InputSourceEnumerator.ConvertWriteNumber(source), Padding = new Thickness(10, 2, 10, 2), Margin = new Thickness(0, 6, 6, 0) };
+                button.Click += On_BTN_InputSource_Click;
+                this.LB_InputSource.Items.Add(button);
+            }
+        }
+
+        private void On_BTN_InputSource_Click(object sender, RoutedEventArgs e)
+        {
+            _vm.SubDevice.SendChangeInputSource((int)((Button)sender).Tag);
         }
         /// <summary>
         /// Returns true for every key, unknown ones included.

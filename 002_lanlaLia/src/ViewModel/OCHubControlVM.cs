@@ -29,7 +29,7 @@ namespace lanlaLia.ViewModel
             {
                 foreach (var model in list.Items)
                 {
-                    CustomCommandColle.Add(new CustomCommandVM(model));
+                    CustomCommandColle.Add(new CustomCommandVM(model) { CommandAction = On_CustomCommand_CommandAction });
                 }
             }
         }
@@ -67,6 +67,18 @@ namespace lanlaLia.ViewModel
         public void ClearConsoleLog()
         {
             _subDevice.ConsoleLog?.ClearLog();
+        }
+
+        /// <summary>
+        /// A custom command's click sends its text to the sub-device.
+        /// </summary>
+        private bool On_CustomCommand_CommandAction(string cmdKey, string cmdParam, CustomCommandVM sender)
+        {
+            if (cmdKey == "CmdClick")
+            {
+                _subDevice.SendCommand(sender.CommandText);
+            }
+            return true;
         }
 
         public void ShowCustomCommandListDialog(Window owner)
