@@ -59,6 +59,7 @@ namespace lanlaLia.ViewModel
             {
                 var vm = new SmartCalibrationDeviceVM(device);
                 vm.CommandAction = On_Device_CommandAction;
+                vm.IsCheckedChanged += On_Device_IsCheckedChanged;
                 colle.Add(vm);
             }
             DeviceColle = colle;
@@ -90,6 +91,13 @@ namespace lanlaLia.ViewModel
                     break;
             }
             return true;
+        }
+
+        /// <summary>
+        /// Nothing more to keep: the checked devices are read from DeviceColle when a job starts.
+        /// </summary>
+        private void On_Device_IsCheckedChanged(SmartCalibrationDeviceVM sender, bool changedState)
+        {
         }
 
         private List<SmartCalibrationDeviceVM> GetCheckedDevices()
