@@ -30,6 +30,10 @@ namespace lanlaLia.View
 				log.CommandAction = On_CommandAction;
 			}
 			DG_History.ItemsSource = _logColle;
+			// As the other dialogs with this button: Tag holds the maximise state, and the resize
+			// mode is kept for the restore.
+			Tag = WindowState.Normal;
+			OldResizeMode = this.ResizeMode;
 		}
 
 		public Rect OldBound { get; set; }
