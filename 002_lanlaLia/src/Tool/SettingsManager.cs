@@ -264,10 +264,17 @@ namespace lanlaLia.Tool
             return _model.GeneralCustomCommandList.Clone();
         }
 
+        /// <summary>
+        /// Raised after SaveGeneralCustomCommandList, on the thread that saved: the custom command
+        /// dialog's (UI) or the sign-in's download from OMSC (a pool thread).
+        /// </summary>
+        public event Action GeneralCustomCommandListSaved;
+
         public void SaveGeneralCustomCommandList(CustomCommandListModel model)
         {
             _model.GeneralCustomCommandList = model;
             SaveSettingFile();
+            GeneralCustomCommandListSaved?.Invoke();
         }
         #endregion CustomCommandList (GeneralCustomCommand)
 

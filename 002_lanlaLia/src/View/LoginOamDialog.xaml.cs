@@ -222,7 +222,8 @@ namespace lanlaLia.View
                         {
                             if (newGatewayCityList.LastUpdateUTCTime > SettingsManager.Instance.GetGeneralCustomCommandList().LastUpdateUTCTime)
                             {
-                                SettingsManager.Instance.SaveOCHubCustomCommandList(newGatewayCityList);
+                                // The gateway list is the general one (MainVM.CustomCommandColle).
+                                SettingsManager.Instance.SaveGeneralCustomCommandList(newGatewayCityList);
                             }
                         }
 

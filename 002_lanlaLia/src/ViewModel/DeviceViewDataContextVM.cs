@@ -203,6 +203,7 @@ namespace lanlaLia.ViewModel
                 if (win.IsOKCancle)
                 {
                     LogWriteLine(device.IpAddress + " " + device.Name, "SaveDeviceProperty");
+                    this.ParentVM?.GroupViewDataContext.UpdateGroupDeviceColle();
                     this.Save();
                 }
                 else
@@ -277,6 +278,7 @@ namespace lanlaLia.ViewModel
             }
 
             // Saved once, after all the removals.
+            this.ParentVM?.GroupViewDataContext.UpdateGroupDeviceColle();
             this.Save();
         }
 

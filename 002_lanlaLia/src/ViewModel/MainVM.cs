@@ -1,6 +1,7 @@
 using lanlaLia.Common;
 using lanlaLia.Interface;
 using lanlaLia.Model;
+using lanlaLia.OMSC;
 using lanlaLia.Tool;
 using lanlaLia.UIClass;
 using lanlaLia.View;
@@ -56,6 +57,8 @@ namespace lanlaLia.ViewModel
         private readonly ProtectorManager _protectorManager = new ProtectorManager();
         private readonly HybridGatewayManager _hybridGatewayManager = new HybridGatewayManager();
         private HybridGatewayCtrl _hybridGatewayCtrl = null;
+        private readonly object _hybridGatewayLock = new object();
+        private bool _isClosing;
         private Timer _checkOAMTimer = null;
         #endregion
 
@@ -146,17 +149,13 @@ namespace lanlaLia.ViewModel
         {
             SettingsManager.Instance.LoadSettingFile();
             FavoriteCommandColle = SettingsManager.Instance.GetFavoriteCommandColle();
+            SetFavoriteCommandAction(FavoriteCommandColle);
             GroupTagColle = SettingsManager.Instance.GetGroupTagColle();
-            var customList = SettingsManager.Instance.GetGeneralCustomCommandList();
-            var customColle = new ObservableCollection<CustomCommandVM>();
-            if (customList != null)
-            {
-                foreach (var model in customList.Items)
-                {
-                    customColle.Add(new CustomCommandVM(model));
-                }
-            }
-            CustomCommandColle = customColle;
+            CustomCommandColle = new ObservableCollection<CustomCommandVM>();
+            UpdateCustomCommandColle(SettingsManager.Instance.GetGeneralCustomCommandList());
+            // A list saved later (the sign-in's download from OMSC) reaches the views too.
+            SettingsManager.Instance.GeneralCustomCommandListSaved -= On_GeneralCustomCommandListSaved;
+            SettingsManager.Instance.GeneralCustomCommandListSaved += On_GeneralCustomCommandListSaved;
             MonitorGridColumnFilterDataContext.LoadSettings(MonitorGridColumnFilterVM.SaveFileName);
             SettinsViewDataContext.LoadSettings();
             SmartCalibrationFileHelper.Instance.Initialize("");
@@ -585,6 +584,8 @@ namespace lanlaLia.ViewModel
             dlg.Owner = MainOwner;
             if (dlg.ShowDialog() == true)
             {
+                // The dialog puts its copies, which have no CommandAction, in the list.
+                SetFavoriteCommandAction(FavoriteCommandColle);
                 SettingsManager.Instance.UpdateFavoriteCommandList(FavoriteCommandColle);
                 SettingsManager.Instance.SaveSettingFile();
             }
@@ -675,33 +676,54 @@ namespace lanlaLia.ViewModel
             {
                 MapViewDataContext.MapControl.SaveData();
             }
+            GroupViewDataContext.UpdateGroupDeviceColle();
             SaveSetting();
         }
 
+        /// <summary>
+        /// The dialog edits the rows it is given: copies of the saved commands, then empty rows up
+        /// to CustomCommandListModel.DefaultCount, so Cancel leaves the list as it was. OK keeps
+        /// the rows that are filled in, saves them as the general list and, while signed in to
+        /// OAM, sends them to OMSC.
+        /// </summary>
         public void ShowCustomCommandListDialog()
         {
-            CustomCommandListDialog dlg = new CustomCommandListDialog(CustomCommandColle);
+            var rows = new ObservableCollection<CustomCommandVM>(CustomCommandColle.Select(x => x.Clone()));
+            while (rows.Count < CustomCommandListModel.DefaultCount)
+            {
+                rows.Add(new CustomCommandVM());
+            }
+            CustomCommandListDialog dlg = new CustomCommandListDialog(rows);
             dlg.Owner = MainOwner;
             if (dlg.ShowDialog() == true)
             {
                 CustomCommandListModel model = new CustomCommandListModel();
-                foreach (CustomCommandVM vm in CustomCommandColle)
+                // The dialog lets a row through only with both a name and a command, or with neither.
+                foreach (CustomCommandVM vm in rows.Where(x => !string.IsNullOrEmpty(x.Name) || !string.IsNullOrEmpty(x.CommandText)))
                 {
                     model.Items.Add(vm.GetModel());
                 }
                 model.LastUpdateTime = DateTime.Now;
                 model.LastUpdateUTCTime = DateTime.UtcNow;
+                UpdateCustomCommandColle(model);
                 SettingsManager.Instance.SaveGeneralCustomCommandList(model);
+                SendCustomCommandListToOmsc(model);
             }
         }
 
+        /// <summary>
+        /// The dialog lists every device to pick from; the new tag's rows join the group view and
+        /// the tags are saved.
+        /// </summary>
         public void ShowAddGroupTagDialog()
         {
             AddGroupTagDialog dlg = new AddGroupTagDialog();
             dlg.Owner = MainOwner;
+            dlg.DeviceColle = ProjectorList;
             if (dlg.ShowDialog() == true && dlg.Result != null)
             {
                 GroupViewDataContext.AddGroup(dlg.Result);
+                SaveSetting();
             }
         }
 
@@ -715,11 +737,42 @@ namespace lanlaLia.ViewModel
             dlg.ShowDialog();
         }
 
-        public void SignInByOam()
+        /// <summary>
+        /// Signs in to OAM from the running app (IsReloginMode: the dialog does not look for
+        /// another running copy, which would find this one). After a sign-in it does what the
+        /// start-up does after its sign-in: the licence notice, the announcement and trial
+        /// extension dialogs, the hourly licence check and the Hybrid Gateway (behind its licence
+        /// gate; showGateway as the Hybrid Gateway button asks).
+        /// </summary>
+        public void SignInByOam(bool showGateway = false)
         {
             LoginOamDialog dlg = new LoginOamDialog();
+            dlg.IsReloginMode = true;
             dlg.Owner = MainOwner;
-            DialogMask.ShowDialogWithMask(dlg);
+            if (DialogMask.ShowDialogWithMask(dlg) != true)
+                return;
+            if (AccountManager.Instance.IsLocalMode || !AccountManager.Instance.IsLoginOAM)
+            {
+                WriteLog("SignInByOam", "The sign-in dialog closed without an OAM sign-in.");
+                return;
+            }
+            WriteLog("SignInByOam", "Signed in to OAM.");
+            Window owner = MainOwner;
+            Task.Run(() =>
+            {
+                try
+                {
+                    LicenseExpiredDialog.ShowIfNeeded(owner);
+                    _ = ShowAnnouncementDialog();
+                    ShowNotificationTraiExtensionDialog();
+                    StartCheckOAM();
+                }
+                catch (Exception ex)
+                {
+                    WriteLog("SignInByOam", ex.Message);
+                }
+            });
+            OpenHybridGatewayProcess(showGateway);
         }
 
         public void OpenUsermanual()
@@ -815,7 +868,8 @@ namespace lanlaLia.ViewModel
         }
 
         /// <summary>
-        /// While signed in to OAM, the licence is read again every hour.
+        /// While signed in to OAM, the licence is read again every hour, and a trial that has
+        /// expired since is noticed then (LicenseExpiredDialog shows it once per expiry).
         /// </summary>
         public void StartCheckOAM()
         {
@@ -827,6 +881,7 @@ namespace lanlaLia.ViewModel
                 try
                 {
                     AccountManager.OAMControl.GetLicenseInfo2();
+                    LicenseExpiredDialog.ShowIfNeeded(MainOwner);
                 }
                 catch (Exception ex)
                 {
@@ -852,7 +907,7 @@ namespace lanlaLia.ViewModel
             {
                 if (auto_open && GatewaySignInDialog.Show(MainOwner))
                 {
-                    SignInByOam();
+                    SignInByOam(showGateway: true);
                 }
                 return;
             }
@@ -873,17 +928,28 @@ namespace lanlaLia.ViewModel
             ConnectHybridGateway();
         }
 
+        /// <summary>
+        /// Links to the gateway's local service; a link that drops (GatewayDisconnected: the
+        /// gateway ended, and HybridGatewayManager starts it again) is made anew.
+        /// </summary>
         private void ConnectHybridGateway()
         {
-            if (_hybridGatewayCtrl != null && _hybridGatewayCtrl.IsConnected)
-                return;
-            _hybridGatewayCtrl = new HybridGatewayCtrl();
-            _hybridGatewayCtrl.DeviceEnabledUpdated += On_HybridGateway_DeviceEnabledUpdated;
-            _hybridGatewayCtrl.DeviceCommandExecuted += On_HybridGateway_DeviceCommandExecuted;
-            HybridGatewayCtrl ctrl = _hybridGatewayCtrl;
+            HybridGatewayCtrl ctrl;
+            lock (_hybridGatewayLock)
+            {
+                if (_isClosing)
+                    return;
+                if (_hybridGatewayCtrl != null && _hybridGatewayCtrl.IsConnected)
+                    return;
+                ctrl = new HybridGatewayCtrl();
+                ctrl.DeviceEnabledUpdated += On_HybridGateway_DeviceEnabledUpdated;
+                ctrl.DeviceCommandExecuted += On_HybridGateway_DeviceCommandExecuted;
+                ctrl.GatewayDisconnected += () => On_HybridGateway_Disconnected(ctrl);
+                _hybridGatewayCtrl = ctrl;
+            }
             Task.Run(() =>
             {
-                // The gateway needs a moment to open its port after it starts.
+                // The gateway needs a moment to open its port after it starts (or restarts).
                 for (int i = 0; i < 10; i++)
                 {
                     var result = ctrl.Connect("127.0.0.1", "").Result;
@@ -893,6 +959,23 @@ namespace lanlaLia.ViewModel
                     Thread.Sleep(3000);
                 }
             });
+        }
+
+        /// <summary>
+        /// Raised on the link's read thread, before the link closes itself (so it still reads as
+        /// connected): a new link is made, unless the app is closing (its own Close raises this
+        /// too) or a newer link has taken this one's place.
+        /// </summary>
+        private void On_HybridGateway_Disconnected(HybridGatewayCtrl ctrl)
+        {
+            lock (_hybridGatewayLock)
+            {
+                if (_isClosing || ctrl != _hybridGatewayCtrl)
+                    return;
+                _hybridGatewayCtrl = null;
+            }
+            WriteLog("HybridGatewayDisconnected", "The gateway link dropped, connect again.");
+            ConnectHybridGateway();
         }
 
         private void On_HybridGateway_DeviceEnabledUpdated(Dictionary<string, bool> deviceEnabledDic)
@@ -978,6 +1061,7 @@ namespace lanlaLia.ViewModel
                             device.DeleteGroupTag(groupTag);
                         }
                         ProjectorList.Remove(device);
+                        GroupViewDataContext.UpdateGroupDeviceColle();
                         SaveSetting();
                     });
                     return true;
@@ -991,6 +1075,13 @@ namespace lanlaLia.ViewModel
         /// </summary>
         public void CloseApplication(bool isLogout)
         {
+            HybridGatewayCtrl hybridGatewayCtrl;
+            lock (_hybridGatewayLock)
+            {
+                // From here the gateway link is not made again when it drops.
+                _isClosing = true;
+                hybridGatewayCtrl = _hybridGatewayCtrl;
+            }
             try
             {
                 _checkOAMTimer?.Dispose();
@@ -998,7 +1089,7 @@ namespace lanlaLia.ViewModel
                 {
                     device.RemoveThread();
                 }
-                _hybridGatewayCtrl?.Close();
+                hybridGatewayCtrl?.Close();
                 _hybridGatewayManager.SendClose();
                 _hybridGatewayManager.StopProcess();
                 _protectorManager.StopProcess();
@@ -1017,6 +1108,119 @@ namespace lanlaLia.ViewModel
         #endregion
 
         #region CommandAction hooks
+        /// <summary>
+        /// The favourite and custom command buttons of a view pass the view's name as their
+        /// CommandParameter; the click is carried out by that view's data context, on the devices
+        /// checked there.
+        /// </summary>
+        private const string DeviceViewName = "DeviceView";
+        private const string GroupViewName = "GroupView";
+        private const string MapViewName = "MapView";
+
+        private void SetFavoriteCommandAction(IEnumerable<FavoriteCommandVM> favorites)
+        {
+            foreach (FavoriteCommandVM vm in favorites)
+            {
+                vm.CommandAction = On_FavoriteCommand_CommandAction;
+            }
+        }
+
+        private bool On_FavoriteCommand_CommandAction(string cmdKey, string viewName, FavoriteCommandVM sender)
+        {
+            switch (viewName)
+            {
+                case DeviceViewName:
+                    DeviceViewDataContext.ExecuteFavoriteCommand(cmdKey, sender);
+                    return true;
+                case GroupViewName:
+                    GroupViewDataContext.ExecuteFavoriteCommand(cmdKey, sender);
+                    return true;
+                case MapViewName:
+                    MapViewDataContext.ExecuteFavoriteCommand(cmdKey, sender);
+                    return true;
+            }
+            WriteLog("FavoriteCommand", $"{cmdKey} from an unknown view: {viewName}");
+            return false;
+        }
+
+        /// <summary>
+        /// Only a click is routed: the custom command dialog's clear button sends its own key
+        /// (CmdClearCommandText), which the view data contexts would log as a send.
+        /// </summary>
+        private bool On_CustomCommand_CommandAction(string cmdKey, string viewName, CustomCommandVM sender)
+        {
+            if (cmdKey != "CmdClick")
+                return false;
+            switch (viewName)
+            {
+                case DeviceViewName:
+                    DeviceViewDataContext.ExecutCustomCommand(cmdKey, sender);
+                    return true;
+                case GroupViewName:
+                    GroupViewDataContext.ExecutCustomCommand(cmdKey, sender);
+                    return true;
+                case MapViewName:
+                    MapViewDataContext.ExecutCustomCommand(cmdKey, sender);
+                    return true;
+            }
+            WriteLog("CustomCommand", $"{cmdKey} from an unknown view: {viewName}");
+            return false;
+        }
+
+        /// <summary>
+        /// Fills CustomCommandColle with the list's commands, each routed to the view it is
+        /// clicked in. The collection is kept: the views hold it from their start.
+        /// </summary>
+        private void UpdateCustomCommandColle(CustomCommandListModel list)
+        {
+            CustomCommandColle.Clear();
+            foreach (CustomCommandModel model in list?.Items ?? new List<CustomCommandModel>())
+            {
+                CustomCommandColle.Add(new CustomCommandVM(model.Clone()) { CommandAction = On_CustomCommand_CommandAction });
+            }
+        }
+
+        /// <summary>
+        /// The general list was saved: by the custom command dialog (CustomCommandColle already
+        /// holds it) or by the sign-in, from OMSC (on a pool thread).
+        /// </summary>
+        private void On_GeneralCustomCommandListSaved()
+        {
+            void Update()
+            {
+                CustomCommandListModel list = SettingsManager.Instance.GetGeneralCustomCommandList();
+                var saved = (list?.Items ?? new List<CustomCommandModel>()).Select(x => (x.Name, x.CommandStr));
+                if (!saved.SequenceEqual(CustomCommandColle.Select(x => (x.Name, x.CommandText))))
+                {
+                    WriteLog("GeneralCustomCommandListSaved", "Show the custom commands saved.");
+                    UpdateCustomCommandColle(list);
+                }
+            }
+            var dispatcher = Application.Current?.Dispatcher;
+            if (dispatcher == null || dispatcher.CheckAccess())
+                Update();
+            else
+                dispatcher.BeginInvoke(new Action(Update));
+        }
+
+        /// <summary>
+        /// While signed in to OAM, the general list edited in the custom command dialog is sent to
+        /// OMSC as its "gateway" list (of "ochub" and "gateway"), the list the sign-in downloads
+        /// and compares with the general one.
+        /// </summary>
+        private void SendCustomCommandListToOmsc(CustomCommandListModel model)
+        {
+            if (AccountManager.Instance.IsLocalMode || !AccountManager.Instance.IsLoginOAM)
+                return;
+            OmscSetCustomCommandListInfo info = OmscCtrl.ConvertCustomCommandListModel("gateway", model);
+            Task.Run(() =>
+            {
+                OmscResponseModel result = GlobalControl.OmscCtrl.EditCustomCommandList(info);
+                bool isOK = result.ResponseData is DateTime;
+                WriteLog("SendCustomCommandListToOmsc", isOK ? "Saved at OMSC: " + result.ResponseData : "OMSC did not save the list.");
+            });
+        }
+
         private bool On_DeviceView_CommandAction(string cmdKey, DeviceViewDataContextVM sender)
         {
             switch (cmdKey)
