@@ -69,13 +69,14 @@ namespace lanlaLia.ViewModel
                 if (_status != value)
                 {
                     _status = value;
-                    // StatusType, WorkingStatus and IsWebControlEnabled are computed from Status
-                    // and have no setters of their own, so they are re-raised here. Any new
-                    // binding derived from Status needs its name added to this list.
+                    // StatusType, WorkingStatus, IsWebControlEnabled and PowerStatusText are
+                    // computed from Status and have no setters of their own, so they are re-raised
+                    // here. Any new binding derived from Status needs its name added to this list.
                     RaisePropertyChanged("Status");
                     RaisePropertyChanged("StatusType");
                     RaisePropertyChanged("WorkingStatus");
                     RaisePropertyChanged("IsWebControlEnabled");
+                    RaisePropertyChanged("PowerStatusText");
                 }
             }
         }
@@ -1055,6 +1056,7 @@ namespace lanlaLia.ViewModel
             {
                 _bindingMapData = value;
                 RaisePropertyChanged("BindingMapData");
+                RaisePropertyChanged("MapMetaDataText");
             }
         }
 

@@ -919,7 +919,7 @@ namespace lanlaLia.ViewModel
         public ErrorStates FanState
         {
             get { return this._fanStatus; }
-            set { this._fanStatus = value; this.RaisePropertyChanged("FanState"); }
+            set { this._fanStatus = value; this.RaisePropertyChanged("FanState"); this.RaisePropertyChanged("FanStatusText"); }
         }
         /// <summary>
         /// 投影機靜音狀態
