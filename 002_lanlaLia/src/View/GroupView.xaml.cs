@@ -119,7 +119,7 @@ namespace lanlaLia.View
 
         private void WebControl_Click(object sender, RoutedEventArgs e)
         {
-            DeviceVM vm = DG_Groups.SelectedItem as DeviceVM;
+            DeviceVM vm = (DG_Groups.SelectedItem as GroupDeviceVM)?.OrigDevice;
             if (vm == null)
                 return;
 
