@@ -198,8 +198,9 @@ namespace lanlaLia.ViewModel
                 win.Owner = this.ParentVM.MainOwner as Window;
                 win.ShowDialog();
 
-                // Save only runs when the dialog reports IsOKCancle. Otherwise the cancel is
-                // logged and nothing is saved.
+                // Save only runs when the dialog reports IsOKCancle (its Save has restarted the
+                // monitor). Otherwise the cancel is logged, nothing is saved and the monitor
+                // removed above is started again.
                 if (win.IsOKCancle)
                 {
                     LogWriteLine(device.IpAddress + " " + device.Name, "SaveDeviceProperty");
@@ -208,6 +209,7 @@ namespace lanlaLia.ViewModel
                 else
                 {
                     LogWriteLine(device.IpAddress + " " + device.Name, "CancelDeviceProperty");
+                    device.StartMonitor(false);
                 }
             }
         }
