@@ -808,17 +808,20 @@ namespace lanlaLia.ViewModel
 
         /// <summary>
         /// Starts a PJLink query and waits up to 5 seconds for IsPJLinkConnected to get a value. A
-        /// timeout leaves it null, which counts as failure.
+        /// timeout leaves it null, which counts as failure. A device that refused the password is
+        /// found all the same, with IsPJLinkPasswordError set, so that it can be added with the
+        /// right password.
         /// </summary>
         private bool TryPJLinkProtocol(DeviceVM vm)
         {
             vm.DeviceType = DeviceType.PJLinkV1;
 
             vm.BeginGetPJLinkSearchInformation();
-            // The return value is not used. The decision depends only on IsPJLinkConnected.
+            // The return value is not used. The decision depends only on IsPJLinkConnected and
+            // IsPJLinkPasswordError.
             bool isTimeout = SpinWait.SpinUntil(() => vm.IsPJLinkConnected.HasValue, 5000);
 
-            if (vm.IsPJLinkConnected.GetValueOrDefault())
+            if (vm.IsPJLinkConnected.GetValueOrDefault() || vm.IsPJLinkPasswordError)
             {
                 vm.ClearPJLinkSearchConnection();
                 return true;
