@@ -495,6 +495,10 @@ namespace lanlaLia.ViewModel
                         {
                             AddDeviceToSearchResultCollection(vm);
                         }
+                        else if (TryCalibreProtocol(vm))
+                        {
+                            AddDeviceToSearchResultCollection(vm);
+                        }
                         else if (TryPJLinkProtocol(vm))
                         {
                             AddDeviceToSearchResultCollection(vm);

@@ -974,8 +974,39 @@ namespace lanlaLia.ViewModel
             return true;
         }
 
+        /// <summary>
+        /// One status pass of a Calibre device: its power state ("get on"), reconnecting first if
+        /// the port dropped. The timer is re-armed for the next pass while monitoring runs.
+        /// </summary>
         private void On_CalibreGetStatus_Timeup(object state)
         {
+            if (_calibreClient == null || _Terminate)
+                return;
+            try
+            {
+                string power = _calibreClient.Alive() ? _calibreClient.GetPowerState() : "";
+                if (power == "")
+                {
+                    IsCalibreConnect = false;
+                    NetworkErrorImage = "LAN_icon_23/ic_unlinked_errorlist.svg";
+                    UpdateUIOffLineStatus();
+                }
+                else
+                {
+                    IsCalibreConnect = true;
+                    NetworkErrorImage = "";
+                    Status = power == "1" ? 1 : 0;
+                    UpdateAllErrorImage();
+                }
+            }
+            catch (Exception ex)
+            {
+                LogWriteLine("On_CalibreGetStatus_Timeup", "Exception:" + ex.Message);
+            }
+            if (!IsStop && !_Terminate)
+            {
+                _deviceGetStatusTimer?.Change(6000, Timeout.Infinite);
+            }
         }
         #endregion
     }
