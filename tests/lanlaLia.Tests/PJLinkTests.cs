@@ -53,6 +53,30 @@ namespace lanlaLia.Tests
         }
 
         [Fact]
+        public void MuteStatesAreSentAsTheAvmtValuesPJLinkTakes()
+        {
+            using (new DeviceStandIn("Projector", "--ip 127.0.0.4 --pjlink 4352"))
+            {
+                var ctrl = new PJLinkCtrl();
+                try
+                {
+                    Assert.Equal(PJLinkEnumConnectionCode.Success, Connect(ctrl, "127.0.0.4", ""));
+
+                    // As DeviceVM.SetMuteState sends a mute state to a PJLink device.
+                    Assert.Equal(PJLinkEnumResponseCode.Success, Wait(ctrl.SetMute(StateEnum.MuteStates.AVmuteOn, "Menu")).ResponseCode);
+                    Assert.Equal("31", Wait(ctrl.GetMute("Timer", 2000)).ResponseParameter);
+
+                    Assert.Equal(PJLinkEnumResponseCode.Success, Wait(ctrl.SetMute(StateEnum.MuteStates.AmuteOff, "Menu")).ResponseCode);
+                    Assert.Equal("11", Wait(ctrl.GetMute("Timer", 2000)).ResponseParameter);
+                }
+                finally
+                {
+                    ctrl.Close();
+                }
+            }
+        }
+
+        [Fact]
         public void AWrongPasswordIsRefused()
         {
             using (new DeviceStandIn("Projector", "--ip 127.0.0.7 --pjlink 4352 --password x"))

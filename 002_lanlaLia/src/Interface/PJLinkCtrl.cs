@@ -460,6 +460,17 @@ namespace lanlaLia.Interface
             return BeginSendCommand(cmd);
         }
 
+        /// <summary>
+        /// AVMT takes 11/10 (video), 21/20 (audio) and 31/30 (audio and video) for mute on/off;
+        /// the array follows MuteStates' order: AmuteOn, AmuteOff, AVmuteOn, AVmuteOff, VmuteOn,
+        /// VmuteOff.
+        /// </summary>
+        public PJLinkCommand SetMute(StateEnum.MuteStates state, string tag = "", int timeout = DEFAULT_TIMEOUT)
+        {
+            int[] avmt = { 21, 20, 31, 30, 11, 10 };
+            return SetMute(avmt[(int)state], tag, timeout);
+        }
+
         public PJLinkCommand GetDeviceName(string tag = "", int timeout = DEFAULT_TIMEOUT)
         {
             PJLinkCommand cmd = new PJLinkCommand(PJLinkEnumHeaderClass.Class1, PJLinkEnumCommandBody.DeviceName, "?");

@@ -627,7 +627,7 @@ namespace lanlaLia.ViewModel
         {
             if (IsUsePJLink)
             {
-                _pjlinkCtrl.SetMute((int)cmd, cmdFrom);
+                _pjlinkCtrl.SetMute(cmd, cmdFrom);
                 return "";
             }
             else
