@@ -149,9 +149,10 @@ namespace lanlaLia.ViewModel
         /// <summary>
         /// Connects (or reconnects) the JSON-RPC control port with the given password and updates
         /// the connection, password and support flags from the result; without a password the
-        /// stored one is used.
+        /// stored one is used. A fixed key that is not the device's own password (isDevicePassword
+        /// false) is neither kept nor reported as a password error.
         /// </summary>
-        public Task<JsonRpcEnumConnectionCode> ConnectJsonRpcAsync(string pw = null)
+        public Task<JsonRpcEnumConnectionCode> ConnectJsonRpcAsync(string pw = null, bool isDevicePassword = true)
         {
             pw = pw ?? JsonRpcPassword ?? "";
             if (_jsonRpcCtrl == null)
@@ -165,7 +166,8 @@ namespace lanlaLia.ViewModel
                 JsonRpcEnumConnectionCode code = x.Result;
                 BroadcastMsg("MONITOR", "ConnectJsonRpcAsync", "Connect result:" + code.ToString());
                 IsJsonRpcConnected = code == JsonRpcEnumConnectionCode.Success;
-                IsJsonRpcPasswordError = code == JsonRpcEnumConnectionCode.PasswordError;
+                if (isDevicePassword)
+                    IsJsonRpcPasswordError = code == JsonRpcEnumConnectionCode.PasswordError;
                 IsJsonRpcNoPassword = ctrl.IsNoPassword;
                 // A password error still proves that the device speaks JSON-RPC.
                 if (code == JsonRpcEnumConnectionCode.Success || code == JsonRpcEnumConnectionCode.PasswordError)
@@ -178,7 +180,7 @@ namespace lanlaLia.ViewModel
                     IsOSDCloneSupport = CheckJsonRpcFunction(JsonRpcEnumFunction.OSDCloneExport) != false
                                         && CheckJsonRpcFunction(JsonRpcEnumFunction.OSDCloneImport) != false;
                     // The hot line is the OC hub's fixed password, not the user's.
-                    if (pw != DefaultJsonRPCHotLine)
+                    if (isDevicePassword && pw != DefaultJsonRPCHotLine)
                     {
                         JsonRpcPassword = pw ?? "";
                         JsonRpcEncryptPassword = string.IsNullOrEmpty(pw) ? "" : DataProtectionHelper.EncryptData(pw);

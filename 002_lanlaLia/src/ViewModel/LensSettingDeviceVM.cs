@@ -192,7 +192,8 @@ namespace lanlaLia.ViewModel
                     return false;
                 }
 
-                JsonRpcEnumConnectionCode JRet = OrigDevice.ConnectJsonRpcAsync(pad).Result;
+                // The lens key is not the device's password: the device keeps its own.
+                JsonRpcEnumConnectionCode JRet = OrigDevice.ConnectJsonRpcAsync(pad, false).Result;
                 bool IsConnected = (JRet == JsonRpcEnumConnectionCode.Success);
                 if (IsConnected)
                 {
