@@ -21,25 +21,21 @@ namespace Microsoft.Azure.Devices.Client
 
         public string HostName { get; }
         public IAuthenticationMethod Authentication { get; }
-        public TransportType Transport { get; }
-        public ClientOptions Options { get; }
         public ConnectionStatusChangesHandler StatusChangesHandler { get; private set; }
         public IRetryPolicy RetryPolicy { get; private set; }
 
         private DeviceAuthenticationWithRegistrySymmetricKey Device => (DeviceAuthenticationWithRegistrySymmetricKey)Authentication;
         private string DeviceUrl => ServiceCall.BaseUrl(HostName) + "devices/" + Uri.EscapeDataString(Device.DeviceId) + "/";
 
-        private DeviceClient(string hostname, IAuthenticationMethod authenticationMethod, TransportType transportType, ClientOptions options)
+        private DeviceClient(string hostname, IAuthenticationMethod authenticationMethod)
         {
             HostName = hostname;
             Authentication = authenticationMethod;
-            Transport = transportType;
-            Options = options;
         }
 
         public static DeviceClient Create(string hostname, IAuthenticationMethod authenticationMethod, TransportType transportType, ClientOptions options = default)
         {
-            return new DeviceClient(hostname, authenticationMethod, transportType, options);
+            return new DeviceClient(hostname, authenticationMethod);
         }
 
         public void SetConnectionStatusChangesHandler(ConnectionStatusChangesHandler statusChangesHandler)

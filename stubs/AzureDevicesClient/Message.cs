@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Azure.Devices.Client (Azure IoT device SDK, not served here).
-// A message to or from the IoT hub, the transports, and the symmetric-key device authentication.
+// A message to or from the IoT hub, the transport, and the symmetric-key device authentication.
 using System;
 
 namespace Microsoft.Azure.Devices.Client
@@ -34,10 +34,7 @@ namespace Microsoft.Azure.Devices.Client
 
     public enum TransportType
     {
-        Amqp,
         Mqtt,
-        Amqp_Tcp_Only,
-        Mqtt_Tcp_Only,
     }
 
     public interface IAuthenticationMethod

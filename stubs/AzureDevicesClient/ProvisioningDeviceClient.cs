@@ -15,7 +15,6 @@ namespace Microsoft.Azure.Devices.Shared
 {
     public abstract class SecurityProvider
     {
-        public abstract string GetRegistrationID();
     }
 
     public class SecurityProviderSymmetricKey : SecurityProvider
@@ -24,14 +23,10 @@ namespace Microsoft.Azure.Devices.Shared
         {
             RegistrationId = registrationId;
             PrimaryKey = primaryKey;
-            SecondaryKey = secondaryKey;
         }
 
         public string RegistrationId { get; }
         public string PrimaryKey { get; }
-        public string SecondaryKey { get; }
-
-        public override string GetRegistrationID() => RegistrationId;
     }
 }
 
@@ -59,7 +54,6 @@ namespace Microsoft.Azure.Devices.Provisioning.Client
 
     public class DeviceRegistrationResult
     {
-        public string RegistrationId { get; set; }
         public string AssignedHub { get; set; }
         public string DeviceId { get; set; }
         public ProvisioningRegistrationStatusType Status { get; set; }
@@ -70,19 +64,17 @@ namespace Microsoft.Azure.Devices.Provisioning.Client
         public string GlobalDeviceEndpoint { get; }
         public string IdScope { get; }
         public SecurityProvider Security { get; }
-        public ProvisioningTransportHandler Transport { get; }
 
-        private ProvisioningDeviceClient(string globalDeviceEndpoint, string idScope, SecurityProvider securityProvider, ProvisioningTransportHandler transport)
+        private ProvisioningDeviceClient(string globalDeviceEndpoint, string idScope, SecurityProvider securityProvider)
         {
             GlobalDeviceEndpoint = globalDeviceEndpoint;
             IdScope = idScope;
             Security = securityProvider;
-            Transport = transport;
         }
 
         public static ProvisioningDeviceClient Create(string globalDeviceEndpoint, string idScope, SecurityProvider securityProvider, ProvisioningTransportHandler transport)
         {
-            return new ProvisioningDeviceClient(globalDeviceEndpoint, idScope, securityProvider, transport);
+            return new ProvisioningDeviceClient(globalDeviceEndpoint, idScope, securityProvider);
         }
 
         /// <summary>
@@ -111,7 +103,6 @@ namespace Microsoft.Azure.Devices.Provisioning.Client
                     var json = JObject.Parse(text);
                     return new DeviceRegistrationResult
                     {
-                        RegistrationId = (string)json["registrationId"],
                         AssignedHub = (string)json["assignedHub"],
                         DeviceId = (string)json["deviceId"],
                         Status = (ProvisioningRegistrationStatusType)Enum.Parse(typeof(ProvisioningRegistrationStatusType), (string)json["status"], true),
