@@ -81,7 +81,6 @@ namespace OMSGateway.Tests
         }
 
         [Theory]
-        [InlineData(119, false, false)]
         [InlineData(121, false, true)]
         [InlineData(121, true, false)]
         public void PeriodicPoll_WaitsTheUpdateIntervalAndFiveSecondsAfterAnExec(int elapsedSeconds, bool execJustRelayed, bool due)

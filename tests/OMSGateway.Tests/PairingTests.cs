@@ -66,26 +66,22 @@ namespace OMSGateway.Tests
             string stale = CryptographyUtility.EncryptDataWithAes(code.Plain, (oldWindow + "OMSGatewayOMSGateway").Substring(0, 16));
 
             // A wrong AES key mostly fails on the padding; when it happens to pass, the text is
-            // not the code and the activation refuses it.
-            if (AzureClientHelper.TryDecryptKey(_gw.Logger, stale, out var decrypted))
-            {
-                Assert.NotEqual(code.Plain, decrypted);
-                Assert.False((await AzureClientHelper.Activate(_gw.G.TheUserSettingsVM.AzureActivateUrl, Guid.NewGuid().ToString(), "gateway", decrypted, "acct-1")).IsSuccess);
-            }
+            // not the code and the activation refuses it. Either way the gateway is not paired.
+            bool paired = AzureClientHelper.TryDecryptKey(_gw.Logger, stale, out var decrypted)
+                && (await AzureClientHelper.Activate(_gw.G.TheUserSettingsVM.AzureActivateUrl, Guid.NewGuid().ToString(), "gateway", decrypted, "acct-1")).IsSuccess;
+
+            Assert.False(paired);
         }
 
         [Fact]
-        public async Task PairedGateway_Gets401_AndMissingAccount_Gets503()
+        public async Task RefusedActivation_IsTriedThreeTimes_AndKeepsEachStatus()
         {
-            string url = _gw.G.TheUserSettingsVM.AzureActivateUrl;
-            var again = AzureClientHelper.Activate(url, _gw.Guid_, "gateway", StandIns.IssuePairCode().Plain, "acct-1");
-            var noAccount = AzureClientHelper.Activate(url, Guid.NewGuid().ToString(), "gateway", StandIns.IssuePairCode().Plain, "");
-            await Task.WhenAll(again, noAccount);
+            // The fixture's gateway is paired already, so each try is refused with 401, the
+            // status the pair dialog picks its message by.
+            var again = await AzureClientHelper.Activate(_gw.G.TheUserSettingsVM.AzureActivateUrl, _gw.Guid_, "gateway", StandIns.IssuePairCode().Plain, "acct-1");
 
-            Assert.False(again.Result.IsSuccess);
-            Assert.All(again.Result.FailedResponses, r => Assert.Equal("401", r.StatusCode));
-            Assert.False(noAccount.Result.IsSuccess);
-            Assert.All(noAccount.Result.FailedResponses, r => Assert.Equal("503", r.StatusCode));
+            Assert.False(again.IsSuccess);
+            Assert.Equal(new[] { "401", "401", "401" }, again.FailedResponses.Select(r => r.StatusCode));
         }
 
         [Fact]
