@@ -705,7 +705,7 @@ namespace lanlaLia.ViewModel
                 }
                 model.LastUpdateTime = DateTime.Now;
                 model.LastUpdateUTCTime = DateTime.UtcNow;
-                UpdateCustomCommandColle(model);
+                // Saving raises GeneralCustomCommandListSaved, which shows the saved list.
                 SettingsManager.Instance.SaveGeneralCustomCommandList(model);
                 SendCustomCommandListToOmsc(model);
             }
@@ -1169,33 +1169,25 @@ namespace lanlaLia.ViewModel
 
         /// <summary>
         /// Fills CustomCommandColle with the list's commands, each routed to the view it is
-        /// clicked in. The collection is kept: the views hold it from their start.
+        /// clicked in (list is a copy: GetGeneralCustomCommandList clones). The collection is
+        /// kept: the views hold it from their start.
         /// </summary>
         private void UpdateCustomCommandColle(CustomCommandListModel list)
         {
             CustomCommandColle.Clear();
             foreach (CustomCommandModel model in list?.Items ?? new List<CustomCommandModel>())
             {
-                CustomCommandColle.Add(new CustomCommandVM(model.Clone()) { CommandAction = On_CustomCommand_CommandAction });
+                CustomCommandColle.Add(new CustomCommandVM(model) { CommandAction = On_CustomCommand_CommandAction });
             }
         }
 
         /// <summary>
-        /// The general list was saved: by the custom command dialog (CustomCommandColle already
-        /// holds it) or by the sign-in, from OMSC (on a pool thread).
+        /// The general list was saved: by the custom command dialog (on the UI thread) or by the
+        /// sign-in, from OMSC (on a pool thread).
         /// </summary>
         private void On_GeneralCustomCommandListSaved()
         {
-            void Update()
-            {
-                CustomCommandListModel list = SettingsManager.Instance.GetGeneralCustomCommandList();
-                var saved = (list?.Items ?? new List<CustomCommandModel>()).Select(x => (x.Name, x.CommandStr));
-                if (!saved.SequenceEqual(CustomCommandColle.Select(x => (x.Name, x.CommandText))))
-                {
-                    WriteLog("GeneralCustomCommandListSaved", "Show the custom commands saved.");
-                    UpdateCustomCommandColle(list);
-                }
-            }
+            void Update() => UpdateCustomCommandColle(SettingsManager.Instance.GetGeneralCustomCommandList());
             var dispatcher = Application.Current?.Dispatcher;
             if (dispatcher == null || dispatcher.CheckAccess())
                 Update();
