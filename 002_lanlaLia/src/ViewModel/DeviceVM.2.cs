@@ -1080,11 +1080,7 @@ namespace lanlaLia.ViewModel
             }
         }
 
-        /// <summary>
-        /// Unlike ScheduleColle, this is not created on demand, so it stays null until it is
-        /// assigned.
-        /// </summary>
-        ObservableCollection<bool> _scheduleEnableColle = null;
+        ObservableCollection<bool> _scheduleEnableColle = new ObservableCollection<bool>();
         public ObservableCollection<bool> ScheduleEnableColle
         {
             get { return _scheduleEnableColle; }
