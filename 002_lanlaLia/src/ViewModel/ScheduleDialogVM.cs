@@ -473,6 +473,7 @@ namespace lanlaLia.ViewModel
                 // held items.
                 itemCMDVM.CustomCommandSelectColle.Clear();
                 itemCMDVM.CustomCommandSelectColle.Add(tmpModel);
+                itemCMDVM.SelectedCustomCommandItem = tmpModel;
             }
 
             // 載入rs232 command
@@ -516,6 +517,7 @@ namespace lanlaLia.ViewModel
 
                 itemCMDVM.CustomCommandSelectColle.Clear();
                 itemCMDVM.CustomCommandSelectColle.Add(tmpModel);
+                itemCMDVM.SelectedCustomCommandItem = tmpModel;
             }
 
             // 載入rs232 command
