@@ -41,6 +41,17 @@ namespace lanlaLia.Tests
         }
 
         [Fact]
+        public void A2xCustomCommandIsKeptAsTheDialogsSaveOne()
+        {
+            // ScheduleVM moves a 2.x custom command into CommandList; Worker sends its CommandStr.
+            var old = OldSchedule(new OldModel.Group("Lobby", ""), new OldModel.EveryDayEvent() { Hours = 8 });
+            old.CustomCommand = true;
+            ScheduleCommandData cmd = new lanlaLia.ViewModel.ScheduleVM(SaveFileHelper.OldSchedule2ScheduleModel(old)).GetModel().CommandList[0];
+
+            Assert.Equal(("Custom", "~0000 1", true), (cmd.CommandType, cmd.CommandStr, cmd.IsCustomCommand));
+        }
+
+        [Fact]
         public void AGroupsScheduleIsSharedByTheGroupsAndDevicesBelowIt()
         {
             // In a 2.x file a group's schedule stands in its own list and in those of the groups

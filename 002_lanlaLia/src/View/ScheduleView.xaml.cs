@@ -786,6 +786,9 @@ namespace lanlaLia.View
             {
                 ScheduleCommandData cmd = newscheduleModel.CommandList[index];
                 cmd.CommandIndex = index;
+                // A custom or RS232 command the slot held before an edit is neither sent nor kept.
+                cmd.IsCustomCommand = cmd.IsOCHubRS232Command = false;
+                cmd.CommandName = cmd.CommandStr = null;
                 // Source Set
                 if (schCommandBox.Keys.ElementAt(index).SelectedIndex == 2 + (index == 0 ? 0 : 1))
                 {
@@ -871,9 +874,9 @@ namespace lanlaLia.View
 
         /// <summary>
         /// Copies the dialog's custom or RS232 commands into CommandList by position. An item with
-        /// empty CommandText is skipped, so that slot keeps its previous data. On add, that is the
-        /// blank entry created in AddSchedule. On edit, a command that used to be in that slot
-        /// stays there. A disabled item is stored with type None but keeps its name and text.
+        /// empty CommandText leaves its slot blank, as AddSchedule creates it, so on edit a command
+        /// that used to be in that slot is dropped. A disabled item is stored with type None but
+        /// keeps its name and text.
         /// cmdList must not be longer than CommandList.
         /// </summary>
         internal static void ApplyCommands(List<CustomCommandVM> cmdList, ScheduleVM newschedule)
@@ -887,6 +890,8 @@ namespace lanlaLia.View
 
                 if (cmdVM.CommandText == "")
                 {
+                    newscheduleModel.CommandList[index] = new ScheduleCommandData() { CommandIndex = index };
+                    newschedule.GetType().GetProperty("Command" + (index + 1)).SetValue(newschedule, null);
                     continue;
                 }
 

@@ -725,13 +725,15 @@ namespace lanlaLia.ViewModel {
 		}
 
 		/// <summary>
-		/// The custom command text itself goes into CommandType; no parameter is set.
+		/// The custom command text goes into CommandStr, as the schedule dialogs save a custom
+		/// command; no parameter is set.
 		/// </summary>
 		private ScheduleCommandData ConvertOldCommandProperty2CustomData(int idx, string cmdstr) {
 			ScheduleCommandData cmdData = new ScheduleCommandData();
 			cmdData.CommandIndex = idx;
 			cmdData.IsCustomCommand = true;
-			cmdData.CommandType = cmdstr;
+			cmdData.CommandType = CommandType.Custom.ToString();
+			cmdData.CommandStr = cmdstr;
 
 			return cmdData;
 		}

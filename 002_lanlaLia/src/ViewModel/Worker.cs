@@ -39,7 +39,10 @@ namespace lanlaLia.ViewModel
             bool isFirst = true;
             foreach (ScheduleCommandData cmd in commands.OrderBy(x => x.CommandIndex).ToList())
             {
-                if (string.IsNullOrEmpty(cmd.CommandType) || cmd.CommandType == ScheduleVM.CommandType.None.ToString())
+                // A custom or OC hub RS232 slot sends its text (an entry picked from the OC hub list
+                // is stored with type None), any other slot its predefined type.
+                if ((cmd.IsCustomCommand || cmd.IsOCHubRS232Command) ? string.IsNullOrEmpty(cmd.CommandStr)
+                    : (string.IsNullOrEmpty(cmd.CommandType) || cmd.CommandType == ScheduleVM.CommandType.None.ToString()))
                     continue;
                 if (!isFirst)
                 {
