@@ -297,7 +297,8 @@ namespace lanlaLia.View
                 else
                 {
                     //如果点击的设备或者组排程的父节点被关了,则无法更改它.恢复原状
-                    if (!IsFatherScheduleEnabled(selectedItem,selectedItem.ComeFrom as GroupVM,_vm.SelectObject))
+                    var tag = selectedItem.ComeFrom as GroupTagVM;
+                    if (!(tag != null ? IsFatherScheduleEnabled(selectedItem, tag, _vm.SelectObject) : IsFatherScheduleEnabled(selectedItem,selectedItem.ComeFrom as GroupVM,_vm.SelectObject)))
                         CK.IsChecked = !CK.IsChecked;
                     else
                     {
@@ -371,6 +372,11 @@ namespace lanlaLia.View
             if (father.FindAllGroupsContainsMe(me,s) == false)
                 return false;
             return true;
+        }
+
+        private bool IsFatherScheduleEnabled(ScheduleVM s, GroupTagVM father, object me)
+        {
+            return s.Enable && father.IsScheduleEnabled(s);
         }
         #endregion
 

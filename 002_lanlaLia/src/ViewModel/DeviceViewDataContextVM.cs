@@ -219,8 +219,16 @@ namespace lanlaLia.ViewModel
             DeviceVM device = this.GetCheckDeviceColletion().ElementAtOrDefault<DeviceVM>(0);
             if (device != null)
             {
-                // The first checked device is marked selected, and the schedule dialog then gets
-                // all of Groups.
+                // The first checked device is marked selected, alone and with its groups expanded
+                // so the dialog's tree makes its item, and the schedule dialog then gets all of
+                // Groups.
+                foreach (GroupVM group in this.Groups.OfType<GroupVM>())
+                {
+                    group.IsSelected = false;
+                    group.UnselectedAllItems();
+                }
+                for (GroupVM group = device.ParentGroup; group != null; group = group.ParentGroup)
+                    group.IsExpanded = true;
                 device.IsSelected = true;
                 ListAllScheduleDialog win = new ListAllScheduleDialog(this.Groups);
                 win.Owner = this.ParentVM.MainOwner as Window;
