@@ -61,6 +61,7 @@ namespace lanlaLia.View
 			}
 			Command_Interval.SelectedIndex = 0;
 			CustomCmd_Interval.SelectedIndex = 0;
+			RS232Cmd_Interval.SelectedIndex = 0;
 			// The constructor has already read s.Title and s.ScheduledEvent in
 			// InitScheduleDialogViewModel, so with a null s it fails before reaching this check.
 			if (s == null)

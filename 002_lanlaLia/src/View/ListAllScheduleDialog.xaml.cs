@@ -550,6 +550,8 @@ namespace lanlaLia.View
                     selectSchedule.CommandInterval = Int32.Parse(((dialog.Command_Interval.SelectedItem as Label).Content as string));
                 if (dialog.RB_CustomCmd.IsChecked == true)
                     selectSchedule.CommandInterval = Int32.Parse(((dialog.CustomCmd_Interval.SelectedItem as Label).Content as string));
+                if (dialog.RB_RS232Cmd.IsChecked == true)
+                    selectSchedule.CommandInterval = Int32.Parse(((dialog.RS232Cmd_Interval.SelectedItem as Label).Content as string));
 
                 if (dialog.DateSetting.SelectedIndex == 0)
                 {

@@ -574,6 +574,8 @@ namespace lanlaLia.View
                     schedule.CommandInterval = int.Parse((string)((Label)dialog.Command_Interval.SelectedItem).Content);
                 if (dialog.RB_CustomCmd.IsChecked == true)
                     schedule.CommandInterval = int.Parse((string)((Label)dialog.CustomCmd_Interval.SelectedItem).Content);
+                if (dialog.RB_RS232Cmd.IsChecked == true)
+                    schedule.CommandInterval = int.Parse((string)((Label)dialog.RS232Cmd_Interval.SelectedItem).Content);
                 if (dialog.DateSetting.SelectedIndex == 0)
                 {
                     OneTimeEvent onetime = dialog.scheduledEvent as OneTimeEvent;
