@@ -664,6 +664,7 @@ namespace lanlaLia.View
                         if (deviceVM.ScheduleColle.Count == 0)
                             deviceVM.IsScheduled = Visibility.Hidden;
                     }
+                    (schedule.ComeFrom as GroupTagVM)?.DeleteSchedule(schedule);
                     // The item is also removed from the shown copy, and the calendar views are
                     // refreshed after each removal.
                     _vm.ScheduleColle.Remove(schedule);
