@@ -74,7 +74,7 @@ namespace lanlaLia.View
         public void OpenView()
         {
             this.Visibility = Visibility.Visible;
-            IsOpen = true;
+            SetCurrentValue(IsOpenProperty, true);
             this.RaiseEvent(new RoutedEventArgs(OpenEvent));
         }
 
@@ -84,7 +84,7 @@ namespace lanlaLia.View
         public void CloseView()
         {
             this.Visibility = Visibility.Hidden;
-            IsOpen = false;
+            SetCurrentValue(IsOpenProperty, false);
             this.RaiseEvent(new RoutedEventArgs(CloseEvent));
         }
     }
