@@ -426,12 +426,12 @@ namespace lanlaLia.View
             Button button = sender as Button;
             if (button == null)
                 return;
-            // The template binds Tag to the ancestor Popup, so closing it hides the dropdown after
-            // an item is chosen.
-            Popup popup = button.Tag as Popup;
-            if (popup == null)
+            // The template binds Tag to the ancestor ContextMenu, so closing it hides the dropdown
+            // after an item is chosen.
+            ContextMenu menu = button.Tag as ContextMenu;
+            if (menu == null)
                 return;
-            popup.IsOpen = false;
+            menu.IsOpen = false;
         }
 
         /// <summary>

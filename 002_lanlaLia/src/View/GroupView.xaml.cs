@@ -422,11 +422,11 @@ namespace lanlaLia.View
             if (item == null)
                 return;
 
-            Popup popUp = item.Tag as Popup;
-            if (popUp == null)
+            ContextMenu menu = item.Tag as ContextMenu;
+            if (menu == null)
                 return;
 
-            popUp.IsOpen = false;
+            menu.IsOpen = false;
         }
 
         /// <summary>

@@ -565,12 +565,12 @@ namespace lanlaLia.View
             Button button = sender as Button;
             if (button == null)
                 return;
-            // The item template binds Tag to the ancestor Popup, so clicking a command closes the
-            // dropdown. Commands are not sent here.
-            Popup popup = button.Tag as Popup;
-            if (popup == null)
+            // The item template binds Tag to the ancestor ContextMenu, so clicking a command closes
+            // the dropdown. Commands are not sent here.
+            ContextMenu menu = button.Tag as ContextMenu;
+            if (menu == null)
                 return;
-            popup.IsOpen = false;
+            menu.IsOpen = false;
         }
 
         private void On_BTN_Favorite_Click(Object sender, RoutedEventArgs e)
