@@ -311,13 +311,15 @@ namespace lanlaLia.ViewModel
         }
 
         /// <summary>
-        /// Saves the devices and groups (SavedLoanV4.bin) and the lists kept in the settings file.
+        /// Saves the devices and groups (SavedLoanV4.bin), the maps and the lists kept in the
+        /// settings file.
         /// </summary>
         public void SaveSetting()
         {
             try
             {
                 SaveBinFile(FileName);
+                MapViewDataContext.MapControl.SaveData();
                 SettingsManager.Instance.UpdateFavoriteCommandList(FavoriteCommandColle);
                 SettingsManager.Instance.SaveGroupTagList(GroupTagColle);
                 MonitorGridColumnFilterDataContext.SaveSettings(MonitorGridColumnFilterVM.SaveFileName);
