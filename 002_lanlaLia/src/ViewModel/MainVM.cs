@@ -594,7 +594,8 @@ namespace lanlaLia.ViewModel
         }
 
         /// <summary>
-        /// The text to broadcast, or "" when the dialog is cancelled.
+        /// The text to broadcast, trimmed and cut to 30 characters, or "" when the dialog is
+        /// cancelled.
         /// </summary>
         public string ShowInputBroadcastMessageDialog()
         {
@@ -602,7 +603,8 @@ namespace lanlaLia.ViewModel
             dlg.Owner = MainOwner;
             if (dlg.ShowDialog() == true)
             {
-                return dlg.TXTBOX_BroadcastText.Text;
+                string message = dlg.TXTBOX_BroadcastText.Text.Trim();
+                return message.Length > 30 ? message.Substring(0, 30) : message;
             }
             return "";
         }
