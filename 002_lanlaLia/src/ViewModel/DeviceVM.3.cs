@@ -186,6 +186,10 @@ namespace lanlaLia.ViewModel
                     _pjlinkCtrl.CommandResponseReceived += On_PJLinkCtrl_CommandResponseReceived;
                     _pjlinkCtrl.BeginConnect(IpAddress, PJLinkPassword);
                 }
+                else if (_pjlinkCtrl.IsConnected)
+                {
+                    _pjlinkGetStatusTimer?.Change(0, Timeout.Infinite);
+                }
             }
             else if (IsUseCgi)
             {
