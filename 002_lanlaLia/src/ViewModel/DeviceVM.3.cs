@@ -326,6 +326,9 @@ namespace lanlaLia.ViewModel
             {
                 _deviceGetStatusTimer.Change(Timeout.Infinite, Timeout.Infinite);
             }
+            else if (IsUseViosoProtocol)
+            {
+            }
             else
             {
                 tws.RequestStop();
