@@ -4,6 +4,7 @@ using lanlaLia.Tool;
 using lanlaLia.View;
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 
 namespace lanlaLia.ViewModel
@@ -81,20 +82,35 @@ namespace lanlaLia.ViewModel
             return true;
         }
 
+        /// <summary>
+        /// As MainVM.ShowCustomCommandListDialog does for the general list: the dialog edits
+        /// copies of the hub's commands, then empty rows up to CustomCommandListModel.DefaultCount.
+        /// OK saves the rows that are filled in and shows them as the hub's buttons.
+        /// </summary>
         public void ShowCustomCommandListDialog(Window owner)
         {
-            CustomCommandListDialog dlg = new CustomCommandListDialog(CustomCommandColle);
+            var rows = new ObservableCollection<CustomCommandVM>(CustomCommandColle.Select(x => x.Clone()));
+            while (rows.Count < CustomCommandListModel.DefaultCount)
+            {
+                rows.Add(new CustomCommandVM());
+            }
+            CustomCommandListDialog dlg = new CustomCommandListDialog(rows);
             dlg.Owner = owner;
             if (dlg.ShowDialog() == true)
             {
                 CustomCommandListModel model = new CustomCommandListModel();
-                foreach (CustomCommandVM vm in CustomCommandColle)
+                foreach (CustomCommandVM vm in rows.Where(x => !string.IsNullOrEmpty(x.Name) || !string.IsNullOrEmpty(x.CommandText)))
                 {
                     model.Items.Add(vm.GetModel());
                 }
                 model.LastUpdateTime = DateTime.Now;
                 model.LastUpdateUTCTime = DateTime.UtcNow;
                 SettingsManager.Instance.SaveOCHubCustomCommandList(model);
+                CustomCommandColle.Clear();
+                foreach (CustomCommandModel item in model.Items)
+                {
+                    CustomCommandColle.Add(new CustomCommandVM(item) { CommandAction = On_CustomCommand_CommandAction });
+                }
             }
         }
     }
