@@ -146,6 +146,13 @@ namespace lanlaLia
 				}
 			});
 
+			// The sign-in at start leaves the OMSC custom command lists to here, with the user's
+			// settings loaded (MainVM.LoadSettings shows a newer general list when it is saved).
+			if (!AccountManager.Instance.IsLocalMode && AccountManager.Instance.IsLoginOAM)
+			{
+				LoginOamDialog.DownloadCustomCommandLists();
+			}
+
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			dictionary.Add("Data", (string)Application.Current.FindResource("str_VersionCode"));
 			Analytics.WriteEvent(AnalyticsEvents.MainWnd_Loaded, dictionary);

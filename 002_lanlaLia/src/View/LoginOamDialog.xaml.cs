@@ -200,35 +200,12 @@ namespace lanlaLia.View
                             }
                         });
                     });
-                // The custom command list refresh runs independently of the info fetch and is not
-                // awaited. A stored list is replaced only when the fetched one has a strictly
-                // later LastUpdateUTCTime.
-                Task.Run(() =>
+                // At start the data folder is not set nor the settings loaded yet: the main window
+                // runs the download once they are (MainWindow2.Window_Loaded).
+                if (this.IsReloginMode)
                 {
-                    OmscResponseModel result = GlobalControl.OmscCtrl.GetCustomCommandList();
-                    OmscGetCustomCommandListInfo successPackage = result.ResponseData as OmscGetCustomCommandListInfo;
-                    if (successPackage != null && successPackage.successData != null)
-                    {
-                        CustomCommandListModel newOCHubCityList = OmscCtrl.ConvertCustomCommandListModel(successPackage.successData.ochubData);
-                        CustomCommandListModel newGatewayCityList = OmscCtrl.ConvertCustomCommandListModel(successPackage.successData.gatewayData);
-                        if (newOCHubCityList != null && newOCHubCityList.Items != null)
-                        {
-                            if (newOCHubCityList.LastUpdateUTCTime > SettingsManager.Instance.GetOCHubCustomCommandList().LastUpdateUTCTime)
-                            {
-                                SettingsManager.Instance.SaveOCHubCustomCommandList(newOCHubCityList);
-                            }
-                        }
-                        if (newGatewayCityList != null && newGatewayCityList.Items != null)
-                        {
-                            if (newGatewayCityList.LastUpdateUTCTime > SettingsManager.Instance.GetGeneralCustomCommandList().LastUpdateUTCTime)
-                            {
-                                // The gateway list is the general one (MainVM.CustomCommandColle).
-                                SettingsManager.Instance.SaveGeneralCustomCommandList(newGatewayCityList);
-                            }
-                        }
-
-                    }
-                });
+                    DownloadCustomCommandLists();
+                }
                 return;
             }
             // RedirectWebURL returns its input unchanged when no redirect applies, so any
@@ -246,6 +223,41 @@ namespace lanlaLia.View
                     this.ShowLoginErrorAndBackToLogin(redirecUri);
                 }
             }
+        }
+
+        /// <summary>
+        /// The custom command list refresh runs independently of the info fetch and is not
+        /// awaited. A stored list is replaced only when the fetched one has a strictly later
+        /// LastUpdateUTCTime, so the user's settings (in the data folder) must be loaded first.
+        /// </summary>
+        public static void DownloadCustomCommandLists()
+        {
+            Task.Run(() =>
+            {
+                OmscResponseModel result = GlobalControl.OmscCtrl.GetCustomCommandList();
+                OmscGetCustomCommandListInfo successPackage = result.ResponseData as OmscGetCustomCommandListInfo;
+                if (successPackage != null && successPackage.successData != null)
+                {
+                    CustomCommandListModel newOCHubCityList = OmscCtrl.ConvertCustomCommandListModel(successPackage.successData.ochubData);
+                    CustomCommandListModel newGatewayCityList = OmscCtrl.ConvertCustomCommandListModel(successPackage.successData.gatewayData);
+                    if (newOCHubCityList != null && newOCHubCityList.Items != null)
+                    {
+                        if (newOCHubCityList.LastUpdateUTCTime > SettingsManager.Instance.GetOCHubCustomCommandList().LastUpdateUTCTime)
+                        {
+                            SettingsManager.Instance.SaveOCHubCustomCommandList(newOCHubCityList);
+                        }
+                    }
+                    if (newGatewayCityList != null && newGatewayCityList.Items != null)
+                    {
+                        if (newGatewayCityList.LastUpdateUTCTime > SettingsManager.Instance.GetGeneralCustomCommandList().LastUpdateUTCTime)
+                        {
+                            // The gateway list is the general one (MainVM.CustomCommandColle).
+                            SettingsManager.Instance.SaveGeneralCustomCommandList(newGatewayCityList);
+                        }
+                    }
+
+                }
+            });
         }
 
         private void On_WV_OamBrowser_NavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
