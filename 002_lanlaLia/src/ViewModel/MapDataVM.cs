@@ -216,6 +216,9 @@ namespace lanlaLia.ViewModel
         /// </summary>
         public void SetMapSize(double width, double height)
         {
+            // A removed picture (size 0) leaves the devices' places and the stored size as they are.
+            if (width <= 0 || height <= 0)
+                return;
             double preWidth = MapImageWidth;
             double preHeight = MapImageHeight;
             MapImageWidth = width;
@@ -262,15 +265,12 @@ namespace lanlaLia.ViewModel
         }
 
         /// <summary>
-        /// A copy for editing; the devices' places are copied, the devices are the same.
+        /// A copy for editing; the devices' places are copied, the devices are the same, and the
+        /// picture is read again from the map's file (a BitmapImage, not a zoomed copy).
         /// </summary>
         public MapDataVM Clone()
         {
             MapDataVM vm = new MapDataVM(_model.Clone());
-            if (MapImageSource != null)
-            {
-                vm.MapImageSource = MapImageSource;
-            }
             return vm;
         }
 
