@@ -215,10 +215,7 @@ namespace lanlaLia.ViewModel
             history.IsSuccess = resp?.Code == JsonRpcEnumConnectionCode.Success && resp.error == null;
             history.IsTimeout = resp?.Code == JsonRpcEnumConnectionCode.Timeout;
             history.IsFail = !history.IsSuccess && !history.IsTimeout;
-            if (history.IsSuccess)
-            {
-                history.ResponseTime = DateTime.Now;
-            }
+            history.ResponseTime = DateTime.Now;
             HistoryManager.AdvBroadcastCommandHistory.InsertHistory(history);
         }
     }

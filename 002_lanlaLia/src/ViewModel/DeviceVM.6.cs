@@ -211,13 +211,14 @@ namespace lanlaLia.ViewModel
         }
 
         /// <summary>
-        /// Reads the regulatory model name over telnet ("F" when the device refuses the query).
+        /// Reads the regulatory model name over telnet ("F" when the device refuses the query); a
+        /// CGI device, or one with no telnet link (PJLink, Calibre, VIOSO), answers what it holds.
         /// </summary>
         public Task<string> GetRegulatoryModelNameAsync()
         {
             return Task.Run(() =>
             {
-                if (IsUseCgi)
+                if (IsUseCgi || tws == null)
                 {
                     return RegulatoryModelName;
                 }
@@ -230,7 +231,7 @@ namespace lanlaLia.ViewModel
         {
             return Task.Run(() =>
             {
-                if (IsUseCgi)
+                if (IsUseCgi || tws == null)
                 {
                     return SystemVersion;
                 }
