@@ -128,6 +128,12 @@ namespace lanlaLia.View
                     // A ZoomBox created before the image has a layout size (width or height still
                     // 0) gets no move border.
                     zm.IsEnableMoveBorder = (IMG_Map.ActualWidth == 0 || IMG_Map.ActualHeight == 0) ? false : true;
+                    // On_Image_SizeChanged has already run, so the box is sized to the picture here.
+                    if (zm.IsEnableMoveBorder)
+                    {
+                        zm.Width = IMG_Map.ActualWidth;
+                        zm.Height = IMG_Map.ActualHeight;
+                    }
                     // 195 x 127 matches the GridViewItem tile size set below, so the move border
                     // leaves room for a whole tile.
                     zm.MoveBorderExtendWidth = 195;
@@ -433,6 +439,11 @@ namespace lanlaLia.View
                 zm.HorizontalAlignment = HorizontalAlignment.Center;
                 zm.IsEnableWheelZoom = false;
                 zm.IsEnableMoveBorder = (IMG_Map.ActualWidth == 0 || IMG_Map.ActualHeight == 0) ? false : true;
+                if (zm.IsEnableMoveBorder)
+                {
+                    zm.Width = IMG_Map.ActualWidth;
+                    zm.Height = IMG_Map.ActualHeight;
+                }
                 zm.MoveBorderExtendWidth = 195;
                 zm.MoveBorderExtendHeight = 127;
 
@@ -470,25 +481,18 @@ namespace lanlaLia.View
         }
 
         /// <summary>
-        /// Every ZoomBox covers the whole image. Because the boxes are centred horizontally,
-        /// TranslateX is measured from the centre, so each offset is re-based when the width
-        /// changes. For example, with an old width of 800, TranslateX 500 (offset +100) becomes 700
-        /// at a new width of 1200.
+        /// Every ZoomBox covers the whole image, and SetMapSize scales the devices' places with it.
+        /// Each tile is then drawn again at its scaled place.
         /// </summary>
         private void On_Image_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            // This must be read before SetMapSize overwrites the stored width.
-            double preWidth = _vm.MapImageWidth;
-
             _vm.SetMapSize(IMG_Map.ActualWidth, IMG_Map.ActualHeight);
 
             foreach (ZoomBox item in this._deviceItem)
             {
                 item.Width = IMG_Map.ActualWidth;
                 item.Height = IMG_Map.ActualHeight;
-
-                double zoomBoxOffset_X = item.TranslateX - preWidth / 2;
-                item.TranslateX = item.Width / 2 + zoomBoxOffset_X;
+                item.SetMapDeviceModel(item.GetMapDeviceModel());
             }
         }
 

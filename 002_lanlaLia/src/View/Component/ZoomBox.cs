@@ -86,6 +86,12 @@ namespace lanlaLia.View.Component
                 group.Children.Add(_scale);
                 group.Children.Add(_translate);
                 element.RenderTransform = group;
+                // A device tile is drawn from the box's top-left corner, where its place starts.
+                if (_mapDevice != null && element is FrameworkElement tile)
+                {
+                    tile.HorizontalAlignment = HorizontalAlignment.Left;
+                    tile.VerticalAlignment = VerticalAlignment.Top;
+                }
             }
         }
 
@@ -117,6 +123,9 @@ namespace lanlaLia.View.Component
             DeviceUID = mapDevice.DeviceUID;
             // The tile's name and buttons bind to the device it stands for, not to the map.
             DataContext = mapDevice.OriginalDevice;
+            // Only the tile takes the mouse: the box spans the whole picture and lies over the
+            // other tiles.
+            Background = null;
             Zoom = mapDevice.Zoom;
             TranslateX = -mapDevice.PositionX;
             TranslateY = -mapDevice.PositionY;
