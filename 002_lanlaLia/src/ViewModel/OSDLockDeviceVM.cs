@@ -257,7 +257,8 @@ namespace lanlaLia.ViewModel
                 }
                 else
                 {
-                    Task<JsonRpcEnumConnectionCode> connectTask = OrigDevice.ConnectJsonRpcAsync("");
+                    // The empty probe is not the device's password, so a refusal is no password error.
+                    Task<JsonRpcEnumConnectionCode> connectTask = OrigDevice.ConnectJsonRpcAsync("", false);
                     // Waits at most 3000 ms, but the next line reads Result, which blocks until
                     // the connect task actually finishes.
                     connectTask.Wait(3000);

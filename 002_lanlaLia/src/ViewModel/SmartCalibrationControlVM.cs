@@ -80,7 +80,7 @@ namespace lanlaLia.ViewModel
                     resultDlg.ShowDialog();
                     break;
                 case "CmdACUReset":
-                    string question = (string)Application.Current.FindResource("str_AreYouSureYouWantToCalibrateTheLensPositionToBringItBack");
+                    string question = (string)Application.Current.FindResource("str_AreYouSureYouWantToResetACU");
                     if (MessageDialog.Show((string)Application.Current.FindResource("str_ActiveColorUniformity"), question, true, OwnWindow) == true)
                     {
                         sender.StartResetActiveColorUniformity();
