@@ -322,10 +322,10 @@ namespace lanlaLia.Interface
             switch (cmd)
             {
                 case StateEnum.MuteStates.VmuteOff:
-                    ret += Write("~0013 1");    // video mute off
+                    ret += Write("~0013 0");    // video mute off
                     break;
                 case StateEnum.MuteStates.VmuteOn:
-                    ret += Write("~0013 0");    // video mute on
+                    ret += Write("~0013 1");    // video mute on
                     break;
                 case StateEnum.MuteStates.AmuteOff:
                     ret += Write("~0080 0");    // audio mute off
