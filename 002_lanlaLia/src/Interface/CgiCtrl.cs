@@ -17,8 +17,8 @@ namespace lanlaLia.Interface
     public class CgiCtrl
     {
         /// <summary>
-        /// The queue holds cold tasks. Only ProcessTaskQueue starts them, so a task removed without
-        /// being started never completes for whoever is awaiting it.
+        /// The queue holds cold tasks. ProcessTaskQueue starts them one at a time; Close starts the
+        /// ones left over, which then answer Unknown without sending anything.
         /// </summary>
         private ConcurrentQueue<Task<CgiResponseModel>> _taskQueue = new ConcurrentQueue<Task<CgiResponseModel>>();
         private string _baseUrl;
@@ -79,8 +79,8 @@ namespace lanlaLia.Interface
         }
         /// <summary>
         /// Cancels the loop and sets the event so a loop blocked in WaitOne wakes up and sees the
-        /// cancellation. Tasks still in the queue are dropped without being started, so anyone
-        /// awaiting them waits forever.
+        /// cancellation. Tasks still in the queue are started as they are removed and answer
+        /// Unknown without sending, so anyone awaiting them still gets a result.
         /// </summary>
         public void Close()
         {
@@ -89,7 +89,8 @@ namespace lanlaLia.Interface
             while (_taskQueue.Count != 0)
             {
                 Task<CgiResponseModel> task;
-                _taskQueue.TryDequeue(out task);
+                if (_taskQueue.TryDequeue(out task))
+                    task.Start();
 
             }
         }
@@ -275,6 +276,11 @@ namespace lanlaLia.Interface
             Task<CgiResponseModel> task = new Task<CgiResponseModel>(() =>
             {
                 var ret = new CgiResponseModel();
+                if (_mainTaskCancelTS.IsCancellationRequested)
+                {
+                    ret.ResponseCode = CgiEnumResponseCode.Unknown;
+                    return ret;
+                }
                 try
                 {
                     ret.RequsetUrl = _uploadFileUrl;
@@ -380,6 +386,12 @@ namespace lanlaLia.Interface
         private CgiResponseModel PostCore(object data, int timeout = 5000)
         {
             var ret = new CgiResponseModel();
+            // After Close, a request still queued answers Unknown and is not sent.
+            if (_mainTaskCancelTS.IsCancellationRequested)
+            {
+                ret.ResponseCode = CgiEnumResponseCode.Unknown;
+                return ret;
+            }
             try
             {
                 ret.RequsetUrl = _baseUrl;
@@ -421,8 +433,9 @@ namespace lanlaLia.Interface
         /// </summary>
         private void ProcessTaskQueue()
         {
+            var cancelTS = _mainTaskCancelTS;
             LogWriteLine("ProcessTaskQueue",_baseUrl, $"Queue Enter");
-            while (!_mainTaskCancelTS.IsCancellationRequested)
+            while (!cancelTS.IsCancellationRequested)
             {
                 IsExited = 1;
                 var queueCount = this._taskQueue.Count();
@@ -441,7 +454,7 @@ namespace lanlaLia.Interface
                         LogWriteLine("ProcessTaskQueue", _baseUrl, $"current task start");
                         // Waiting with the token lets Close cancel the wait. The running request
                         // itself keeps going until its own timeout.
-                        task.Wait(_mainTaskCancelTS.Token);
+                        task.Wait(cancelTS.Token);
                         LogWriteLine("ProcessTaskQueue", _baseUrl, $"current task finished");
                     }
                 }
