@@ -474,6 +474,7 @@ namespace lanlaLia.Interface
 						LogWriteLine(nameof(ProcessRead), "Send to gateway timeout");
 					}
 				}
+				RaiseGatewayDisconnected();
 			}
 			catch (Exception ex)
 			{
