@@ -115,31 +115,37 @@ namespace lanlaLia.Interface {
         }
 
         private static void ReceiveBroadcast(DateTime endTime) {
-            _searchReceiveSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            var searchCancelTS = _searchTaskCancelTS;
+            var searchResultTable = _searchResultTable;
+            var receiveSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            _searchReceiveSocket = receiveSocket;
             EndPoint endPoint = null;
             try {
                 endPoint = new IPEndPoint(IPAddress.Any, 1688);
-                _searchReceiveSocket.Bind(endPoint);
+                receiveSocket.Bind(endPoint);
             }
             catch(Exception e) {
                 SingletonCmd.Instance.BroadcastMsg("Listen JsonRpc port(1688) fail. <MONITOR> <JsonRpcCtrl> [ReceiveBroadcast]:" + e.Message + ".");
-                StopSearch();
+                if (_searchTaskCancelTS == searchCancelTS)
+                    StopSearch();
+                else
+                    receiveSocket.Close();
             }
 
             try {
-                while (endTime > DateTime.Now && !_searchTaskCancelTS.IsCancellationRequested) {
+                while (endTime > DateTime.Now && !searchCancelTS.IsCancellationRequested) {
                     //如果使用 BeginReceiveFrom 接收：null 必须是 AsyncCallback。若要使用 Nothing，需重新修改。
                     //如果使用 ReceiveFrom 会有兩個問題：查詢完成後無法Close socket(查到一半與查詢完成都需要Close)、無法使用CancellationToken
                     byte[] buffer = new byte[256];
 
-                    var asyncResult = _searchReceiveSocket.BeginReceiveFrom(buffer, 0, 256, SocketFlags.None, ref endPoint, null, null);
+                    var asyncResult = receiveSocket.BeginReceiveFrom(buffer, 0, 256, SocketFlags.None, ref endPoint, null, null);
                     TimeSpan tsTimeout = endTime - DateTime.Now;
                     if (asyncResult.AsyncWaitHandle.WaitOne((tsTimeout))) {
-                        if (_searchTaskCancelTS.IsCancellationRequested) {
+                        if (searchCancelTS.IsCancellationRequested) {
                             break;
                         }
 
-                        int receiveLength = _searchReceiveSocket.EndReceiveFrom(asyncResult, ref endPoint);
+                        int receiveLength = receiveSocket.EndReceiveFrom(asyncResult, ref endPoint);
 
                         string content = Encoding.ASCII.GetString(buffer, 0, receiveLength);
                         string ipAddress = ((IPEndPoint)endPoint).Address.ToString();
@@ -153,8 +159,8 @@ namespace lanlaLia.Interface {
                                 continue;
                             }
 
-                            if (!_searchResultTable.ContainsKey(ipAddress)) {
-                                _searchResultTable[ipAddress] = content;
+                            if (!searchResultTable.ContainsKey(ipAddress)) {
+                                searchResultTable[ipAddress] = content;
 
                                 DeviceModel newDevice = new DeviceModel();
                                 newDevice.IpAddress = ipAddress;
@@ -174,8 +180,11 @@ namespace lanlaLia.Interface {
                 SingletonCmd.Instance.BroadcastMsg("Search receive socket fail. <MONITOR> <JsonRpcCtrl> [ReceiveBroadcast]:" + e.Message + ".");
             }
 
-            //Avoid duplicate close(to finish) by distinct one time close
-            StopSearch();
+            //Avoid duplicate close(to finish) by distinct one time close; a newer search keeps its own
+            if (_searchTaskCancelTS == searchCancelTS)
+                StopSearch();
+            else
+                receiveSocket.Close();
 
             RaiseSearchCompleted();
         }
@@ -194,7 +203,8 @@ namespace lanlaLia.Interface {
             _ip = ip;
             _port = 1688;
             _password = pw;
-            _mainTaskCancelTS = new CancellationTokenSource();
+            var cancelTS = new CancellationTokenSource();
+            _mainTaskCancelTS = cancelTS;
 
             var connTimeout = timeout;
             var connectTask = Task.Factory.StartNew<JsonRpcEnumConnectionCode>(() => {
@@ -217,14 +227,16 @@ namespace lanlaLia.Interface {
                     int length = 0;
                     try {
                         _streamer = _client.GetStream();
-                        var task = _streamer.ReadAsync(buffer, 0, buffer.Length);
-                        if (!task.Wait((connTimeout))) {
-                            RaiseConnected(JsonRpcEnumConnectionCode.Timeout);
-                            LogWriteLine("ConnectAsync Response", "Read timeout");
-                            return JsonRpcEnumConnectionCode.Timeout;
-                        }
-                        length = task.Result;
-                        content = Encoding.ASCII.GetString(buffer, 0, length);
+                        do {
+                            var task = _streamer.ReadAsync(buffer, 0, buffer.Length);
+                            if (!task.Wait((connTimeout))) {
+                                RaiseConnected(JsonRpcEnumConnectionCode.Timeout);
+                                LogWriteLine("ConnectAsync Response", "Read timeout");
+                                return JsonRpcEnumConnectionCode.Timeout;
+                            }
+                            length = task.Result;
+                            content += Encoding.ASCII.GetString(buffer, 0, length);
+                        } while (length > 0 && !IsCompleteJson(content));
                         LogWriteLine("ConnectAsync Response", content);
                     }
                     catch(Exception e) {
@@ -280,22 +292,25 @@ namespace lanlaLia.Interface {
 
                     try {
                         //receive auth
-                        var task = _streamer.ReadAsync(buffer, 0, buffer.Length);
-                        if (!task.Wait((connTimeout))) {
-                            RaiseConnected(JsonRpcEnumConnectionCode.Timeout);
-                            LogWriteLine("ConnectAsync Auth", "Read timeout");
-                            return JsonRpcEnumConnectionCode.Timeout;
-                        }
+                        content = string.Empty;
+                        do {
+                            var task = _streamer.ReadAsync(buffer, 0, buffer.Length);
+                            if (!task.Wait((connTimeout))) {
+                                RaiseConnected(JsonRpcEnumConnectionCode.Timeout);
+                                LogWriteLine("ConnectAsync Auth", "Read timeout");
+                                return JsonRpcEnumConnectionCode.Timeout;
+                            }
 
-                        length = task.Result;
-                        content = Encoding.ASCII.GetString(buffer, 0, length);
+                            length = task.Result;
+                            content += Encoding.ASCII.GetString(buffer, 0, length);
+                        } while (length > 0 && !IsCompleteJson(content));
                         var responseData = JsonConvert.DeserializeObject<JsonRpcResponseModel>(content);
                         LogWriteLine("ConnectAsync Auth", "Raw response:" + content);
                         if (responseData.result != null) {
                             responseData.result.TryGetValue("method", out var method);
                             responseData.result.TryGetValue("Status", out var status);
                             if (method == JsonRpcEnumRequestMethod.Authentication.GetString()  &&  status == "Success") {
-                                _mainTask = Task.Factory.StartNew(() => ProcessTaskQueue(), _mainTaskCancelTS.Token);
+                                _mainTask = Task.Factory.StartNew(() => ProcessTaskQueue(cancelTS), cancelTS.Token);
                                 RaiseConnected(JsonRpcEnumConnectionCode.Success);
                                 return JsonRpcEnumConnectionCode.Success;
                             }
@@ -330,8 +345,10 @@ namespace lanlaLia.Interface {
             _streamer?.Close();
             _client?.Close();
 
-            while (_taskQueue.Count != 0) {
-                _taskQueue.TryDequeue(out var task);
+            // Queued requests run at once on the closed stream and answer without reaching the
+            // device, so no caller is left waiting.
+            while (_taskQueue.TryDequeue(out var task)) {
+                task.RunSynchronously();
             }
             Init();
         }
@@ -808,6 +825,10 @@ namespace lanlaLia.Interface {
                         break;
                     }
                     var lenth = task.Result;
+                    if (lenth == 0) {
+                        retry = 0;
+                        break;
+                    }
                     content += Encoding.ASCII.GetString(buffer, 0, lenth);
                     //need recv more
                     try {
@@ -821,13 +842,13 @@ namespace lanlaLia.Interface {
                     catch(Exception e) {
                         LogWriteLine("ReceiveCore", "Parse json exception:" + e.Message);
                         LogWriteLine("ReceiveCore", "Json data:" + content);
-                        --retry;
                         continue;
                     }
                 }
                 catch(Exception e) {
                     LogWriteLine("ReceiveCore", "ReadAsync exception:" + e.Message);
                     --retry;
+                    if (retry == 0) break;
                     continue;
                 }
             } while (isReceiveSucrss == false);
@@ -841,9 +862,9 @@ namespace lanlaLia.Interface {
             return resp;
         }
 
-        private void ProcessTaskQueue() {
+        private void ProcessTaskQueue(CancellationTokenSource cancelTS) {
             LogWriteLine("ProcessTaskQueue", "Queue enter");
-            while (_mainTaskCancelTS.IsCancellationRequested == false) {
+            while (cancelTS.IsCancellationRequested == false) {
                 int count = _taskQueue.Count();
                 if (count == 0) {
                     _evStatus.WaitOne();
@@ -851,7 +872,7 @@ namespace lanlaLia.Interface {
                 else {
                     if (_taskQueue.TryDequeue(out Task<JsonRpcResponseModel> task)) {
                         task.Start();
-                        task.Wait(_mainTaskCancelTS.Token);
+                        task.Wait(cancelTS.Token);
                     }
                 }
             }
@@ -864,6 +885,16 @@ namespace lanlaLia.Interface {
                 var hashBytes = hash.ComputeHash(sourceBytes);
                 var hashStr = BitConverter.ToString(hashBytes).Replace("-", string.Empty).ToUpper();
                 return hashStr;
+            }
+        }
+
+        private static bool IsCompleteJson(string content) {
+            try {
+                JsonConvert.DeserializeObject(content);
+                return true;
+            }
+            catch (JsonException) {
+                return false;
             }
         }
 
