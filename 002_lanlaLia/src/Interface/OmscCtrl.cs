@@ -189,8 +189,8 @@ namespace lanlaLia.Interface
                         this.OmscToken = apiResp.data.token;
                         _oamCode = oamCode;                        
 
-                        // The whole response JSON, token included, goes to the broadcast log.
-                        this.WriteLog(method, resp.ResponseMessage.ReasonPhrase + ", " + json);
+                        // Only the status reason goes to the broadcast log; the response JSON holds the token.
+                        this.WriteLog(method, resp.ResponseMessage.ReasonPhrase);
                     }
                     catch (Exception ex)
                     {
