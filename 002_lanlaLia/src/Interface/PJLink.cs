@@ -291,7 +291,7 @@ namespace lanlaLia.Interface
 
         /// <summary>
         /// lampno is 1-based and at most 8. -2 means out of range or beyond the lamps reported, -1
-        /// no reply, -3 ERR3, -4 ERR4.
+        /// no reply or hours that are not a number (ERR1/ERR2), -3 ERR3, -4 ERR4.
         /// </summary>
         public int ReadLampHours(int lampno) // 램프시간 조회
         {
@@ -340,7 +340,10 @@ namespace lanlaLia.Interface
                         string[] outputs = outputRead.Split(' ');
                         // Hours sit at even token positions, so lamp 2 reads token 2, which is
                         // "800" in the example above.
-                        return (int.Parse(outputs[(lampno - 1) * 2]));
+                        int hours;
+                        if (!int.TryParse(outputs[(lampno - 1) * 2], out hours))
+                            return -1;
+                        return hours;
                     }
             }
         }
@@ -402,7 +405,16 @@ namespace lanlaLia.Interface
             }
 
             // "Projector is busy" also covers a failed connection and any unlisted reply.
-            string outputRead = Write("%1AVMT " + acmd + "\r");
+            string outputRead;
+            try
+            {
+                outputRead = Write("%1AVMT " + acmd + "\r");
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("PJLink exception: {0}", e.Message);
+                return "Projector is busy";
+            }
 
             if (outputRead == null)
                 return "Projector is busy";
