@@ -126,27 +126,30 @@ namespace lanlaLia.Interface
         /// </summary>
         private static void ReceiveBroadcast(DateTime endTime)
         {
-            _searchReceiveSocket = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            var searchCancelTS = _searchTaskCancelTS;
+            var searchResultTable = _searchResultTable;
+            var receiveSocket = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            _searchReceiveSocket = receiveSocket;
             EndPoint localEndPoint = new IPEndPoint(IPAddress.Any, 4352);
-            _searchReceiveSocket.Bind(localEndPoint);
+            receiveSocket.Bind(localEndPoint);
 
             // Each pass waits only for the time left before the deadline, so the loop cannot run
             // past endTime.
-            while (endTime > DateTime.Now && _searchTaskCancelTS.IsCancellationRequested == false)
+            while (endTime > DateTime.Now && searchCancelTS.IsCancellationRequested == false)
             {
                 byte[] buffer = new byte[256];
                 // localEndPoint is passed by ref and is overwritten with the sender's address,
                 // which supplies the device IP below.
-                var ar = _searchReceiveSocket.BeginReceiveFrom(buffer, 0, 256, SocketFlags.None, ref localEndPoint, null, null);
+                var ar = receiveSocket.BeginReceiveFrom(buffer, 0, 256, SocketFlags.None, ref localEndPoint, null, null);
                 var timeout = endTime - DateTime.Now;
                 if (ar.AsyncWaitHandle.WaitOne(timeout))
                 {
                     // A cancel can arrive while the wait is in progress. It is checked again here
                     // so no device is reported after StopSearch has run.
-                    if (_searchTaskCancelTS.IsCancellationRequested)
+                    if (searchCancelTS.IsCancellationRequested)
                         break;
 
-                    int byteRead = _searchReceiveSocket.EndReceiveFrom(ar, ref localEndPoint);
+                    int byteRead = receiveSocket.EndReceiveFrom(ar, ref localEndPoint);
                     string message = Encoding.ASCII.GetString(buffer, 0, byteRead);
                     string ip = ((IPEndPoint)localEndPoint).Address.ToString();
 
@@ -163,10 +166,10 @@ namespace lanlaLia.Interface
                     // Results are keyed by sender IP. Only the first reply from each address
                     // raises SearchFoundDevice, so a device that answers on several subnets or
                     // answers twice is reported once.
-                    if (_searchResultTable.ContainsKey(ip) == false &&
+                    if (searchResultTable.ContainsKey(ip) == false &&
                         resp.ResponseParameter != "")
                     {
-                        _searchResultTable[ip] = resp.ResponseParameter;
+                        searchResultTable[ip] = resp.ResponseParameter;
                         Model.DeviceModel foundDevice = new Model.DeviceModel();
                         foundDevice.IpAddress = ip;
                         // The search reply parameter is stored as the device's entry in its MAC
@@ -177,9 +180,13 @@ namespace lanlaLia.Interface
                     }
                 }
             }
-            // StopSearch closes the receive socket and clears the result table, which also allows
-            // the next BeginSearch to proceed.
-            StopSearch();
+            // While this is still the current search, StopSearch closes its socket and clears its
+            // table so the next BeginSearch can proceed; a newer search is left alone and only this
+            // listener's own socket is closed.
+            if (_searchTaskCancelTS == searchCancelTS)
+                StopSearch();
+            else
+                receiveSocket.Close();
             RaiseSearchCompleted();
         }
         private static void RaiseSearchFoundDevice(Model.DeviceModel foundDevice)
@@ -616,7 +623,8 @@ namespace lanlaLia.Interface
         void ProcessCommandQueue()
         {
             WriteDebugLog($"ProcessCommandQueue enter");
-            while (_mainTaskCancelTS.IsCancellationRequested == false)
+            var mainTaskCancelTS = _mainTaskCancelTS;
+            while (mainTaskCancelTS.IsCancellationRequested == false)
             {
                 // The loop runs until Close cancels the token. When the queue is empty it blocks
                 // on _evStatus, with the waiting and wakeup events around the block.
@@ -643,6 +651,7 @@ namespace lanlaLia.Interface
                             var result = Reconnect();
                             if (result != PJLinkEnumConnectionCode.Success)
                             {
+                                cmd.IsCompleted = true;
                                 Close();
                                 RaiseDisconnected(result);
                                 break;
@@ -670,6 +679,10 @@ namespace lanlaLia.Interface
                                 --cmd.RetryCount;
                                 _cmdQueue.Enqueue(cmd);
                                 WriteDebugLog(string.Format("Enqueue command, Retry count:{0}, {1}", cmd.RetryCount, cmd.CommandLine));
+                            }
+                            else
+                            {
+                                cmd.IsCompleted = true;
                             }
                         }
                     }
