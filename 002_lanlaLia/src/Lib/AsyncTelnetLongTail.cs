@@ -40,7 +40,8 @@ namespace lanlaLia.Lib
         {
             /// <summary>
             /// Set by the queue loop when the command finishes, times out or fails, and by
-            /// CloseClient. Callers wait on it for at most 4000 ms.
+            /// CloseClient. Callers wait on it for at most 4000 ms, or 7000 ms in Read for a
+            /// command containing "0012 ".
             /// </summary>
             public ManualResetEvent TaskDone = new ManualResetEvent(false);
             public string CommandString = "";
@@ -67,11 +68,18 @@ namespace lanlaLia.Lib
         private Socket _client;
 
         /// <summary>
-        /// Counts receive timeouts in a row. While it is above zero the loop starts no new receive,
-        /// and ReceiveCallback drops the text it has gathered. A good reply or a new connection
+        /// Counts receive timeouts in a row. A good reply or a new connection
         /// resets it to 0.
         /// </summary>
         private int _timeoutCount = 0;
+        /// <summary>
+        /// True while a receive chain is posted on the current socket.
+        /// </summary>
+        private volatile bool _receivePending = false;
+        /// <summary>
+        /// Set on a receive timeout. ReceiveCallback then drops the text it has gathered once.
+        /// </summary>
+        private volatile bool _discardGathered = false;
 
 
 
@@ -129,6 +137,7 @@ namespace lanlaLia.Lib
             }
 
             _timeoutCount = 0;
+            _receivePending = false;
 
             // Reset the event.
             connectDone.Reset();
@@ -191,7 +200,7 @@ namespace lanlaLia.Lib
 
 
         /// <summary>
-        /// Releases the current caller and every queued caller, so none waits out its full 4000 ms.
+        /// Releases the current caller and every queued caller, so none waits out its full timeout.
         /// Queued callers get an empty ResponseString.
         /// </summary>
         public void CloseClient()
@@ -247,8 +256,8 @@ namespace lanlaLia.Lib
                 bool testRet = false;
                 do
                 {
-                    // SocketFlags.Partial lets a short read return whatever bytes have arrived.
-                    ret = _client.Receive(RecBuffer, SocketFlags.Partial);
+                    // A stream read returns whatever bytes have arrived, up to the buffer size.
+                    ret = _client.Receive(RecBuffer, SocketFlags.None);
                     if (ret == 0)
                     {
                         break;
@@ -289,9 +298,9 @@ namespace lanlaLia.Lib
                 _cmdQueue.Enqueue(task);
                 _evStatus.Set();
 
-                // A command containing "0012 " may take 6000 ms in the loop. If this 4000 ms wait
-                // runs out first, the caller gets an empty string.
-                task.TaskDone.WaitOne(4000);
+                // A command containing "0012 " may take 6000 ms in the loop, so the caller waits
+                // 7000 ms for it instead of 4000 ms.
+                task.TaskDone.WaitOne(cmd.IndexOf("0012 ") >= 0 ? 7000 : 4000);
 
                 return task.ResponseString;
             }
@@ -388,10 +397,12 @@ namespace lanlaLia.Lib
                 state.workSocket = client;
 
                 // Begin receiving the data from the remote device.
+                _receivePending = true;
                 client.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReceiveCallback), state);
             }
             catch (Exception e)
             {
+                _receivePending = false;
                 LogWriteLine("Receive exception:" + e.Message);
             }
         }
@@ -402,6 +413,7 @@ namespace lanlaLia.Lib
         /// </summary>
         private void ReceiveCallback(IAsyncResult ar)
         {
+            bool receivePosted = false;
             try
             {                
 
@@ -412,9 +424,10 @@ namespace lanlaLia.Lib
 
                 // Read data from the remote device.
 
-                if (_timeoutCount > 0)
+                if (_discardGathered)
                 {
                     // discard unexpected data.
+                    _discardGathered = false;
                     state.sb.Clear();
                 }
                 if (!client.Connected)
@@ -487,11 +500,20 @@ namespace lanlaLia.Lib
                     LogWriteLine($"Read:{receive_info} Response:{response}");
                     // Reuses the same state so sb keeps the earlier pieces.
                     client.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReceiveCallback), state);
+                    receivePosted = true;
                 }
             }
             catch (Exception e)
             {
                 LogWriteLine("ReceiveCallback exception:" + e.Message);
+            }
+            finally
+            {
+                // The chain ends here unless another receive was posted.
+                if (!receivePosted && ((StateObject)ar.AsyncState).workSocket == _client)
+                {
+                    _receivePending = false;
+                }
             }
         }
 
@@ -582,8 +604,10 @@ namespace lanlaLia.Lib
         private void ProcessCommandQueue()
         {
             LogWriteLine("ProcessCommandQueue enter");
+            // This loop stops on its own token source, not on one a later OpenPort creates.
+            CancellationTokenSource cancelTS = _mainTaskCancelTS;
 
-            while (!_mainTaskCancelTS.IsCancellationRequested)
+            while (!cancelTS.IsCancellationRequested)
             {
                 int WaitQty = _cmdQueue.Count();
                 if (WaitQty == 0)
@@ -612,13 +636,25 @@ namespace lanlaLia.Lib
                         {
                             // Returns at once while connected, and reconnects when the socket has
                             // dropped.
-                            OpenPort();
+                            bool opened = OpenPort();
+                            // A reconnect cancels this loop and starts another one, which takes over.
+                            // The command that found the link down is handed to that loop, so it
+                            // still reaches the device.
+                            if (cancelTS.IsCancellationRequested)
+                            {
+                                if (opened)
+                                {
+                                    _cmdQueue.Enqueue(t);
+                                    _evStatus.Set();
+                                }
+                                break;
+                            }
                             Send(_client, t.CommandString);
                             sendDone.WaitOne(500);
 
-                            // After a timeout, the earlier receive is still pending. A second one
+                            // After a timeout, the earlier receive may still be pending. A second one
                             // would split the incoming data between two buffers.
-                            if(_timeoutCount == 0)
+                            if(!_receivePending)
                             {
                                 Receive(_client);
                             }
@@ -635,6 +671,7 @@ namespace lanlaLia.Lib
 
                                 LogWriteLine("Recv timeout");
                                 _timeoutCount++;
+                                _discardGathered = true;
 
                                 // Too many timeouts in a row close the client, which also cancels
                                 // this loop.
