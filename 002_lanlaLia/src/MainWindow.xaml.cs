@@ -638,7 +638,7 @@ namespace lanlaLia
             Dictionary<MapDataVM, List<DeviceVM>> devicesByMap = new Dictionary<MapDataVM, List<DeviceVM>>();
             foreach (DeviceVM device in window.AddDeviceMainVM.AddDeviceList)
             {
-                if (device.SelectedMapData != null)
+                if (device.SelectedMapData != null && (Groups[0] as GroupVM).DeviceColle.Contains(device))
                 {
                     if (devicesByMap.ContainsKey(device.SelectedMapData))
                     {
