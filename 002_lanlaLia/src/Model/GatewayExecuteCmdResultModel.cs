@@ -18,6 +18,7 @@ namespace lanlaLia.Model
         public GatewayExecuteCmdResultModel(GatewayExecuteCmdModel executeModel)
         {
             _executeModel = executeModel;
+            ExecuteModel = executeModel;
         }
 
         [JsonIgnore]
