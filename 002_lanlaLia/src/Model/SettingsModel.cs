@@ -56,10 +56,13 @@ namespace lanlaLia.Model
 			{
 				cloneOP.GroupTagList.Add(item.Clone());
 			}
-            // The clone starts out holding the source's custom-command objects; these lines refill
-            // them from clones of the source, so the copying happens through shared instances.
+            // The clone gets its own custom-command objects, filled from clones of the source,
+            // so no instances are shared with the source.
+            cloneOP.OCHubCustomCommandList = new CustomCommandListModel();
             cloneOP.OCHubCustomCommandList.Update(OCHubCustomCommandList.Clone());
+            cloneOP.GeneralCustomCommandList = new CustomCommandListModel();
             cloneOP.GeneralCustomCommandList.Update(GeneralCustomCommandList.Clone());
+            cloneOP.EmailSettings = EmailSettings?.Clone();
 
             return cloneOP;
 		}
