@@ -62,8 +62,8 @@ namespace lanlaLia
 		private void NumberOnly(object sender, KeyEventArgs e)
 		{
 			// Allows digits from both key rows plus Tab, Backspace, Delete and arrows; any of
-			// these with Shift or Ctrl is blocked, so Shift+digit symbols and pasting are kept
-			// out.
+			// these with Shift or Ctrl is blocked, so Shift+digit symbols and Ctrl+V are kept
+			// out; the context menu can still paste any text.
 			if (e.Key >= Key.D0 && e.Key <= Key.D9 || e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9 || e.Key == Key.Tab || e.Key == Key.Back || e.Key == Key.Delete || e.Key == Key.Left || e.Key == Key.Right)
 			{
 				if (e.KeyboardDevice.Modifiers != ModifierKeys.None)
@@ -80,9 +80,11 @@ namespace lanlaLia
 
 		private void OnClosing(object sender, CancelEventArgs e)
 		{
-			// Empty or zero restores the last accepted value; the value is saved on every close,
+			// Empty, zero or unreadable text (pasted, or too long) restores the last accepted
+			// value; the value is saved on every close,
 			// even when unchanged.
-			if (RemindHours.Text == "" || Int32.Parse(RemindHours.Text) == 0)
+			int hours;
+			if (RemindHours.Text == "" || !Int32.TryParse(RemindHours.Text, out hours) || hours == 0)
 			{
 				System.Windows.MessageBox.Show($"Empty or 0 hours is not allowed\nNo change to hours");
 				RemindHours.Text = currentRemindHours;
