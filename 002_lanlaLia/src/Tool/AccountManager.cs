@@ -137,7 +137,11 @@ namespace lanlaLia.Tool
             //對被加密的密碼進行DPAPI加密
             foreach (AccountModel account in _accountList)
             {
-                string temp_pw = DataProtectionHelper.ToMD5(account.Password);
+                // A loaded account holds its stored value in Password and PasswordHashString. A
+                // stored MD5 (32 upper-case hex digits) is kept; an older plain-text one is hashed.
+                bool isStoredHash = account.PasswordHashString != null && account.Password == account.PasswordHashString
+                                    && Regex.IsMatch(account.Password, "^[0-9A-F]{32}$");
+                string temp_pw = isStoredHash ? account.Password : DataProtectionHelper.ToMD5(account.Password);
                 account.PasswordEncrypt = DataProtectionHelper.EncryptData(temp_pw);
             }
             //進行json的儲存
