@@ -31,7 +31,7 @@ namespace lanlaLia.Tool
             try
             {
 
-            return processCommand(-1, text, ref error);
+            return processCommand(BeTarget, text, ref error);
             }
             catch(Exception e)
             {
@@ -551,7 +551,7 @@ namespace lanlaLia.Tool
                 error = res;
                 return true;
             }
-            sub_res = res.Substring(4, 2);
+            sub_res = res.Length > 5 ? res.Substring(4, 2) : res.Substring(4);
             if (res.Substring(4, 1) == "1")
             {
                 res = "1";
@@ -2287,6 +2287,7 @@ namespace lanlaLia.Tool
 
             var result = "error";
             string responseError = error;
+            bool isFailed = false;
             gRPCManager gRpcManager = new gRPCManager(BeTarget);
             try
             {
@@ -2307,6 +2308,7 @@ namespace lanlaLia.Tool
                     {
 
                         AnalysisResponse(replay.ResultCheck.IErrorCode, ref responseError, BeTarget);
+                        isFailed = true;
                     }
                     else
                     {
@@ -2321,12 +2323,14 @@ namespace lanlaLia.Tool
             catch(Exception e)
             {
                 Debug.WriteLine(e.Message);
+                responseError = e.Message;
+                isFailed = true;
             }
 
-            error = result;
+            error = isFailed ? responseError : result;
             Console.WriteLine("---DataReceiver----" + error);
 
-            return true;
+            return !isFailed;
         }
         
 
@@ -2372,6 +2376,7 @@ namespace lanlaLia.Tool
                         };
 
                         senderResult = JsonConvert.DeserializeObject<PJLinkResponses.PJLinkResponseStatus>(jsonText, settings);
+                        isSuccessed = senderResult != null;
                     }
                     
 
