@@ -22,7 +22,7 @@ namespace lanlaLia.Tool
             {
                 string rootString = GetBoardSerialNumbers();
                 byte[] rootByte = Encoding.ASCII.GetBytes(rootString);
-                byte[] textByte = Encoding.ASCII.GetBytes(data);
+                byte[] textByte = Encoding.UTF8.GetBytes(data);
                 byte[] encryptByte = ProtectedData.Protect(textByte, rootByte, DataProtectionScope.CurrentUser);
                 string encryptString = Convert.ToBase64String(encryptByte);
                 return encryptString;
@@ -46,7 +46,7 @@ namespace lanlaLia.Tool
                 byte[] rootByte = Encoding.ASCII.GetBytes(rootString);
                 byte[] encryptByte = Convert.FromBase64String(base64String);
                 byte[] textByte = ProtectedData.Unprotect(encryptByte, rootByte, DataProtectionScope.CurrentUser);
-                string textString = Encoding.ASCII.GetString(textByte);
+                string textString = Encoding.UTF8.GetString(textByte);
                 return textString;
             }
             catch (Exception)
