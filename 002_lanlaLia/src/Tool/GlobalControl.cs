@@ -35,11 +35,11 @@ namespace lanlaLia.Tool
         /// <param name="stackFrameIdx">最近的 Caller Method 距離 GetMethod 次數。Example Stack Trace : MethodA -> MethodB -> GetMethodName. MethodB Caller MethodA. MethodB 距離 GetMethodName 一次。
         /// return MethodB Name.
         /// </param>
-        public static string GetMethodName(int stackFrameIdx = 2)
+        public static string GetMethodName(int stackFrameIdx = 1)
         {
             StackTrace st = new StackTrace();
-            // Frame 0 is this method and frame 1 its caller, so the default of 2 names the
-            // caller's caller. Returns empty when the stack is too shallow.
+            // Frame 0 is this method and frame 1 its caller, so the default of 1 names the
+            // caller. Returns empty when the stack is too shallow.
             if (st.FrameCount <= stackFrameIdx) return string.Empty;
             StackFrame sf = st.GetFrame(stackFrameIdx);
             string name = sf.GetMethod().Name;
