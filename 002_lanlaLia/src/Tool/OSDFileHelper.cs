@@ -67,9 +67,11 @@ namespace lanlaLia.Tool
 
                     var vm = new OSDLogVM(m);
                     lsResult.Add(vm);
-                    // Loaded logs are not added to the ID dictionary, so a later SaveLog with the
-                    // same ID inserts it again instead of moving it.
+                    // Loaded logs are also indexed by ID, so a later SaveLog with the same ID
+                    // moves it instead of inserting it again.
                     _lsLog.Add(vm);
+                    if (string.IsNullOrEmpty(vm.LogID) == false)
+                        _dicLog[vm.LogID] = vm;
                 }
             }
             catch (Exception ex)
@@ -146,6 +148,8 @@ namespace lanlaLia.Tool
         /// </summary>
         public bool SaveLog(OSDLogVM vm)
         {
+            if (_lsLog.Count == 0)
+                LoadAllLog("");
             if (vm.LogID == "" || vm.LogID == null)
             {
                 string newID = "";
