@@ -110,9 +110,9 @@ namespace lanlaLia.Tool
         /// <param name="oldGroup"></param>
         public static void InitChildScheduleList(lanlaLia.Model.ScheduleModel sched, lanlaLia.Model.GroupModel group, lanlaLia.OldModel.Group oldGroup)
         {
-            // Walks the whole subtree recursively. Each child entry whose source is oldGroup is
-            // replaced with the same sched instance, so the group and all its descendants share
-            // one ScheduleModel object.
+            // Walks the whole subtree recursively. Each child entry whose source is oldGroup and
+            // that was converted from the same 2.x schedule as sched is replaced with the sched
+            // instance, so the group and all its descendants share one ScheduleModel object.
             foreach (var item in group.AllItems)
             {
                 if (item.GetType() == typeof(lanlaLia.Model.GroupModel))
@@ -120,7 +120,7 @@ namespace lanlaLia.Tool
                     lanlaLia.Model.GroupModel childGroup = item as lanlaLia.Model.GroupModel;
                     for (int i = 0; i < childGroup.ScheduleList.Count; i++)
                     {
-                        if (childGroup.ScheduleList[i].Comefrom == oldGroup)
+                        if (childGroup.ScheduleList[i].Comefrom == oldGroup && IsSameOldSchedule(childGroup.ScheduleList[i], sched))
                         {
                             childGroup.ScheduleList[i] = sched;
                         }
@@ -132,13 +132,26 @@ namespace lanlaLia.Tool
                     lanlaLia.Model.DeviceModel dev = item as lanlaLia.Model.DeviceModel;
                     for (int i = 0; i < dev.ScheduleList.Count; i++)
                     {
-                        if (dev.ScheduleList[i].Comefrom == oldGroup)
+                        if (dev.ScheduleList[i].Comefrom == oldGroup && IsSameOldSchedule(dev.ScheduleList[i], sched))
                         {
                             dev.ScheduleList[i] = sched;
                         }
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The 2.x schedule each converted schedule came from. A 2.x group's schedule is the same
+        /// object in the lists below it, so this finds its inherited copies; ref_id cannot, as it
+        /// is renumbered per device and is 0 when never numbered.
+        /// </summary>
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<lanlaLia.Model.ScheduleModel, lanlaLia.OldModel.Schedule> _oldScheduleOf
+            = new System.Runtime.CompilerServices.ConditionalWeakTable<lanlaLia.Model.ScheduleModel, lanlaLia.OldModel.Schedule>();
+
+        private static bool IsSameOldSchedule(lanlaLia.Model.ScheduleModel a, lanlaLia.Model.ScheduleModel b)
+        {
+            return _oldScheduleOf.TryGetValue(a, out var oldA) && _oldScheduleOf.TryGetValue(b, out var oldB) && ReferenceEquals(oldA, oldB);
         }
 
         /// <summary>
@@ -195,6 +208,7 @@ namespace lanlaLia.Tool
             schedule.CustomCommand = oldSched.CustomCommand;
             schedule.ScheduledEvent = OldScheduledEvent2ScheduleEvent(oldSched.ScheduledEvent);
             schedule.CheckedTime = oldSched.CheckedTime;
+            _oldScheduleOf.Add(schedule, oldSched);
 
             return schedule;
         }
