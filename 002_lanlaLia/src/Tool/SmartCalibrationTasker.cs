@@ -166,13 +166,22 @@ namespace lanlaLia.Tool
           {
             _currentTaskModel = model;
             Task tmpTask = model.TaskAction;
-            tmpTask.Start();
-            // Tasks run one at a time per queue. A cancelled token makes Wait throw
-            // OperationCanceledException, which ends the worker without clearing
-            // _currentTaskModel; an exception from the task itself also escapes Wait and ends the
-            // loop.
-            tmpTask.Wait(_mainTaskCancelTS.Token);
-            _currentTaskModel = null;
+            try
+            {
+              tmpTask.Start();
+              // Tasks run one at a time per queue. A cancelled token makes Wait throw
+              // OperationCanceledException; that and any exception from the task itself are
+              // logged, _currentTaskModel is cleared, and the loop goes on until cancellation.
+              tmpTask.Wait(_mainTaskCancelTS.Token);
+            }
+            catch (Exception ex)
+            {
+              LogWriteLine("ProcessTaskQueue", ex.Message);
+            }
+            finally
+            {
+              _currentTaskModel = null;
+            }
           }
         }
       }
