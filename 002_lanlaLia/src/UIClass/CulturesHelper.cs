@@ -203,7 +203,8 @@ namespace lanlaLia.UIClass
             {
                 // en-US is moved to the end first and the requested culture after it, so requested
                 // keys win and en-US fills any gaps.
-                AddResource(existedResEN);
+                if (existedResEN != null)
+                    AddResource(existedResEN);
                 AddResource(existedResDefault);
 
                 // The setting is saved under the requested name even when only en-US was found.
@@ -357,7 +358,7 @@ namespace lanlaLia.UIClass
             if (shortDatePattern.Substring(shortDatePattern.Length - 1, 1) == culture.DateTimeFormat.DateSeparator)
                 shortDatePattern = shortDatePattern.Remove(shortDatePattern.Length - 1, 1);
 
-            dateStr = dt.ToString(shortDatePattern ?? "");
+            dateStr = dt.ToString(shortDatePattern.Length == 1 ? "%" + shortDatePattern : shortDatePattern ?? "");
 
             return dateStr;
         }
