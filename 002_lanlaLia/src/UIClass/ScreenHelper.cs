@@ -158,13 +158,19 @@ namespace lanlaLia.UIClass
                 _loadingDlg.Loaded += (s, e) =>
                 {
                     _isLoadingDlgLoaded = true;
+                    if (_isNeedClose)
+                    {
+                        ((LoadingWindow)s).CloseDialog();
+                        return;
+                    }
                     // Centring happens in Loaded, when the popup's Width and Height are known.
                     _loadingDlg.Top = (rect.Top + rect.Height / 2) - (_loadingDlg.Height / 2);
                     _loadingDlg.Left = (rect.Left + rect.Width / 2) - (_loadingDlg.Width / 2);
                 };
                 _loadingDlg.ShowDialog();
 
-                // Covers a close request that arrived while the popup was still opening.
+                // Runs once ShowDialog has returned: clears the close request, which the Loaded
+                // handler above applies when it came before the popup loaded.
                 if(_isNeedClose)
                 {
                     _loadingDlg?.CloseDialog();
