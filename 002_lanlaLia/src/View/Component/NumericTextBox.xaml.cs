@@ -259,9 +259,10 @@ namespace lanlaLia.View.Component
         //********************************************************************
         private void OnTextChanged(object sender, TextChangedEventArgs e)
         {
-            // An empty box is left alone while editing, so the user can clear it and type anew.
-            // The fallback happens in On_LostFocus.
-            if (this.Text == "")
+            // An empty box is left alone while editing, so the user can clear it and type anew; a
+            // lone minus sign too when MinValue allows negatives, so a negative number can be
+            // started. The fallback happens in On_LostFocus.
+            if (this.Text == "" || (this.Text == "-" && this.MinValue < 0))
             {
                 return;
             }
@@ -340,12 +341,13 @@ namespace lanlaLia.View.Component
             // or longer, or a count of 0 or less, is returned unchanged.
             if (txt.Length < this.FillZeroCount)
             {
-                string result = "";
+                string sign = txt.StartsWith("-") ? "-" : "";
+                string result = sign;
                 for (int i = 0; i < this.FillZeroCount - txt.Length; ++i)
                 {
                     result += "0";
                 }
-                result += txt;
+                result += txt.Substring(sign.Length);
                 return result;
             }
             return txt;
