@@ -51,6 +51,7 @@ namespace lanlaLia.View.Component
             // Tag tracks the maximize toggle instead of the window's WindowState, because
             // maximizing here never sets WindowState.
             Tag = _parentWnd.WindowState;
+            OldBound = _parentWnd.RestoreBounds;
             // The resize mode is captured only once, and restoring always goes back to this value.
             OldResizeMode = _parentWnd.ResizeMode;
             _isInitialized = true;
@@ -108,6 +109,7 @@ namespace lanlaLia.View.Component
 
             if (wnd.WindowState == WindowState.Maximized)
             {
+                OldBound = wnd.RestoreBounds;
                 Tag = WindowState.Maximized;
             }
         }
