@@ -12,7 +12,7 @@ namespace lanlaLia.View.Component
     public partial class ProjTreeView
     {
         /// <summary>
-        /// Set from the header under the pointer on the first DragOver of a drag. Cleared when the
+        /// Set from the selected item on the first DragOver of a drag. Cleared when the
         /// mouse moves with the left button up, or after a completed move.
         /// </summary>
         private object mDraggedItem;
@@ -41,7 +41,7 @@ namespace lanlaLia.View.Component
 
         /// <summary>
         /// Attached to every TreeViewItem through the style. The first DragOver records the dragged
-        /// item, since the drag starts over that same item.
+        /// item, which is the selected item the drag started from.
         /// </summary>
         private void TreeView_DragOver(object sender, DragEventArgs e)
         {
@@ -53,7 +53,7 @@ namespace lanlaLia.View.Component
 
                 if (this.mDraggedItem == null)
                 {
-                    this.mDraggedItem = tvItem.Header;
+                    this.mDraggedItem = this.SelectedItem;
                 }
 
                 if (this.CheckDropTarget(this.mDraggedItem, tvItem.Header as GroupVM))
@@ -151,7 +151,8 @@ namespace lanlaLia.View.Component
 
                 if (e.LeftButton == MouseButtonState.Pressed)
                 {
-                    if (this.SelectedItem != null)
+                    var pressedItem = this.GetNearestContainer(e.OriginalSource as UIElement);
+                    if (this.SelectedItem != null && pressedItem != null && pressedItem.Header == this.SelectedItem)
                     {
                         // The Drop handler runs inside this call, so mTargetGroup is already set
                         // when it returns.
