@@ -139,9 +139,10 @@ namespace lanlaLia.View
 
         private void On_LostFocus(object sender, RoutedEventArgs e)
         {
-            // LostFocus bubbles from children too, so the popup also closes when focus leaves the
-            // search box, and not only when it leaves the whole control.
-            this.POP_DeviceList.IsOpen = false;
+            // LostFocus bubbles from children too, so the popup closes only when focus leaves the
+            // whole control, including the drop-down.
+            if (!this.IsKeyboardFocusWithin && !this.POP_DeviceList.IsKeyboardFocusWithin)
+                this.POP_DeviceList.IsOpen = false;
         }
 
         private void On_TXTBOX_Search_TextChanged(object sender, TextChangedEventArgs e)
