@@ -502,6 +502,7 @@ namespace lanlaLia.View
 					// Resetting the index raises this handler again, and that pass hides the input
 					// combo.
 					c.SelectedIndex = 0;
+					return;
 				}
 
 				c1.Visibility = Visibility.Collapsed;
