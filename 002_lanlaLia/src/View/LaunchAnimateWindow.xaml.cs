@@ -78,6 +78,11 @@ namespace lanlaLia.View
                 _loadingDlg.Loaded += (s, e) =>
                 {
                     _isLoadingDlgLoaded = true;
+                    if (_isNeedClose == true)
+                    {
+                        LaunchAnimateWindow dlg = (LaunchAnimateWindow)s;
+                        dlg.Dispatcher.BeginInvoke(new Action(dlg.CloseDialog));
+                    }
                 };
                 _loadingDlg.ShowDialog();
 
