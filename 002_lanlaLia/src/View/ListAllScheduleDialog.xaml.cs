@@ -116,13 +116,25 @@ namespace lanlaLia.View
                 _isMouseDownOnMove = false;
             }
         }
+        private bool _isSystemMaximized = false;
         // 窗口状态变更事件
         private void On_Window_StateChanged(object sender, EventArgs e)
         {
             // A system maximize is recorded too, so the max button then takes the restore branch.
             if (WindowState == WindowState.Maximized)
             {
+                if ((WindowState)Tag != WindowState.Maximized)
+                    OldBound = RestoreBounds;
+                _isSystemMaximized = true;
                 Tag = WindowState.Maximized;
+            }
+            else if (WindowState == WindowState.Normal && _isSystemMaximized)
+            {
+                _isSystemMaximized = false;
+                Tag = WindowState.Normal;
+                // A mask shown while maximized left NoResize; resizing comes back unless the mask is still up.
+                if (GD_Mask.Visibility != Visibility.Visible)
+                    ResizeMode = OldResizeMode;
             }
         }
         // 系统按钮事件
