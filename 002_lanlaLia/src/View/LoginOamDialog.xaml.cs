@@ -74,16 +74,16 @@ namespace lanlaLia.View
 
         public bool IsReloginMode { get; set; }
 
-        protected override void OnContentRendered(EventArgs e)
+        protected override async void OnContentRendered(EventArgs e)
         {
             base.OnContentRendered(e);
             string browserDataPath = WorkingDirectoryHelper.Instance.GetRootDataDirectory();
             // 若無法產生對應的 WebView2 使用者資料夹则会产生错误
             try
             {
-                // .Result blocks until the environment exists. A failure from a user data folder
+                // The environment is awaited without blocking the UI thread. A failure from a user data folder
                 // that cannot be created lands in the catch below.
-                var cenv = CoreWebView2Environment.CreateAsync(null, browserDataPath).Result;
+                var cenv = await CoreWebView2Environment.CreateAsync(null, browserDataPath);
                 WV_OamBrowser.EnsureCoreWebView2Async(cenv).ContinueWith((x) =>
                 {
                     this.Dispatcher.BeginInvoke(new Action(() =>
