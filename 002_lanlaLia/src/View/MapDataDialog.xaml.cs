@@ -694,9 +694,8 @@ namespace lanlaLia.View
 
             try
             {
-                // This creates MapConfig relative to the process's current directory, while
-                // dstPath is built under CurrentWorkingDirectory.
-                Directory.CreateDirectory("MapConfig");
+                // This creates MapConfig under CurrentWorkingDirectory, the folder dstPath uses.
+                Directory.CreateDirectory(Path.GetDirectoryName(dstPath));
                 File.Copy(filename, dstPath, true);
             }
             catch (Exception ex)
