@@ -187,23 +187,29 @@ namespace lanlaLia.View
             // through the Dispatcher.
             task.ContinueWith((x) =>
             {
-                // Result rethrows if the export task faulted, and then CloseDialog is never
-                // reached.
-                var data = x.Result;
-                if (data.ExportResult == lanlaLia.Model.OSDCloneResult.Success)
+                // Result rethrows if the export task faulted; the finally block still closes the
+                // loading window.
+                try
                 {
-                    _vm.AddFile(data, true);
-                    data.IsSelected = true;
-                    // The source device is deselected so that it is not also chosen as an import
-                    // target.
-                    selDevice.IsSelected = false;
+                    var data = x.Result;
+                    if (data.ExportResult == lanlaLia.Model.OSDCloneResult.Success)
+                    {
+                        _vm.AddFile(data, true);
+                        data.IsSelected = true;
+                        // The source device is deselected so that it is not also chosen as an import
+                        // target.
+                        selDevice.IsSelected = false;
 
-                    ShowImportView();
+                        ShowImportView();
+                    }
                 }
-                loadWnd.CloseDialog();
-                // Set even when the export fails, so later checkbox events update the destination
-                // grid.
-                _isStepImport = true;
+                finally
+                {
+                    loadWnd.CloseDialog();
+                    // Set even when the export fails, so later checkbox events update the destination
+                    // grid.
+                    _isStepImport = true;
+                }
             });
             loadWnd.ShowDialog();
 
@@ -227,18 +233,25 @@ namespace lanlaLia.View
             // responsive; the wait is capped at 30000 ms in total.
             Task.Factory.StartNew(() =>
             {
-                if(connTasks.Count> 0)
+                try
                 {
-                    Task[] waitTasks = connTasks.ToArray();
-                    Task.WaitAll(waitTasks, 30000);
+                    if(connTasks.Count> 0)
+                    {
+                        Task[] waitTasks = connTasks.ToArray();
+                        Task.WaitAll(waitTasks, 30000);
+                    }
+                }
+                catch (AggregateException)
+                {
+                    // A faulted connection is skipped by the password check below.
                 }
 
                 wnd.CloseDialog();
             });
             wnd.ShowDialog();
 
-            // Result blocks here for any connection still running after the timeout.
-            var passwdError = connTasks.FirstOrDefault(x => x.Result == lanlaLia.Interface.JsonRpcEnumConnectionCode.PasswordError);
+            // Only connections that completed are checked; ones still running or faulted are skipped.
+            var passwdError = connTasks.FirstOrDefault(x => x.Status == TaskStatus.RanToCompletion && x.Result == lanlaLia.Interface.JsonRpcEnumConnectionCode.PasswordError);
             // A wrong password on any device stops every import and leaves the dialog open.
             if (passwdError != null)
             {
