@@ -51,6 +51,7 @@ namespace lanlaLia.View
 
             var unused = new OSDDataVM();
             var groupDesc = new PropertyGroupDescription("ModelName");
+            view.GroupDescriptions.Add(groupDesc);
             
             // Initialize maximum switch and entry members
             Tag = WindowState.Normal;
