@@ -338,7 +338,7 @@ namespace lanlaLia.ViewModel
             IsShowRepeatNewPasswordError = IsRepeatNewPasswordCorrect == false;
             IsShowNewPasswordHintError = IsNewPasswordHintCorrect == false;
 
-            if (IsCurrentPasswordCorrect == true && IsNewPasswordCorrect == true && IsRepeatNewPasswordCorrect == true)
+            if (IsCurrentPasswordCorrect == true && IsNewPasswordCorrect == true && IsRepeatNewPasswordCorrect == true && IsNewPasswordHintCorrect == true)
             {
                 _model.Password = NewPassword;
                 _model.PasswordHint = NewPasswordHint;
@@ -363,6 +363,11 @@ namespace lanlaLia.ViewModel
             {
                 IsNewPasswordCorrect = AccountManager.Instance.CheckPasswordFormat(NewPassword);
                 IsRepeatNewPasswordCorrect = CheckRepeatPassword();
+
+                if (IsNewPasswordCorrect != true || IsRepeatNewPasswordCorrect != true)
+                {
+                    return false;
+                }
 
                 bool isSuccess = AccountManager.OAMControl.ChangePassword(CurrentPassword, NewPassword).HttpResponseMsg.IsSuccessStatusCode;
 
