@@ -478,6 +478,8 @@ namespace lanlaLia.ViewModel
                 {
                     Task.Factory.StartNew(() =>
                     {
+                        try
+                        {
                         // 增加支援 EK/EU
                         if (TryMivatixProtocol(vm))
                         {
@@ -512,6 +514,11 @@ namespace lanlaLia.ViewModel
                             //Not support, show prompt message and stop progress bar
                             string str_ErrorConnectFail = (string)Application.Current.FindResource("str_ErrorConnectFail");
                             MessageDialog.Show(str_ErrorConnectFail);
+                        }
+                        }
+                        catch (Exception)
+                        {
+                            MessageDialog.Show((string)Application.Current.FindResource("str_ErrorConnectFail"));
                         }
                         // Manual search has a single IP and no worker counting, so progress is
                         // stopped directly once every protocol has been tried.
@@ -1541,8 +1548,8 @@ namespace lanlaLia.ViewModel
                 {
                     string ip;
                     // TryDequeue can fail even after Count was non-zero, because another worker
-                    // took the item first. The increment below still runs in that case, so the
-                    // finished count can be higher than the number of IPs actually processed.
+                    // took the item first. That case goes back to the loop without counting an
+                    // IP, so the finished count matches the number of IPs actually processed.
                     if (_searchIpQueue.TryDequeue(out ip))
                     {
                         var procMsg = "Start process -> ";
@@ -1606,6 +1613,10 @@ namespace lanlaLia.ViewModel
 
                         procMsg += "Finish process.";
                         this.BroadcastMsg(ip, "ProcessSearchIPQueue", procMsg);
+                    }
+                    else
+                    {
+                        continue;
                     }
 
                     // Interlocked is needed because eight workers update the same counter. The
