@@ -643,14 +643,25 @@ namespace lanlaLia.ViewModel
                 //分出一個task去ping，否則會造成UI卡頓無法關閉loading視窗
                 Task.Factory.StartNew(() =>
                 {
-                    if (TryViosoProtocol(vm))
+                    try
                     {
-                        AddDeviceToSearchResultCollection(vm);
+                        if (TryViosoProtocol(vm))
+                        {
+                            AddDeviceToSearchResultCollection(vm);
+                        }
+                        else
+                        {
+                            string msg = (string)Application.Current.FindResource("str_ErrorConnectFail");
+                            Application.Current.Dispatcher.Invoke(() => { MessageDialog.Show(msg, "", false); });
+                        }
                     }
-                    else
+                    catch (Exception)
                     {
-                        string msg = (string)Application.Current.FindResource("str_ErrorConnectFail");
-                        MessageDialog.Show(msg, "", false);
+                        Application.Current.Dispatcher.Invoke(() =>
+                        {
+                            string msg = (string)Application.Current.FindResource("str_ErrorConnectFail");
+                            MessageDialog.Show(msg, "", false);
+                        });
                     }
                     // Always runs after the probe, success or not, so the view leaves the
                     // searching state.
@@ -916,7 +927,7 @@ namespace lanlaLia.ViewModel
                 {
                     string ip;
                     // Another worker may take the last item after the Count check. A failed
-                    // dequeue still falls through to the increment below.
+                    // dequeue does not raise the finished count.
                     if (_searchIpQueue.TryDequeue(out ip))
                     {
                         string resultStr = "Start process -> ";
@@ -952,12 +963,12 @@ namespace lanlaLia.ViewModel
                         }
                         resultStr += "Finish process.";
                         LogWriteLine(ip, nameof(ProcessSearchIPQueue), resultStr);
-                    }
 
-                    //搜尋完成一個ip
-                    Interlocked.Increment(ref _finishedSearchIpCount);
-                    //更新搜尋進度
-                    UpdateSearchProgress();
+                        //搜尋完成一個ip
+                        Interlocked.Increment(ref _finishedSearchIpCount);
+                        //更新搜尋進度
+                        UpdateSearchProgress();
+                    }
                 }
             }
             #endregion
