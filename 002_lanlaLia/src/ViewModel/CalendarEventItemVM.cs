@@ -47,10 +47,9 @@ namespace lanlaLia.ViewModel
 
             _lockScheColleObj = new object();
             _scheduleColle = new ObservableCollection<ScheduleVM>();
-            // This reassigns ShortScheduleColleView to the full list's view, so both view
-            // properties end up unset or pointing at the full list, and ScheduleColleView stays
-            // null.
-            ShortScheduleColleView = CollectionViewSource.GetDefaultView(_scheduleColle);
+            // The full list gets its own view in ScheduleColleView, separate from the preview's
+            // view.
+            ScheduleColleView = CollectionViewSource.GetDefaultView(_scheduleColle);
             BindingOperations.EnableCollectionSynchronization(_scheduleColle, _lockScheColleObj);
 
             // These public collections are separate from the private ones AddSchedule fills, so
@@ -144,11 +143,11 @@ namespace lanlaLia.ViewModel
 			if (_shortScheduleColle.Count < MaxShortListCount)
 			{
                 IsShortListFull = false;
-				_shortScheduleColle.Add(sch);
+				lock (_lockShortScheColleObj) _shortScheduleColle.Add(sch);
 			}
 
 			//used different collectio to show full list
-			_scheduleColle.Add(sch);
+			lock (_lockScheColleObj) _scheduleColle.Add(sch);
 			if (_scheduleColle.Count > MaxShortListCount)
 			{
 				IsShortListFull = true;
