@@ -282,10 +282,13 @@ namespace lanlaLia.ViewModel
 
 					if (evsQueue.Count != _evShortColle.Count)
 					{
-						_evShortColle.Clear();
-						foreach (var ev in evsQueue)
+						lock (_lockEvShortColleObj)
 						{
-							_evShortColle.Add(ev);
+							_evShortColle.Clear();
+							foreach (var ev in evsQueue)
+							{
+								_evShortColle.Add(ev);
+							}
 						}
 					}
 					// Full means more slots exist than the preview shows, e.g. 5 slots with a
@@ -311,7 +314,7 @@ namespace lanlaLia.ViewModel
 		public CalendarEventItemVM AddEvent(ScheduleVM sch)
 		{
 			//fill all _allSchColle
-			_allSchColle.Add(sch);
+			lock (_lockAllSchColleObj) _allSchColle.Add(sch);
 
 			CalendarEventItemVM evItem = null;
 			CalendarEventItemVM mevItem = null;
@@ -328,8 +331,8 @@ namespace lanlaLia.ViewModel
 				// The first slot of a day always enters the preview, even when MaxShortListCount
 				// is 0.
 				evItem.AddSchedule(sch);
-				_evShortColle.Add(evItem);
-				_evColle.Add(evItem);
+				lock (_lockEvShortColleObj) _evShortColle.Add(evItem);
+				lock (_lockEvColleObj) _evColle.Add(evItem);
 			}
 			else
 			{
@@ -355,14 +358,14 @@ namespace lanlaLia.ViewModel
 				if (_evShortColle.Count < MaxShortListCount)
 				{
 					IsShortListFull = false;
-					_evShortColle.Add(evItem);
+					lock (_lockEvShortColleObj) _evShortColle.Add(evItem);
 					// OrderBy is deferred and its result is unused, so the preview stays in
 					// insertion order.
 					var sorted = _evShortColle.OrderBy(x => x._scheduleColle.First<ScheduleVM>().CalendarEventTimeText);
 					mevItem = evItem;
 				}
         
-                _evColle.Add(evItem);
+                lock (_lockEvColleObj) _evColle.Add(evItem);
         // Likewise unused; slots stay in the order they were added.
         var sorted2 = _evColle.OrderBy(x => x._scheduleColle.First<ScheduleVM>().CalendarEventTimeText);
 
@@ -381,9 +384,9 @@ namespace lanlaLia.ViewModel
 		/// </summary>
 		public void ClearEvent()
 		{
-			_evShortColle.Clear();
-			_evColle.Clear();
-			_allSchColle.Clear();
+			lock (_lockEvShortColleObj) _evShortColle.Clear();
+			lock (_lockEvColleObj) _evColle.Clear();
+			lock (_lockAllSchColleObj) _allSchColle.Clear();
 
 			IsShortListFull = false;
 		}
