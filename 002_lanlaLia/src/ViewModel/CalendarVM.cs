@@ -888,7 +888,11 @@ namespace lanlaLia.ViewModel
             // Newly built row headers always come out in 24-hour text, so the 12-hour text must be
             // reapplied after each rebuild.
             if (!IsUse24HoreTimeFormat)
+            {
                 this.ChangeToAMPM();
+                for (int i = 1; i < rowHeader.Count; i++)
+                    rowHeader[i].HeaderText = i < 12 ? string.Format("{0}AM", i) : string.Format("{0}PM", i == 12 ? i : i % 12);
+            }
 
 
             // Collection filling and event placement run on a worker thread. That is possible
@@ -963,7 +967,7 @@ namespace lanlaLia.ViewModel
                 // are. In the weekly view the last cell is Saturday 23:00 and the first is Sunday
                 // 00:00, which also holds.
                 DateTime viewDateTimeStart = ItemsColle.First().Date;
-                DateTime viewDateTimeEnd = ItemsColle.Last().Date;
+                DateTime viewDateTimeEnd = ItemsColle.Last().IsMonthViewItem ? ItemsColle.Last().Date.AddDays(1) : ItemsColle.Last().Date.AddHours(1);
 
                 // 清空当前中的所有事件, 才能依照新的视图重新渲染
                 foreach (CalendarItemVM ele in ItemsColle)
@@ -984,8 +988,8 @@ namespace lanlaLia.ViewModel
                     {
                         OneTimeEvent oneTimeEvent = ele.ScheduledEvent as OneTimeEvent;
 
-                        // The bounds use cell start times, so in month view an event later on the
-                        // last cell's day still falls outside this check. In month view a cell
+                        // The end bound covers the whole span of the last cell, so an event later
+                        // on the last shown day still passes this check. In month view a cell
                         // takes the event if it starts within the 24 hours after the cell's
                         // midnight; in week and day views, within the hour after the cell's start.
                         if (oneTimeEvent.Date >= viewDateTimeStart && oneTimeEvent.Date <= viewDateTimeEnd)
@@ -1325,6 +1329,12 @@ namespace lanlaLia.ViewModel
                     }
             }
 
+            // The row headers are built in 24-hour text, so the 12-hour text is applied before
+            // they are copied, as in the rebuild.
+            if (!IsUse24HoreTimeFormat)
+                for (int i = 1; i < rowHeader.Count; i++)
+                    rowHeader[i].HeaderText = i < 12 ? string.Format("{0}AM", i) : string.Format("{0}PM", i == 12 ? i : i % 12);
+
             Task tk = Task.Factory.StartNew(() =>
             {
                 UpdateItemProperties(colHeader, ColumnHeaderColle);
@@ -1421,7 +1431,7 @@ namespace lanlaLia.ViewModel
             }
 
             sch.CommandAction = On_Schedule_CommandAction;
-            this.ScheduleColle.Add(sch);
+            lock (this._lockScheduleColleObj) this.ScheduleColle.Add(sch);
             this.UpdateEvent();
         }
 
@@ -1437,7 +1447,7 @@ namespace lanlaLia.ViewModel
             {
                 if (ele.ComeFrom == rootGroup)
                 {
-                    this.ScheduleColle.Add(ele);
+                    lock (this._lockScheduleColleObj) this.ScheduleColle.Add(ele);
                     scanList.Add(ele);
                 }
             }
@@ -1451,7 +1461,7 @@ namespace lanlaLia.ViewModel
                 {
                     if (eleE.ComeFrom == ele)
                     {
-                        this.ScheduleColle.Add(eleE);
+                        lock (this._lockScheduleColleObj) this.ScheduleColle.Add(eleE);
                         scanList.Add(eleE);
                     }
                 }
@@ -1466,7 +1476,7 @@ namespace lanlaLia.ViewModel
                 {
                     if (eleE.ComeFrom == ele)
                     {
-                        this.ScheduleColle.Add(eleE);
+                        lock (this._lockScheduleColleObj) this.ScheduleColle.Add(eleE);
                         scanList.Add(eleE);
                     }
                 }
@@ -1483,7 +1493,7 @@ namespace lanlaLia.ViewModel
         {
             foreach (ScheduleVM ele in gTag.ScheduleColle)
             {
-                this.ScheduleColle.Add(ele);
+                lock (this._lockScheduleColleObj) this.ScheduleColle.Add(ele);
             }
             this.ScanEventEnable(this.ScheduleColle.ToList(), gTag);
             this.UpdateEventStatus(this.ScheduleColle.ToList(), gTag);
@@ -1493,7 +1503,7 @@ namespace lanlaLia.ViewModel
         {
             foreach (ScheduleVM ele in device.ScheduleColle)
             {
-                this.ScheduleColle.Add(ele);
+                lock (this._lockScheduleColleObj) this.ScheduleColle.Add(ele);
             }
             this.ScanEventEnable(this.ScheduleColle.ToList(), device);
             this.UpdateEventStatus(this.ScheduleColle.ToList(), device);
@@ -1505,7 +1515,7 @@ namespace lanlaLia.ViewModel
         /// </summary>
         private void ListTotalSchedule(object selObj)
         {
-            this.ScheduleColle.Clear();
+            lock (this._lockScheduleColleObj) this.ScheduleColle.Clear();
             if (selObj is GroupVM)
             {
                 ListAllGroupSchedule(selObj as GroupVM);
@@ -1534,7 +1544,7 @@ namespace lanlaLia.ViewModel
             {
                 foreach (CalendarItemVM item in srcList)
                 {
-                    tarColle.Add(item);
+                    BindingOperations.AccessCollection(tarColle, () => tarColle.Add(item), true);
                     // SpinUntil with a predicate that is always false just waits out the 2 ms
                     // timeout. Over 168 weekly cells that adds roughly a third of a second to the
                     // first fill.
