@@ -653,9 +653,10 @@ namespace lanlaLia.ViewModel
                 // Removes the unit letters and spaces before parsing. "45.5 C" gives 45.5. Text
                 // that fails to parse gives -1, which also matches a real reading of -1.
                 string temperature = Temperature;
-                temperature = temperature.Replace("C", "")
+                temperature = temperature.Replace("(SOC)", "")
+                                        .Replace("°", "")
+                                        .Replace("C", "")
                                         .Replace("F", "")
-                                        .Replace("(SOC)", "")
                                         .Replace(" ", "")
                                         .Trim();
 
