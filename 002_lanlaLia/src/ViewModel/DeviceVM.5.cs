@@ -791,8 +791,8 @@ namespace lanlaLia.ViewModel
 
         public void StartMonitorSubDevice()
         {
-            // Only one monitor loop is started while the task reference is set.
-            if (_subDeviceMonitorTask != null)
+            // Only one monitor loop is started while the referenced task is still running.
+            if (_subDeviceMonitorTask != null && !_subDeviceMonitorTask.IsCompleted)
                 return;
 
             IsSubdeviceFirstPollingCompleted = false;
@@ -901,7 +901,6 @@ namespace lanlaLia.ViewModel
 
                 LogWriteLine("StartMonitorSubDevice", "Exit monitor loop", CommandFromEnumerator.TypeEnum.Monitor);
             });
-            _subDeviceMonitorTask = null;
         }
 
         public void StopMonitorSubDevice()
