@@ -885,13 +885,19 @@ namespace lanlaLia.ViewModel
         {
             this.ShowActiveFocusProcessing();
             // Status monitoring is stopped before the run starts so its polling does not
-            // interleave with the Active Focus polling, and it is restarted only after
-            // ProcessActiveFocus returns.
+            // interleave with the Active Focus polling, and it is restarted once
+            // ProcessActiveFocus ends, whether it returns or throws.
             StopMonitor();
             Task.Factory.StartNew(() =>
             {
-                this.ProcessActiveFocus();
-                StartMonitor(false);
+                try
+                {
+                    this.ProcessActiveFocus();
+                }
+                finally
+                {
+                    StartMonitor(false);
+                }
             });
         }
         #endregion
