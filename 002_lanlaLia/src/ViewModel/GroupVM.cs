@@ -733,7 +733,7 @@ namespace lanlaLia.ViewModel
 
         public override string ToString()
         {
-            string strInfo = string.Format(string.Format("Name:{0}, Memo:{1}, Count:{2}", Name, Memo, AllItems.Count));
+            string strInfo = string.Format("Name:{0}, Memo:{1}, Count:{2}", Name, Memo, AllItems.Count);
             return strInfo;
         }
 
@@ -757,8 +757,9 @@ namespace lanlaLia.ViewModel
 
             // Duplicate schedules are removed, then the enable list is cut to the same length so
             // the two stay index-aligned. For example, 3 schedules with one duplicate leave 2, and
-            // the last enable entry is dropped. The enable list must be at least as long as the
+            // the duplicate's own enable entry is dropped. The enable list must be at least as long as the
             // schedule list, or RemoveRange throws.
+            RemoveDuplicateEnableEntries(_model.ScheduleList, _model.ScheduleEnableList);
             _model.ScheduleList = _model.ScheduleList.Distinct().ToList();
             _model.ScheduleEnableList.RemoveRange(
                 _model.ScheduleList.Count,
@@ -798,6 +799,7 @@ namespace lanlaLia.ViewModel
 
                     AddNotifyChildProjector(device);
 
+                    RemoveDuplicateEnableEntries(device.GetModel().ScheduleList, device.GetModel().ScheduleEnableList);
                     device.GetModel().ScheduleList = device.GetModel().ScheduleList.Distinct().ToList();
                     device.GetModel().ScheduleEnableList.RemoveRange(
                         device.GetModel().ScheduleList.Count,
@@ -862,6 +864,25 @@ namespace lanlaLia.ViewModel
             foreach (ErrorProjector err in _model.ErrorList)
             {
                 ErrorColle.Add(err);
+            }
+        }
+
+        private static void RemoveDuplicateEnableEntries(IEnumerable<ScheduleModel> schedules, IList<bool> enables)
+        {
+            List<ScheduleModel> seenSchedules = new List<ScheduleModel>();
+            int enableIndex = 0;
+            foreach (ScheduleModel schedule in schedules)
+            {
+                if (seenSchedules.Contains(schedule))
+                {
+                    if (enableIndex < enables.Count)
+                        enables.RemoveAt(enableIndex);
+                }
+                else
+                {
+                    seenSchedules.Add(schedule);
+                    enableIndex++;
+                }
             }
         }
 
