@@ -134,13 +134,20 @@ namespace lanlaLia.ViewModel
                 if (File.Exists(filePath))
                 {
                     // The file holds a single serialized string, the culture name. A malformed
-                    // file throws inside the dispatcher callback and is not caught by
-                    // GetInformation.
-                    XmlSerializer xmlSerializer = new XmlSerializer(typeof(string));
-                    using (XmlReader reader = XmlReader.Create(filePath))
+                    // file is logged and treated like a missing file.
+                    try
                     {
-                        string cultureString = (string)xmlSerializer.Deserialize(reader);
-                        CulturesHelper.LoadCultureByString(cultureString);
+                        XmlSerializer xmlSerializer = new XmlSerializer(typeof(string));
+                        using (XmlReader reader = XmlReader.Create(filePath))
+                        {
+                            string cultureString = (string)xmlSerializer.Deserialize(reader);
+                            CulturesHelper.LoadCultureByString(cultureString);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        WriteLog(nameof(LoadLanguageSetting), ex.Message);
+                        CulturesHelper.LoadCultureByString("en-US");
                     }
                 }
                 else
