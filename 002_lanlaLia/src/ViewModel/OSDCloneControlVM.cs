@@ -7,6 +7,7 @@ using lanlaLia.View.Component;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -281,7 +282,7 @@ namespace lanlaLia.ViewModel
             // plus the IP's integer form. A supported device with Status 5 at address value 1234
             // scores 1100 - 0.1234. The fraction stays below 1, so it only orders devices whose
             // flags tie.
-            sortList = sortList.OrderByDescending(x => (x.IsSupport ? 1000 : 0) + (x.OrigDevice.Status == 5 ? 100 : 0) + (x.OrigDevice.Status == 0 ? 10 : 0) + (double.Parse("0." + x.OrigDevice.IpAddress.IPString2UInt()) * -1)).ToList();
+            sortList = sortList.OrderByDescending(x => (x.IsSupport ? 1000 : 0) + (x.OrigDevice.Status == 5 ? 100 : 0) + (x.OrigDevice.Status == 0 ? 10 : 0) + (double.Parse("0." + x.OrigDevice.IpAddress.IPString2UInt(), CultureInfo.InvariantCulture) * -1)).ToList();
             foreach (OSDCloneDeviceVM item in sortList)
             {
                 SelectDeviceColle.Add(item);
@@ -403,7 +404,7 @@ namespace lanlaLia.ViewModel
 
             // Same sort key as the model-aware overload: support, then Status 5, then Status 0,
             // then the IP fraction as the tie-breaker.
-            sortList = sortList.OrderByDescending(x => (x.IsSupport ? 1000 : 0) + (x.OrigDevice.Status == 5 ? 100 : 0) + (x.OrigDevice.Status == 0 ? 10 : 0) + (double.Parse("0." + x.OrigDevice.IpAddress.IPString2UInt()) * -1)).ToList();
+            sortList = sortList.OrderByDescending(x => (x.IsSupport ? 1000 : 0) + (x.OrigDevice.Status == 5 ? 100 : 0) + (x.OrigDevice.Status == 0 ? 10 : 0) + (double.Parse("0." + x.OrigDevice.IpAddress.IPString2UInt(), CultureInfo.InvariantCulture) * -1)).ToList();
             foreach (OSDCloneDeviceVM item in sortList)
             {
                 SelectDeviceColle.Add(item);
