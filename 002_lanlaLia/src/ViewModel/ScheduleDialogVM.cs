@@ -418,6 +418,10 @@ namespace lanlaLia.ViewModel
             {
                 this.ShowCustomCommandSetting();
             }
+            else
+            {
+                this.ShowPreDefineCommandSetting();
+            }
         }
         #endregion
 
