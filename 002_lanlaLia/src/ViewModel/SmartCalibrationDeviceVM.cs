@@ -246,7 +246,7 @@ namespace lanlaLia.ViewModel {
             _isChecked = value;
             // With updateParent false, the state and binding still update but IsCheckedChanged is
             // not raised. PropertyChanged is raised even when the value is unchanged.
-            if (updateParent) IsCheckedChanged(this, value);
+            if (updateParent) IsCheckedChanged?.Invoke(this, value);
             RaisePropertyChanged("IsChecked");
         }
 
