@@ -3,6 +3,7 @@ namespace Mivatix.Utility.Model.GAUpload
     using Microsoft.Win32;
     using System;
     using System.Diagnostics;
+    using System.IO;
 
     /// <summary>
     /// Shared singleton that owns the uploader process, records its PID in the registry, and
@@ -64,13 +65,19 @@ namespace Mivatix.Utility.Model.GAUpload
 
         public void StartProcess(string fullPath)
         {
+            StopProcess();
             var lastProcessID = LoadLastProcessID();
             // Kills any uploader left from an earlier run using the saved PID. A failure, such as
             // the process already being gone, is ignored.
             if (lastProcessID != -1)
             {
-                // The PID may by now belong to an unrelated process.
-                try { Process.GetProcessById(lastProcessID).Kill(); }
+                // The PID may by now belong to an unrelated process, which is left alone.
+                try
+                {
+                    var lastProcess = Process.GetProcessById(lastProcessID);
+                    if (string.Equals(lastProcess.ProcessName, Path.GetFileNameWithoutExtension(fullPath), StringComparison.OrdinalIgnoreCase))
+                        lastProcess.Kill();
+                }
                 catch (Exception) { }
             }
 
