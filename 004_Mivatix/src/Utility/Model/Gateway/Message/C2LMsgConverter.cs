@@ -277,8 +277,9 @@ namespace Mivatix.Utility.Model.Gateway.Message
                     }
                     break;
                 default:
-                    // An unknown response number throws instead of returning false.
-                    throw new System.Exception();
+                    // An unknown response number returns false with a message.
+                    errMsg.Add("check default err");
+                    return false;
             }
 
             return true;
