@@ -83,7 +83,7 @@ namespace OMSGateway
                 ParseStartupArgs(e.Args);
 
                 var initResult = StartupInit();
-                if (!initResult.IsSuccess && !string.IsNullOrEmpty(initResult.Result))
+                if (!initResult.IsSuccess)
                 {
                     SeriLogHelper.StaticLogError(Logger, nameof(StartupInit) + ": " + initResult.Result);
                     CusShutdown(initResult.Result);
@@ -391,10 +391,13 @@ namespace OMSGateway
         /// </summary>
         private void CusShutdown(string errMsg)
         {
-            MessageBox.Show(
-                errMsg,
-                LangRescHelper.Get(lang_Msg_title),
-                MessageBoxButton.OK, MessageBoxImage.Error);
+            if (!string.IsNullOrEmpty(errMsg))
+            {
+                MessageBox.Show(
+                    errMsg,
+                    LangRescHelper.Get(lang_Msg_title),
+                    MessageBoxButton.OK, MessageBoxImage.Error);
+            }
 
             StartupUri = new Uri("about:blank");
             ExitDoSomething("Shutdown");
