@@ -132,6 +132,8 @@ namespace OMSGateway.Model.OMSC
                         if (data.totalCount > currCount)
                         {
                             var getAllResp = GetAllDeviceData(pageIdx + 1);
+                            if (getAllResp.IsNetworkError || getAllResp.IsHttpError || getAllResp.IsContentError)
+                                return getAllResp;
                             var getAllData = getAllResp.ResponseData as DeviceAllQueryData;
                             if (getAllData != null &&
                                 getAllData.data != null)
