@@ -263,9 +263,10 @@ namespace OMSGateway.View.ViewModel
         {
             foreach (var item in _localVM.GetChildren())
             {
+                if (item == null) continue;
                 if (item != null && item.GLdsVM != null)
                 {
-                    // item can be null here, and then the else branch still dereferences it.
+                    // Null items were skipped above, so item is never null here.
                     item.IsSelectUploadChecked = item.GLdsVM.Val;
                 }
                 else
