@@ -75,11 +75,23 @@ namespace lanlaLia.View
 		}
 
 		#region Window function
+		private bool _isSystemMaximized = false;
 		private void On_Window_StateChanged(object sender, EventArgs e)
 		{
-			// Keeps Tag in step when the system maximizes the window instead of BTN_WinMax.
+			// Keeps Tag in step when the system maximizes the window instead of BTN_WinMax, with
+			// the bounds to restore, and when the system restores it.
 			if (this.WindowState == WindowState.Maximized)
+			{
+				if ((WindowState)Tag != WindowState.Maximized)
+					OldBound = RestoreBounds;
+				_isSystemMaximized = true;
 				Tag = WindowState.Maximized;
+			}
+			else if (this.WindowState == WindowState.Normal && _isSystemMaximized)
+			{
+				_isSystemMaximized = false;
+				Tag = WindowState.Normal;
+			}
 		}
 
 		private void On_WinButton_Click(object sender, RoutedEventArgs e)

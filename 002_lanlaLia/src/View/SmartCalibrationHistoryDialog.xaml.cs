@@ -45,10 +45,22 @@ namespace lanlaLia.View
 		}
 
 		#region Window function
+		private bool _isSystemMaximized = false;
 		private void On_Window_StateChanged(object sender, EventArgs e)
 		{
+			// A system maximize is recorded with the bounds to restore; a system restore clears it.
 			if (this.WindowState == WindowState.Maximized)
+			{
+				if ((WindowState)Tag != WindowState.Maximized)
+					OldBound = RestoreBounds;
+				_isSystemMaximized = true;
 				Tag = WindowState.Maximized;
+			}
+			else if (this.WindowState == WindowState.Normal && _isSystemMaximized)
+			{
+				_isSystemMaximized = false;
+				Tag = WindowState.Normal;
+			}
 		}
 
 		private void On_WinButton_Click(object sender, RoutedEventArgs e)

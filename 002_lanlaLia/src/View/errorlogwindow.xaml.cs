@@ -253,13 +253,23 @@ namespace lanlaLia.View
             }
         }
 
+        private bool _isSystemMaximized = false;
         private void On_Window_StateChanged(object sender, EventArgs e)
         {
             if (WindowState == WindowState.Maximized)
             {
                 // Tag tracks the custom maximize state because maximizing via the button sets the
-                // size directly instead of WindowState.
+                // size directly instead of WindowState. A system maximize also keeps the bounds
+                // to restore, and a system restore clears it.
+                if ((WindowState)Tag != WindowState.Maximized)
+                    OldBound = RestoreBounds;
+                _isSystemMaximized = true;
                 Tag = WindowState.Maximized;
+            }
+            else if (WindowState == WindowState.Normal && _isSystemMaximized)
+            {
+                _isSystemMaximized = false;
+                Tag = WindowState.Normal;
             }
         }
 

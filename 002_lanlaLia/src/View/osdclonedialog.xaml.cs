@@ -99,14 +99,23 @@ namespace lanlaLia.View
         /// <summary>
         /// This is a state changed event handler
         /// </summary>
+        private bool _isSystemMaximized = false;
         private void On_Window_StateChanged(object sender, EventArgs e)
         {
             // Tag, not WindowState, drives the max button. A maximize that does not come from
-            // BTN_WinMax is recorded here so the next button click restores instead of maximizing
-            // again.
+            // BTN_WinMax is recorded here, with the bounds to restore, so the next button click
+            // restores instead of maximizing again; a system restore clears it.
             if (WindowState == System.Windows.WindowState.Maximized)
             {
+                if ((System.Windows.WindowState)Tag != System.Windows.WindowState.Maximized)
+                    OldBound = RestoreBounds;
+                _isSystemMaximized = true;
                 Tag = System.Windows.WindowState.Maximized;
+            }
+            else if (WindowState == System.Windows.WindowState.Normal && _isSystemMaximized)
+            {
+                _isSystemMaximized = false;
+                Tag = System.Windows.WindowState.Normal;
             }
         }
 
