@@ -79,7 +79,8 @@ public partial class ChangePasswordDialog : Window
         bool isSuccess = false;
         var vmf = _vm.ConfirmByOAM().ContinueWith((x) =>
         {
-            isSuccess = x.Result;
+            // A faulted change (e.g. a network error) counts as a failure.
+            isSuccess = x.Status == System.Threading.Tasks.TaskStatus.RanToCompletion && x.Result;
             dlg.CloseDialog();  // 关闭窗体
         });
         dlg.ShowDialog();

@@ -230,10 +230,17 @@ namespace lanlaLia.View
             {
                 // With no selected devices, WaitAll is skipped and the loading window closes at
                 // once.
-                if (connTasks.Count > 0)
+                try
                 {
-                    Task[] tasks = connTasks.ToArray();
-                    Task.WaitAll(tasks, 30000);
+                    if (connTasks.Count > 0)
+                    {
+                        Task[] tasks = connTasks.ToArray();
+                        Task.WaitAll(tasks, 30000);
+                    }
+                }
+                catch (AggregateException)
+                {
+                    // A faulted connection is skipped by the password check below.
                 }
 
                 wnd.CloseDialog();
@@ -241,9 +248,8 @@ namespace lanlaLia.View
 
             wnd.ShowDialog();
 
-            // Reading Result blocks on any connect that has not finished once the loading window
-            // closes, including one that outlasted the 30-second wait.
-            var task = connTasks.FirstOrDefault(x => x.Result == Interface.JsonRpcEnumConnectionCode.PasswordError);
+            // Only connections that completed are checked; ones still running or faulted are skipped.
+            var task = connTasks.FirstOrDefault(x => x.Status == TaskStatus.RanToCompletion && x.Result == Interface.JsonRpcEnumConnectionCode.PasswordError);
             // 如果任何一台有輸入錯誤密碼就不動作
             if (task != null)
                 return;

@@ -76,22 +76,29 @@ namespace lanlaLia.View
             // other than a password error. The flags it sets are read after ShowDialog returns.
             connTask.ContinueWith(x =>
             {
-                switch (x.Result)
+                // Result rethrows if the connect faulted; the finally block still closes the
+                // loading window.
+                try
                 {
-                    case JsonRpcEnumConnectionCode.Success:
-                        isSuccess = true;
-                        break;
-                    case JsonRpcEnumConnectionCode.PasswordError:
-                        isPasswordError = true;
+                    switch (x.Result)
+                    {
+                        case JsonRpcEnumConnectionCode.Success:
+                            isSuccess = true;
+                            break;
+                        case JsonRpcEnumConnectionCode.PasswordError:
+                            isPasswordError = true;
 
-                        break;
-                    default:
-                        string msgConnFail = (string)Application.Current.FindResource("str_ErrorConnectFail");
-                        MessageDialog.Show(msgConnFail, "", false, null);
-                        break;
+                            break;
+                        default:
+                            string msgConnFail = (string)Application.Current.FindResource("str_ErrorConnectFail");
+                            MessageDialog.Show(msgConnFail, "", false, null);
+                            break;
+                    }
                 }
-
-                loadWnd.CloseDialog();
+                finally
+                {
+                    loadWnd.CloseDialog();
+                }
             });
 
             // The call blocks until the continuation closes the loading window, so the flags below
