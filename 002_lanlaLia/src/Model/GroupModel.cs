@@ -40,7 +40,7 @@ namespace lanlaLia.Model
         public override string ToString()
         {
             // Count comes only from AllItems, not from DeviceList or ErrorList.
-            string log = string.Format($"Name:{Name}, Memo:{Memo}, Count:{AllItems.Count}");
+            string log = $"Name:{Name}, Memo:{Memo}, Count:{AllItems.Count}";
             return log;
         }
     }
