@@ -1,6 +1,7 @@
 using System;
 
 using System.Diagnostics;
+using System.IO;
 
 using Microsoft.Win32;
 
@@ -61,15 +62,17 @@ namespace lanlaLia.Tool
         #region Method
         public void StartProcess(string fullPath)
         {
-            // Kills the instance left over from an earlier run, found by its stored id. If the
-            // process is gone, the error is ignored.
+            // Kills the instance left over from an earlier run, found by its stored id and its
+            // name, so a reused id of another program is left alone. If the process is gone, the
+            // error is ignored.
             int lastProcessId = LoadLastProcessID();
             if (lastProcessId != -1)
             {
                 try
                 {
                     Process lastProcess = Process.GetProcessById(lastProcessId);
-                    lastProcess.Kill();
+                    if (string.Equals(lastProcess.ProcessName, Path.GetFileNameWithoutExtension(fullPath), StringComparison.OrdinalIgnoreCase))
+                        lastProcess.Kill();
                 }
                 catch (Exception)
                 {
