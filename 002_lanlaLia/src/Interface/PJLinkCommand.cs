@@ -110,8 +110,8 @@ namespace lanlaLia.Interface
                     && sep != PJLinkEnumSeparator.None
                     && param != "")
                 {
-                    // This constructor sets Separator to Space, overwriting the parsed separator,
-                    // so "?" or "=" from the input is lost.
+                    // This constructor sets Separator to Space, the one a PJLink command takes ("="
+                    // only starts a reply), so a "?" or "=" typed in its place is normalised.
                     var command = new PJLinkCommand(hc, body, param);
                     return command;
                 }
