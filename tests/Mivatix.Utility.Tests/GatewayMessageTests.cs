@@ -1,4 +1,5 @@
 using Mivatix.GRPC;
+using Mivatix.Utility.Model.Gateway.Message;
 using Mivatix.Utility.Model.gRPC.Utilities;
 using Xunit;
 
@@ -23,6 +24,13 @@ namespace Mivatix.Utility.Tests
             Assert.False(unknown.IsValid(out _));
             Assert.False(exchange.IsValid(out string errMsg));
             Assert.Equal("ExchangeInfo data is not found", errMsg);
+        }
+
+        [Fact]
+        public void AResponseOfAnUnknownNumberFailsTheCheck()
+        {
+            Assert.False(L2CMsgConverter.CheckResponse("{\"message_no\":\"GM99\",\"message_type\":\"monitor\",\"sn\":\"1\"}", out var errMsg));
+            Assert.NotEmpty(errMsg);
         }
     }
 }

@@ -1,3 +1,8 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using lanlaLia.Interface;
 using Xunit;
 
@@ -43,6 +48,29 @@ namespace lanlaLia.Tests
             finally
             {
                 cgi.Close();
+            }
+        }
+
+        [Fact]
+        public void CloseLetsEveryQueuedRequestComplete()
+        {
+            // A device that takes the connection but never answers, so requests are still queued
+            // when Close comes.
+            var device = new TcpListener(IPAddress.Parse("127.0.0.12"), 80);
+            device.Start();
+            var cgi = new CgiCtrl("127.0.0.12");
+            try
+            {
+                var requests = new[] { cgi.GetSoftwareVersionAsync(), cgi.GetMuteStatus(), cgi.SetAVMute(), cgi.GetMuteStatus() };
+                cgi.Close();
+                device.Stop(); // the running request fails at once instead of at its 5 s timeout
+
+                Assert.True(SpinWait.SpinUntil(() => requests.All(r => r.IsCompleted), TimeSpan.FromSeconds(15)),
+                    requests.Count(r => !r.IsCompleted) + " requests never completed");
+            }
+            finally
+            {
+                device.Stop();
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using lanlaLia.Model;
 using lanlaLia.Tool;
 using Xunit;
@@ -72,6 +73,35 @@ namespace lanlaLia.Tests
 
             Assert.Same(own, Assert.Single(child.ScheduleList));
             Assert.Same(own, Assert.Single(device.ScheduleList));
+        }
+
+        [Fact]
+        public void EachOfAGroupsSchedulesIsSharedOnceInOrder()
+        {
+            // Two schedules of one group; 2.x files leave ref_id at 0 on group schedules.
+            var oldGroup = new OldModel.Group("All", "");
+            OldModel.Schedule[] oldSchedules = { OldSchedule(oldGroup, new OldModel.EveryDayEvent() { Hours = 8 }), OldSchedule(oldGroup, new OldModel.EveryDayEvent() { Hours = 20 }) };
+            var group = new GroupModel("All", "");
+            var child = new GroupModel("Lobby", "");
+            var device = new DeviceModel() { Name = "Projector 1" };
+            child.AllItems.Add(device);
+            group.AllItems.Add(child);
+            foreach (OldModel.Schedule oldSchedule in oldSchedules)
+            {
+                child.ScheduleList.Add(SaveFileHelper.OldSchedule2ScheduleModel(oldSchedule));
+                device.ScheduleList.Add(SaveFileHelper.OldSchedule2ScheduleModel(oldSchedule));
+            }
+            ScheduleModel[] own = oldSchedules.Select(SaveFileHelper.OldSchedule2ScheduleModel).ToArray();
+
+            // As OldGroup2GroupModel does for each schedule the group owns.
+            foreach (ScheduleModel schedule in own)
+            {
+                schedule.Comefrom = group;
+                SaveFileHelper.InitChildScheduleList(schedule, group, oldGroup);
+            }
+
+            Assert.Equal(own, child.ScheduleList);
+            Assert.Equal(own, device.ScheduleList);
         }
     }
 }

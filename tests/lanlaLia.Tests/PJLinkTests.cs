@@ -93,5 +93,26 @@ namespace lanlaLia.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ACommandSentAfterTheDeviceIsGoneCompletes()
+        {
+            var ctrl = new PJLinkCtrl();
+            try
+            {
+                using (new DeviceStandIn("Projector", "--ip 127.0.0.11 --pjlink 4352"))
+                {
+                    Assert.Equal(PJLinkEnumConnectionCode.Success, Connect(ctrl, "127.0.0.11", ""));
+                }
+
+                // The link has dropped and the reconnect is refused.
+                Task<PJLinkResponse> cmd = ctrl.SendCommandAsync(new PJLinkCommand(PJLinkEnumHeaderClass.Class1, PJLinkEnumCommandBody.Power, "?"));
+                Assert.True(SpinWait.SpinUntil(() => cmd.IsCompleted, TimeSpan.FromSeconds(15)), "the command never completed");
+            }
+            finally
+            {
+                ctrl.Close();
+            }
+        }
     }
 }

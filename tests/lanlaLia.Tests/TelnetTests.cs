@@ -1,6 +1,15 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using lanlaLia.Interface;
+using lanlaLia.Lib;
+using lanlaLia.Model;
+using lanlaLia.Tool;
 using Xunit;
 
 namespace lanlaLia.Tests
@@ -63,6 +72,73 @@ namespace lanlaLia.Tests
             {
                 tws.RequestTerminate();
                 thread.Join(TimeSpan.FromSeconds(15));
+            }
+        }
+
+        [Fact]
+        public void VideoMuteOnThenOffReadsBack()
+        {
+            using (new DeviceStandIn("Projector", "--ip 127.0.0.10 --telnet 23"))
+            {
+                var rs232 = new AsyncRS232("127.0.0.10");
+                try
+                {
+                    Assert.Equal("P", rs232.SetIFPMuteState(StateEnum.MuteStates.VmuteOn));
+                    Assert.Equal(StateEnum.MuteStates.VmuteOn, rs232.ReadVideoMuteState());
+
+                    Assert.Equal("P", rs232.SetIFPMuteState(StateEnum.MuteStates.VmuteOff));
+                    Assert.Equal(StateEnum.MuteStates.VmuteOff, rs232.ReadVideoMuteState());
+                }
+                finally
+                {
+                    rs232.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void AReplyThatCameAfterItsCommandTimedOutDoesNotStopTheNextReplies()
+        {
+            // A device that answers the first command only after the client's 3 s receive wait,
+            // and the second at once.
+            var listener = new TcpListener(IPAddress.Loopback, 18761);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    var buffer = new byte[256];
+                    stream.Read(buffer, 0, buffer.Length);
+                    Thread.Sleep(3500);
+                    stream.Write(Encoding.ASCII.GetBytes("Ok0\r"), 0, 4);
+                    stream.Read(buffer, 0, buffer.Length);
+                    stream.Write(Encoding.ASCII.GetBytes("Ok1\r"), 0, 4);
+                    stream.Read(buffer, 0, buffer.Length);
+                }
+            });
+            // A timeout reads SettingsManager.TimeoutCountForReconnect, and SettingsManager cannot be
+            // made under Mono (it reads its version from the WPF Application): for this test it
+            // holds the default settings, as on Windows, so one timeout does not close the link.
+            FieldInfo lazy = typeof(SettingsManager).GetField("_lazy", BindingFlags.NonPublic | BindingFlags.Static);
+            object saved = lazy.GetValue(null);
+            var settings = (SettingsManager)FormatterServices.GetUninitializedObject(typeof(SettingsManager));
+            typeof(SettingsManager).GetField("_model", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, new SettingsModel());
+            lazy.SetValue(null, new Lazy<SettingsManager>(() => settings));
+            var telnet = new AsyncTelnetLongTail();
+            try
+            {
+                Assert.True(telnet.OpenClient("127.0.0.1", 18761, false));
+                Assert.Equal("", telnet.Read("~00124 1\r"));
+                Thread.Sleep(1000); // the late "Ok0" comes meanwhile
+
+                Assert.Equal("Ok1\r", telnet.Read("~00363 1\r"));
+            }
+            finally
+            {
+                telnet.CloseClient();
+                listener.Stop();
+                lazy.SetValue(null, saved);
             }
         }
     }
