@@ -94,23 +94,23 @@ namespace lanlaLia.View
         {
             // Unsubscribing from the old collection stops a replaced collection from keeping this
             // control alive through its handler.
-            System.Collections.Specialized.INotifyCollectionChanged newValueINotifyCollectionChanged = oldValue;
-            if (newValueINotifyCollectionChanged != null)
-                newValueINotifyCollectionChanged.CollectionChanged -= OnNewValueINotifyCollectionChanged_CollectionChanged;
-            System.Collections.Specialized.INotifyCollectionChanged newValueINotifyCollectionChanged1 = newValue;
-            if (newValueINotifyCollectionChanged1 != null)
-                newValueINotifyCollectionChanged1.CollectionChanged += OnNewValueINotifyCollectionChanged_CollectionChanged;
+            System.Collections.Specialized.INotifyCollectionChanged oldCollection = oldValue;
+            if (oldCollection != null)
+                oldCollection.CollectionChanged -= OnItemsCollectionChanged;
+            System.Collections.Specialized.INotifyCollectionChanged newCollection = newValue;
+            if (newCollection != null)
+                newCollection.CollectionChanged += OnItemsCollectionChanged;
 
         }
 
         private void OnSearchedItemsSourceChanged(System.Collections.ObjectModel.ObservableCollection<lanlaLia.ViewModel.SelectDeviceItem> oldValue, System.Collections.ObjectModel.ObservableCollection<lanlaLia.ViewModel.SelectDeviceItem> newValue)
         {
-            System.Collections.Specialized.INotifyCollectionChanged newValueINotifyCollectionChanged = oldValue;
-            if (newValueINotifyCollectionChanged != null)
-                newValueINotifyCollectionChanged.CollectionChanged -= OnNewValueINotifyCollectionChanged_CollectionChanged;
-            System.Collections.Specialized.INotifyCollectionChanged newValueINotifyCollectionChanged1 = newValue;
-            if (newValueINotifyCollectionChanged1 != null)
-                newValueINotifyCollectionChanged1.CollectionChanged += OnNewValueINotifyCollectionChanged_CollectionChanged;
+            System.Collections.Specialized.INotifyCollectionChanged oldCollection = oldValue;
+            if (oldCollection != null)
+                oldCollection.CollectionChanged -= OnItemsCollectionChanged;
+            System.Collections.Specialized.INotifyCollectionChanged newCollection = newValue;
+            if (newCollection != null)
+                newCollection.CollectionChanged += OnItemsCollectionChanged;
 
         }
 
@@ -118,7 +118,7 @@ namespace lanlaLia.View
         /// It has no body, so adding or removing items in ItemsSource does not refresh the visible
         /// results until the text changes or the popup reopens.
         /// </summary>
-        private void OnNewValueINotifyCollectionChanged_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        private void OnItemsCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
         }
         private void On_GotFocus(object sender, RoutedEventArgs e)
