@@ -47,7 +47,7 @@ namespace lanlaLia.View.Component
                 return;
             }
 
-            _parentWnd.SizeChanged += On_ParentWindow_StateChanged;
+            _parentWnd.SizeChanged += On_ParentWindow_SizeChanged;
             // Tag tracks the maximize toggle instead of the window's WindowState, because
             // maximizing here never sets WindowState.
             Tag = _parentWnd.WindowState;
@@ -97,11 +97,11 @@ namespace lanlaLia.View.Component
             }
         }
         /// <summary>
-        /// Despite its name, this handler is attached to SizeChanged. It only sets Tag to
+        /// This handler runs on SizeChanged. It only sets Tag to
         /// Maximized, never back, so a window maximized by the system is restored to OldBound on
         /// the next click.
         /// </summary>
-        private void On_ParentWindow_StateChanged(object sender, EventArgs e)
+        private void On_ParentWindow_SizeChanged(object sender, EventArgs e)
         {
             Window wnd = sender as Window;
             if (wnd == null)
