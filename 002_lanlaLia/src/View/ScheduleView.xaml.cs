@@ -459,17 +459,16 @@ namespace lanlaLia.View
                 // grid上的某些控制項,垃圾桶按鈕用別塊顯示
                 newschedule.IsOCHubRS232Command = true;
 
-                ScheduleDialogVM VMT;
-                VMT = dialog.ResultViewModel;
-                List<CustomCommandVM> dsa = new List<CustomCommandVM>();
+                ScheduleDialogVM resultVM = dialog.ResultViewModel;
+                List<CustomCommandVM> commands = new List<CustomCommandVM>();
                 // Slots follow the dialog's command collection order, which must not exceed the
                 // five CommandList entries.
-                foreach (ScheduleCommandItemVM i in VMT.RS232CommandColle )
+                foreach (ScheduleCommandItemVM i in resultVM.RS232CommandColle )
                 {
-                    dsa.Add(i.SelectedCustomCommandItem);
+                    commands.Add(i.SelectedCustomCommandItem);
                 }
                 //儲存指令、圖片
-                ApplyCommands(dsa, newschedule);
+                ApplyCommands(commands, newschedule);
             }
             else
             {
@@ -478,15 +477,14 @@ namespace lanlaLia.View
                 // grid上的某些控制項,垃圾桶按鈕用別塊顯示
                 newschedule.IsOCHubRS232Command = false;
 
-                ScheduleDialogVM VMT;
-                VMT = dialog.ResultViewModel;
-                List<CustomCommandVM> xa = new List<CustomCommandVM>();
-                foreach (ScheduleCommandItemVM i in VMT.CustomCommandColle)
+                ScheduleDialogVM resultVM = dialog.ResultViewModel;
+                List<CustomCommandVM> commands = new List<CustomCommandVM>();
+                foreach (ScheduleCommandItemVM i in resultVM.CustomCommandColle)
                 {
-                    xa.Add(i.SelectedCustomCommandItem);
+                    commands.Add(i.SelectedCustomCommandItem);
                 }
                 //儲存指令、圖片
-                ApplyCommands(xa, newschedule);
+                ApplyCommands(commands, newschedule);
             }
             #endregion
 
@@ -666,19 +664,18 @@ namespace lanlaLia.View
                 }
                 else if (dialog.RB_RS232Cmd.IsChecked == true)
                 {
-                    ScheduleDialogVM VMT;
-                    VMT = dialog.ResultViewModel;
-                    List<CustomCommandVM> dsa = new List<CustomCommandVM>();
-                    foreach (ScheduleCommandItemVM i in VMT.RS232CommandColle)
+                    ScheduleDialogVM resultVM = dialog.ResultViewModel;
+                    List<CustomCommandVM> commands = new List<CustomCommandVM>();
+                    foreach (ScheduleCommandItemVM i in resultVM.RS232CommandColle)
                     {
-                        dsa.Add(i.SelectedCustomCommandItem);
+                        commands.Add(i.SelectedCustomCommandItem);
                     }
                     // 不是自定義指令
                     schedule.CustomCommand = false;
                     //grid上的某些控制項,垃圾桶按鈕用別塊顯示
                     schedule.IsOCHubRS232Command = true;
                     //儲存指令、圖片
-                    ApplyCommands(dsa, schedule);
+                    ApplyCommands(commands, schedule);
                 }
                 else
                 {
@@ -687,17 +684,16 @@ namespace lanlaLia.View
 
                     schedule.IsOCHubRS232Command = false;
 
-                    ScheduleDialogVM dialograsd;
-                    dialograsd = dialog.ResultViewModel;
-                    List<CustomCommandVM> dsa = new List<CustomCommandVM>();
-                    foreach (ScheduleCommandItemVM i in dialograsd.CustomCommandColle)
+                    ScheduleDialogVM resultVM = dialog.ResultViewModel;
+                    List<CustomCommandVM> commands = new List<CustomCommandVM>();
+                    foreach (ScheduleCommandItemVM i in resultVM.CustomCommandColle)
                     {
-                        dsa.Add(i.SelectedCustomCommandItem);
+                        commands.Add(i.SelectedCustomCommandItem);
                     }
 
 
                     // 儲存指令、圖片
-                    ApplyCommands(dsa, schedule);
+                    ApplyCommands(commands, schedule);
                 }
 
                 #endregion Commands
