@@ -918,7 +918,7 @@ namespace lanlaLia.ViewModel
         {
             get
             {
-                return _cmdSetPorAuto1tStatus ?? (_cmdSetPorAuto1tStatus = new CommandBase(
+                return _cmdSetPortAuto1Status ?? (_cmdSetPortAuto1Status = new CommandBase(
                            (x) =>
                            {                               
                                SendPortAutoAsync(1);
@@ -931,7 +931,7 @@ namespace lanlaLia.ViewModel
         {
             get
             {
-                return _cmdSetPorAuto2tStatus ?? (_cmdSetPorAuto2tStatus = new CommandBase(
+                return _cmdSetPortAuto2Status ?? (_cmdSetPortAuto2Status = new CommandBase(
                            (x) =>
                            {                               
                                SendPortAutoAsync(2);

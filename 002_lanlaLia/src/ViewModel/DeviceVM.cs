@@ -183,8 +183,8 @@ namespace lanlaLia.ViewModel
         private Task _subDeviceMonitorTask;
         private int _subDeviceMonitorToken;
         private CommandBase _cmdGetPortStatus;
-        private CommandBase _cmdSetPorAuto1tStatus;
-        private CommandBase _cmdSetPorAuto2tStatus;
+        private CommandBase _cmdSetPortAuto1Status;
+        private CommandBase _cmdSetPortAuto2Status;
         private CommandBase _cmdManualPort;
         private CommandBase _cmdRawCommand;
         private CommandBase _cmdShowOCHubControlDialog;
