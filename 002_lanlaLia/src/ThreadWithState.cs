@@ -89,10 +89,10 @@ namespace lanlaLia
             if (callback != null)
                 Dispatcher.Invoke(callback);
         }
-        public ThreadWithState(string text, string text2, UpdateUICallBack callbackDelegate)
+        public ThreadWithState(string ipAddress, string projName, UpdateUICallBack callbackDelegate)
         {
-            IpAddress = text;
-            ProjName = text2;
+            IpAddress = ipAddress;
+            ProjName = projName;
             mStatus = 5;
             mInputSource = "N/A";
             mLamp1Runtime = "N/A";
@@ -104,10 +104,10 @@ namespace lanlaLia
             IsStoped = false;
             IsExited = -1;
         }
-        public void updateIPName(string text, string text2)
+        public void updateIPName(string ipAddress, string projName)
         {
-            IpAddress = text;
-            ProjName = text2;
+            IpAddress = ipAddress;
+            ProjName = projName;
         }
         /// <summary>
         /// Waits up to 3 seconds for the loop to raise IsStoped; on timeout it returns anyway, so
