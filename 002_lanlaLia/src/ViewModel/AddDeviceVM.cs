@@ -485,7 +485,7 @@ namespace lanlaLia.ViewModel
                         {
                             AddDeviceToSearchResultCollection(vm);
                         }
-                        else if ((vm.RS232_Port = 4023) == 4023 && TryMivatixProtocol2(vm))
+                        else if ((vm.RS232_Port = 4023) == 4023 && TryMivatixIfpProtocol(vm))
                         {
                             AddDeviceToSearchResultCollection(vm);
                         }
@@ -744,7 +744,7 @@ namespace lanlaLia.ViewModel
                 DeviceVM vm = new DeviceVM(foundDevice);
                 Task.Run(() =>
                 {
-                    if (TryMivatixProtocol2(vm))
+                    if (TryMivatixIfpProtocol(vm))
                     {
                         AddDeviceToSearchResultCollection(vm);
                     }
@@ -1064,7 +1064,7 @@ namespace lanlaLia.ViewModel
         /// Same steps as TryMivatixProtocol, but on vm.RS232_Port, which defaults to 4023 when it
         /// is not set. The port is stored only through that default.
         /// </summary>
-        private bool TryMivatixProtocol2(DeviceVM vm)
+        private bool TryMivatixIfpProtocol(DeviceVM vm)
         {
             DateTime tTotalStart = DateTime.Now;
             TimeSpan tTotalSpan = DateTime.Now - tTotalStart;
@@ -1591,7 +1591,7 @@ namespace lanlaLia.ViewModel
 
                             //Try Check Mivatix Device 
                             if (!isSuccess) procMsg += "TryMivatixProtocol2 -> ";
-                            if (!isSuccess && TryMivatixProtocol2(vm))
+                            if (!isSuccess && TryMivatixIfpProtocol(vm))
                             {
                                 procMsg += "AddDeviceToSearchResultCollection -> ";
                                 AddDeviceToSearchResultCollection(vm);
