@@ -299,7 +299,7 @@ namespace lanlaLia.View
         {
             var dialog = new AddScheduleDialog();
 
-            dialog.Owner = (Window)_dataContextVM.ParentVM.MainOwner;
+            dialog.Owner = _dataContextVM.ParentVM.MainOwner;
             dialog.CMB_Device.ItemsSource = _dataContextVM.ProjectorList;
             dialog.CMB_GroupTag.ItemsSource = _dataContextVM.GroupTagColle;
             dialog.ComeFrom = _vm.SelectObject;
@@ -500,7 +500,7 @@ namespace lanlaLia.View
             if (schedule != null)
             {
                 var dialog = new EditScheduleDialog(schedule);
-                dialog.Owner = (Window)_dataContextVM.ParentVM.MainOwner;
+                dialog.Owner = _dataContextVM.ParentVM.MainOwner;
                 dialog.TimeBox.IsTwentyFourFormat = _vm.IsUse24HoreTimeFormat;
                 dialog.CMB_Device.ItemsSource = _dataContextVM.ProjectorList;
                 dialog.CMB_GroupTag.ItemsSource = _dataContextVM.GroupTagColle;

@@ -1106,7 +1106,7 @@ namespace lanlaLia.ViewModel
                 from == CommandFromEnumerator.ViewEnum.MapView.ToString())
             {               
                 var dlg = new OChubControlDialog(_ochubSubDevice);
-                dlg.Owner = (System.Windows.Window)GlobalControl.MainViewModel.MainOwner;
+                dlg.Owner = GlobalControl.MainViewModel.MainOwner;
                 dlg.ShowDialog();
             }
         }

@@ -195,7 +195,7 @@ namespace lanlaLia.ViewModel
                 // The first entry of Groups is cast to GroupVM; if it is some other type, null is
                 // passed.
                 PropertyProjectorWindow win = new PropertyProjectorWindow(device, this.Groups[0] as GroupVM);
-                win.Owner = this.ParentVM.MainOwner as Window;
+                win.Owner = this.ParentVM.MainOwner;
                 win.ShowDialog();
 
                 // Save only runs when the dialog reports IsOKCancle (its Save has restarted the
@@ -231,7 +231,7 @@ namespace lanlaLia.ViewModel
                     group.IsExpanded = true;
                 device.IsSelected = true;
                 ListAllScheduleDialog win = new ListAllScheduleDialog(this.Groups);
-                win.Owner = this.ParentVM.MainOwner as Window;
+                win.Owner = this.ParentVM.MainOwner;
 
                 win.ShowDialog();
             }

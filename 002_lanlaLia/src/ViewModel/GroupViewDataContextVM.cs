@@ -193,7 +193,7 @@ namespace lanlaLia.ViewModel
             }
 
             AddGroupTagDialog dialog = new AddGroupTagDialog(grouptag);
-            dialog.Owner = (Window)ParentVM.MainOwner;
+            dialog.Owner = ParentVM.MainOwner;
             dialog.DeviceColle = this.ProjectorList;
             // The device rows are rebuilt and saved only when the dialog is confirmed and returns
             // a result.

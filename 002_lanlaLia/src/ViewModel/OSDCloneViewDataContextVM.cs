@@ -97,7 +97,7 @@ namespace lanlaLia.ViewModel
             Analytics.WriteEvent(AnalyticsEvents.OSDClone_Export, null);
 
             OSDCloneExportDialog dialog = new OSDCloneExportDialog(vm);
-            dialog.Owner = (Window)ParentVM.MainOwner;
+            dialog.Owner = ParentVM.MainOwner;
 
             // If the dialog is closed or the result is null, GetValueOrDefault gives false and the
             // history command is skipped.
@@ -112,7 +112,7 @@ namespace lanlaLia.ViewModel
         {
             Analytics.WriteEvent(AnalyticsEvents.OSDClone_Import, null);
             OSDCloneImportDialog dialog = new OSDCloneImportDialog(vm);
-            dialog.Owner = (Window)ParentVM.MainOwner;
+            dialog.Owner = ParentVM.MainOwner;
 
             bool? result = dialog.ShowDialog();
             // Unbinds the file grid after the dialog closes so the closed dialog no longer holds
@@ -130,7 +130,7 @@ namespace lanlaLia.ViewModel
         {
             Analytics.WriteEvent(AnalyticsEvents.OSDClone_History, null);
             OSDCloneHistoryDialog dialog = new OSDCloneHistoryDialog(vm);
-            dialog.Owner = (Window)ParentVM.MainOwner;
+            dialog.Owner = ParentVM.MainOwner;
 
             dialog.ShowDialog();
         }
@@ -139,7 +139,7 @@ namespace lanlaLia.ViewModel
         {
             Analytics.WriteEvent(AnalyticsEvents.OSDClone_DeviceClone, null);
             OSDCloneToDeviceDialog dialog = new OSDCloneToDeviceDialog(vm);
-            dialog.Owner = (Window)ParentVM.MainOwner;
+            dialog.Owner = ParentVM.MainOwner;
 
             if (dialog.ShowDialog().GetValueOrDefault())
             {

@@ -301,9 +301,9 @@ namespace lanlaLia.ViewModel
                 Analytics.WriteEvent(AnalyticsEvents.OSDLock_Unlock);
 
             LoadingWindow waitWnd = new LoadingWindow(30000);
-            // ParentVM must be set, because its MainOwner is cast to a Window to own the modal
+            // ParentVM must be set, because its MainOwner owns the modal
             // dialog.
-            waitWnd.Owner = (System.Windows.Window)ParentVM.MainOwner;
+            waitWnd.Owner = ParentVM.MainOwner;
             // All device tasks are started before ShowDialog, which blocks until the background
             // wait calls CloseDialog. An empty selection gives an empty WaitAll that returns at
             // once.
@@ -326,7 +326,7 @@ namespace lanlaLia.ViewModel
             Analytics.WriteEvent(AnalyticsEvents.OSDLock_History);
 
             OSDLockViewHistoryDialog wnd = new OSDLockViewHistoryDialog();
-            wnd.Owner = (System.Windows.Window)ParentVM.MainOwner;
+            wnd.Owner = ParentVM.MainOwner;
             wnd.ShowDialog();
         }
 

@@ -285,7 +285,7 @@ namespace lanlaLia.ViewModel
             ScheduleViewHistoryDialog dialog = new ScheduleViewHistoryDialog();
 
             // 設置父視窗
-            dialog.Owner = (Window)this.ParentVM.MainOwner;
+            dialog.Owner = this.ParentVM.MainOwner;
 
             // 顯示對話框,主視窗禁止操作,直到對話框關閉
             dialog.ShowDialog();
