@@ -107,7 +107,7 @@ namespace lanlaLia.ViewModel
             {
                 // Created on first read and reused afterwards. It only forwards its key through
                 // ExecuteCommand.
-                return this._cmdHistory ?? (this._cmdHistory = new CommandBase(x => this.ExecuteCommand("CmdHistory"), (Func<object, bool>)null));
+                return this._cmdHistory ?? (this._cmdHistory = new CommandBase(x => this.ExecuteCommand("CmdHistory"), null));
             }
         }
         #endregion
@@ -118,7 +118,7 @@ namespace lanlaLia.ViewModel
         {
             get
             {
-                return this._cmdLock ?? (this._cmdLock = new CommandBase(x => this.ExecuteCommand("CmdLock"), (Func<object, bool>)null));
+                return this._cmdLock ?? (this._cmdLock = new CommandBase(x => this.ExecuteCommand("CmdLock"), null));
             }
         }
         #endregion
@@ -129,7 +129,7 @@ namespace lanlaLia.ViewModel
         {
             get
             {
-                return this._cmdUnlock ?? (this._cmdUnlock = new CommandBase(x => this.ExecuteCommand("CmdUnlock"), (Func<object, bool>)null));
+                return this._cmdUnlock ?? (this._cmdUnlock = new CommandBase(x => this.ExecuteCommand("CmdUnlock"), null));
             }
         }
         #endregion
