@@ -26,7 +26,7 @@ namespace lanlaLia.Model
             string rtnDescription = "";
             if (attributes.Length != 0)
             {
-                rtnDescription = ((System.ComponentModel.DescriptionAttribute)attributes[0]).Description;
+                rtnDescription = attributes[0].Description;
             }
             return rtnDescription;
         }

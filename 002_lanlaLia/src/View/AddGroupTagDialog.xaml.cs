@@ -121,7 +121,7 @@ namespace lanlaLia.View
 
             foreach(var item in CMB_DeviceList.ItemsSource)
             {
-                SelectDeviceItem item2 = item as SelectDeviceItem;
+                SelectDeviceItem item2 = item;
                 if(item2.IsSelected == true)
                 {
                     SelectedDeviceColle.Add(item2);

@@ -642,7 +642,7 @@ namespace lanlaLia.View
             {
                 // Matches by reference to link the dialog's copies back to the devices checked in
                 // the view. Those start out checked in the dialog.
-                LensSettingDeviceVM lensDevice = lensSettingVM.DeviceColle.FirstOrDefault(x => (object)x.OrigDevice == device);
+                LensSettingDeviceVM lensDevice = lensSettingVM.DeviceColle.FirstOrDefault(x => x.OrigDevice == device);
                 if (lensDevice != null)
                 {
                     lensDevice.IsCheckedInit = true;

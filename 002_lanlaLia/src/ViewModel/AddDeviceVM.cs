@@ -765,7 +765,7 @@ namespace lanlaLia.ViewModel
             if (_searchTimeProgressElapsed < SEARCH_TIMER_PROGRESS_SPAN)
             {
                 _searchTimeProgressElapsed++;
-                _progressTimer.Change(1000, (int)Timeout.Infinite);
+                _progressTimer.Change(1000, Timeout.Infinite);
             }
             else
             {

@@ -723,7 +723,7 @@ namespace lanlaLia.ViewModel
             {
                 DateTime item = new DateTime(date.Year, date.Month, date.Day, 0, 0, 0);
                 item = item.AddDays((i % 7) + offset);
-                item = item.AddHours((int)(index / 7)); // 时间偏移量
+                item = item.AddHours(index / 7); // 时间偏移量
 
                 result.Add(new CalendarItemVM
                 {

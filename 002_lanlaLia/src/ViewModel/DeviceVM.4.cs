@@ -405,7 +405,7 @@ namespace lanlaLia.ViewModel
                 NetworkErrorImage = "";
 
                 LampImage = LampErrorImage == "" ? StateEnum.OnImage : StateEnum.ErrorImage;
-                LampState = (StateEnum.ErrorStates)(LampErrorImage == "" ? LampState : StateEnum.ErrorStates.Error);
+                LampState = LampErrorImage == "" ? LampState : StateEnum.ErrorStates.Error;
             }
             else
             {

@@ -619,10 +619,10 @@ namespace lanlaLia.ViewModel
                         JsonRpcResponseModel beforeResponse = this._jsonRpcCtrl.GetPictureAsync(true).Result;
                         if (beforeResponse != null && beforeResponse.Code == JsonRpcEnumConnectionCode.Success)
                         {
-                            // The response result is cast to a string dictionary and re-keyed
+                            // The response result is copied and re-keyed
                             // case-insensitively, so "Result" and "result" both match; a missing
                             // key throws KeyNotFoundException.
-                            Dictionary<string, string> beforeResult = new Dictionary<string, string>((IDictionary<string, string>)beforeResponse.result, StringComparer.OrdinalIgnoreCase);
+                            Dictionary<string, string> beforeResult = new Dictionary<string, string>(beforeResponse.result, StringComparer.OrdinalIgnoreCase);
                             this.Base64ActiveFocusBefore = beforeResult["result"];
                             afData.Base64Pic_Before = beforeResult["result"];
                         }
@@ -631,7 +631,7 @@ namespace lanlaLia.ViewModel
                         JsonRpcResponseModel afterResponse = this._jsonRpcCtrl.GetPictureAsync(false).Result;
                         if (afterResponse != null && afterResponse.Code == JsonRpcEnumConnectionCode.Success)
                         {
-                            Dictionary<string, string> afterResult = new Dictionary<string, string>((IDictionary<string, string>)afterResponse.result, StringComparer.OrdinalIgnoreCase);
+                            Dictionary<string, string> afterResult = new Dictionary<string, string>(afterResponse.result, StringComparer.OrdinalIgnoreCase);
                             this.Base64ActiveFocusAfter = afterResult["result"];
                             afData.Base64Pic_After = afterResult["result"];
                         }

@@ -66,7 +66,7 @@ namespace lanlaLia.ViewModel
             if (cmd.IsOCHubRS232Command)
             {
                 JsonRpcResponseModel resp = _device.SendSubDeviceRS232RawCommand(cmd.CommandStr).Result;
-                return resp == null ? (bool?)null : resp.Code == JsonRpcEnumConnectionCode.Success;
+                return resp == null ? null : resp.Code == JsonRpcEnumConnectionCode.Success;
             }
             if (cmd.IsCustomCommand)
             {

@@ -20,7 +20,7 @@ public class DraggableTreeView : TreeView
 
         TreeViewItem item = FindItem(e.OriginalSource as DependencyObject);
         _dragData = item?.DataContext;
-        _dragStart = _dragData == null ? (Point?)null : e.GetPosition(this);
+        _dragStart = _dragData == null ? null : e.GetPosition(this);
     }
 
     protected override void OnPreviewMouseMove(MouseEventArgs e)
