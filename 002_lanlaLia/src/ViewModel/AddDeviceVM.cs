@@ -1291,7 +1291,7 @@ namespace lanlaLia.ViewModel
             ViosoRemoteCtrl viosoCtrl = new ViosoRemoteCtrl();
             // .Result blocks the calling task until the connect to port 8080 finishes. A failed
             // task rethrows as AggregateException to the caller.
-            connectResult = viosoCtrl.Connect(vm.IpAddress, 8080).Result;
+            connectResult = viosoCtrl.Connect(vm.IpAddress, ViosoRemoteCtrl.DEFAULT_PORT).Result;
 
             return connectResult;
         }

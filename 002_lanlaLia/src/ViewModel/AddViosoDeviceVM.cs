@@ -856,7 +856,7 @@ namespace lanlaLia.ViewModel
             vm.DeviceType = DeviceType.ViosoAnyStation;
             bool isSuccess = false;
             ViosoRemoteCtrl viosoCtrl = new ViosoRemoteCtrl();
-            isSuccess = viosoCtrl.Connect(vm.IpAddress, 8080).Result;
+            isSuccess = viosoCtrl.Connect(vm.IpAddress, ViosoRemoteCtrl.DEFAULT_PORT).Result;
             if (isSuccess)
             {
                 // The name defaults to the IP. The MAC address comes from an ARP lookup and is
