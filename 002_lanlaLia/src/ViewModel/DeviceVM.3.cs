@@ -103,7 +103,7 @@ namespace lanlaLia.ViewModel
             IsOSDLockSupport = null;
             IsOSDLocked = null;
             H1000PresetIndex = 1;
-            WebPort = 80;
+            WebPort = Constant.GetInstance().DefaultRemoteControlPort;
 
             _lockScheduleWorkTableObj = new object();
             _scheduleWorkTable = new Dictionary<ScheduleVM, Worker>();

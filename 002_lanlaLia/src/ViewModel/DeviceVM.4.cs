@@ -862,7 +862,7 @@ namespace lanlaLia.ViewModel
             }
             else
             {
-                WebPort = 80;
+                WebPort = Constant.GetInstance().DefaultRemoteControlPort;
             }
 
             //Reset _webPortDetectTimer
