@@ -15,18 +15,14 @@ namespace Mivatix.Utility.Model.Gateway.Message
 
     using __C2LConvertedSfgPack = C2LConvertedSfgPack;
 
-    /// <summary>
-    /// The constructor argument is named msgID, but callers pass the gateway's local IP, and it is
-    /// stored as LocalIP.
-    /// </summary>
     public class C2LConvertedSfgPack
     {
         public string LocalIP { get; set; }
         public GRPC.StreamFromGateway Sfg { get; set; }
 
-        public C2LConvertedSfgPack(string msgID, GRPC.StreamFromGateway sfg)
+        public C2LConvertedSfgPack(string localIP, GRPC.StreamFromGateway sfg)
         {
-            LocalIP = msgID;
+            LocalIP = localIP;
             Sfg = sfg;
         }
     }
@@ -165,13 +161,13 @@ namespace Mivatix.Utility.Model.Gateway.Message
             errMsg = new List<string>();
             // Only message_no is read first, to pick which typed schema to check the full JSON
             // against.
-            var msgTyper = JsonHelper.CusDeserialize<IoTMsgRequestGeneral>(json).message_no;
-            var msgType = IoTMsgNoTypeHelper.ToReq(msgTyper);
+            var messageNo = JsonHelper.CusDeserialize<IoTMsgRequestGeneral>(json).message_no;
+            var msgType = IoTMsgNoTypeHelper.ToReq(messageNo);
 
             switch (msgType)
             {
                 case IoTMsgNo_ReqType.T0_GM0:
-                    if (TryCheckJson<__IoTMsgRequest_T0_GM0>(json, out __IoTMsgRequest_T0_GM0 data) == false)
+                    if (TryCheckJson<__IoTMsgRequest_T0_GM0>(json, out __IoTMsgRequest_T0_GM0 gm0Request) == false)
                     {
                         errMsg.Add("check IoTMsgRequestGM_T0 err");
                         return false;
@@ -180,7 +176,7 @@ namespace Mivatix.Utility.Model.Gateway.Message
                     {
                         // Each request type also has to declare the message_type that matches its
                         // number.
-                        if (data.message_type != "monitor")
+                        if (gm0Request.message_type != "monitor")
                         {
                             errMsg.Add("check gm0 message_type err");
                             return false;
@@ -188,13 +184,13 @@ namespace Mivatix.Utility.Model.Gateway.Message
                     }
                     break;
                 case IoTMsgNo_ReqType.T1_GC1:
-                    if (TryCheckJson<__IoTMsgRequest_T1_GC1>(json, out __IoTMsgRequest_T1_GC1 data1) == false)
+                    if (TryCheckJson<__IoTMsgRequest_T1_GC1>(json, out __IoTMsgRequest_T1_GC1 gc1Request) == false)
                     {
                         errMsg.Add("check IoTMsgRequestGC_T1 err");
                         return false;
                     }
                     {
-                        if (data1.message_type != "control")
+                        if (gc1Request.message_type != "control")
                         {
                             errMsg.Add("check gc1 message_type err");
                             return false;
@@ -202,21 +198,21 @@ namespace Mivatix.Utility.Model.Gateway.Message
                     }
                     break;
                 case IoTMsgNo_ReqType.T2_GW99:
-                    if (TryCheckJson<__IoTMsgRequest_T2_GW99>(json, out __IoTMsgRequest_T2_GW99 data3) == false)
+                    if (TryCheckJson<__IoTMsgRequest_T2_GW99>(json, out __IoTMsgRequest_T2_GW99 gw99Request) == false)
                     {
                         errMsg.Add("check IoTMsgRequestGC_T3 err");
                         return false;
                     }
                     break;
                 case IoTMsgNo_ReqType.T3_GB08:
-                    if (TryCheckJson<__IoTMsgRequest_T3_GB08>(json, out __IoTMsgRequest_T3_GB08 data2) == false)
+                    if (TryCheckJson<__IoTMsgRequest_T3_GB08>(json, out __IoTMsgRequest_T3_GB08 gb08Request) == false)
                     {
                         errMsg.Add("check IoTMsgRequestGB_T2 err");
                         return false;
                     }
 
                     {
-                        if (data2.message_type != "broadcast")
+                        if (gb08Request.message_type != "broadcast")
                         {
                             errMsg.Add("check gb8 message_type err");
                             return false;
@@ -235,9 +231,9 @@ namespace Mivatix.Utility.Model.Gateway.Message
         {
             errMsg = new List<string>();
             // Several GM numbers share the T1 response schema.
-            var msgTyper = JsonHelper.CusDeserialize<IoTMsgResponseGeneral>(json).message_no;
+            var messageNo = JsonHelper.CusDeserialize<IoTMsgResponseGeneral>(json).message_no;
 
-            switch (msgTyper)
+            switch (messageNo)
             {
                 case "GM0":
                     {
