@@ -111,14 +111,14 @@ namespace Mivatix.Utility.Model.gRPC.Utilities
         {
             var rslt = new StgExchange_Pack();
 
-            var sfgIdx = 0;
+            var deviceIndex = 0;
             foreach (var _status in Enum.GetValues(typeof(Gateway.GatewayDeviceStatusType)))
             {
-                var _ip = $"127.0.1.{++sfgIdx}";
+                var _ip = $"127.0.1.{++deviceIndex}";
                 rslt.ExchangeInfo.Add(new StgExchange_Info()
                 {
                     DeviceIp = _ip,
-                    DeviceName = $"DeviceNameA{sfgIdx}",
+                    DeviceName = $"DeviceNameA{deviceIndex}",
                     GrpcDeviceStatus = EnumToStr((Gateway.GatewayDeviceStatusType)_status),
                 });
             }
@@ -127,8 +127,8 @@ namespace Mivatix.Utility.Model.gRPC.Utilities
             // give the same sequence.
             var rnd = new Random(DateTime.Now.Millisecond);
             // The upper bound of Next is exclusive, so this yields 3 to 13 devices.
-            var sfgCnt = isRnd ? rnd.Next(3, 14) : 5;
-            for (int i = 1; i <= sfgCnt; i++)
+            var deviceCount = isRnd ? rnd.Next(3, 14) : 5;
+            for (int i = 1; i <= deviceCount; i++)
             {
                 // In fixed mode the statuses cycle 0,1,2,3,4 for i = 1 to 5. Both 3 and 4 map to
                 // PowerWarmup, so PowerWarmup appears twice.
@@ -179,16 +179,16 @@ namespace Mivatix.Utility.Model.gRPC.Utilities
         {
             var rslt = new StgGM0_Pack();
 
-            var sfgIdx = 0;
+            var deviceIndex = 0;
             foreach (var _status in Enum.GetValues(typeof(Gateway.GatewayDeviceStatusType)))
             {
-                var _ip = $"127.0.1.{++sfgIdx}";
+                var _ip = $"127.0.1.{++deviceIndex}";
                 var tmp = string.Empty;
                 {
                     tmp = JsonHelper.CusSerialize(new
                     {
                         ip = _ip,
-                        name = $"DeviceNameA{sfgIdx}",
+                        name = $"DeviceNameA{deviceIndex}",
                         status = EnumToStr((Gateway.GatewayDeviceStatusType)_status),
                     });
                 }
@@ -200,8 +200,8 @@ namespace Mivatix.Utility.Model.gRPC.Utilities
             }
 
             var rnd = new Random(DateTime.Now.Millisecond);
-            var sfgCnt = isRnd ? rnd.Next(3, 14) : 5;
-            for (int i = 1; i <= sfgCnt; i++)
+            var deviceCount = isRnd ? rnd.Next(3, 14) : 5;
+            for (int i = 1; i <= deviceCount; i++)
             {
                 var rndStatus = isRnd ? rnd.Next(5) : (i - 1) % 5;
                 var status = Gateway.GatewayDeviceStatusType.PowerON;
