@@ -72,25 +72,19 @@ namespace Mivatix.Utility.Model.gRPC.Utilities
         public static StreamToGateway TestGetExecData(StreamFromGateway data)
         {
             var rslt = new StgExec_Pack();
-            var sfgIdx = 0;
             foreach (string _ip in data.ExecPack.DeviceIp)
             {
-                sfgIdx++;
-
-                var tmp = string.Empty;
+                var jsonRslt = JsonHelper.CusSerialize(new
                 {
-                    tmp = JsonHelper.CusSerialize(new
-                    {
-                        dip = _ip,
-                        key = "power_onoff",
-                        val = "p",
-                        judgment = 0,
-                        code = 1,
-                    });
-                }
+                    dip = _ip,
+                    key = "power_onoff",
+                    val = "p",
+                    judgment = 0,
+                    code = 1,
+                });
                 // Results stay in request order, one per IP, so duplicate IPs in the request give
                 // duplicate results.
-                rslt.JsonRslts.Add(new StgRsltInfo() { DeviceIp = _ip, JsonRslt = tmp });
+                rslt.JsonRslts.Add(new StgRsltInfo() { DeviceIp = _ip, JsonRslt = jsonRslt });
             }
 
             return new StreamToGateway()
@@ -183,19 +177,16 @@ namespace Mivatix.Utility.Model.gRPC.Utilities
             foreach (var _status in Enum.GetValues(typeof(Gateway.GatewayDeviceStatusType)))
             {
                 var _ip = $"127.0.1.{++deviceIndex}";
-                var tmp = string.Empty;
+                var jsonRslt = JsonHelper.CusSerialize(new
                 {
-                    tmp = JsonHelper.CusSerialize(new
-                    {
-                        ip = _ip,
-                        name = $"DeviceNameA{deviceIndex}",
-                        status = EnumToStr((Gateway.GatewayDeviceStatusType)_status),
-                    });
-                }
+                    ip = _ip,
+                    name = $"DeviceNameA{deviceIndex}",
+                    status = EnumToStr((Gateway.GatewayDeviceStatusType)_status),
+                });
                 rslt.JsonRslts.Add(new StgRsltInfo()
                 {
                     DeviceIp = _ip,
-                    JsonRslt = tmp,
+                    JsonRslt = jsonRslt,
                 });
             }
 
@@ -228,19 +219,16 @@ namespace Mivatix.Utility.Model.gRPC.Utilities
                 }
 
                 var _ip = $"127.0.0.{i}";
-                var tmp = string.Empty;
+                var jsonRslt = JsonHelper.CusSerialize(new
                 {
-                    tmp = JsonHelper.CusSerialize(new
-                    {
-                        ip = _ip,
-                        name = $"DeviceName{i}",
-                        status = EnumToStr(status),
-                    });
-                }
+                    ip = _ip,
+                    name = $"DeviceName{i}",
+                    status = EnumToStr(status),
+                });
                 rslt.JsonRslts.Add(new StgRsltInfo()
                 {
                     DeviceIp = _ip,
-                    JsonRslt = tmp,
+                    JsonRslt = jsonRslt,
                 });
             }
 
