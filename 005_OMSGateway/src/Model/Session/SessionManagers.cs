@@ -209,8 +209,8 @@ namespace OMSGateway.Model.Session
                     // GM0 is also queued locally, as one L2G command per local IP holding that
                     // server's raw results. This happens after the combined response has been
                     // queued for the cloud.
-                    foreach (var ii in localIPStgs)
-                        enqueueL2GCmd.Invoke(ii.LocalIP, ii.Stg.Gm0Pack.JsonRslts.ToList());
+                    foreach (var entry in localIPStgs)
+                        enqueueL2GCmd.Invoke(entry.LocalIP, entry.Stg.Gm0Pack.JsonRslts.ToList());
                     break;
 
                 case ToGatewayCommand.Exec_Response:
@@ -257,18 +257,18 @@ namespace OMSGateway.Model.Session
             }
 
             // Is stg OneOf 誰 ?
-            bool isM0 = gMsgCmd == ToGatewayCommand.GM0_Response && stg.DataCase == StreamToGateway.DataOneofCase.Gm0Pack;
-            bool isG1 = gMsgCmd == ToGatewayCommand.Exec_Response && stg.DataCase == StreamToGateway.DataOneofCase.ExecPack;
+            bool isGm0Response = gMsgCmd == ToGatewayCommand.GM0_Response && stg.DataCase == StreamToGateway.DataOneofCase.Gm0Pack;
+            bool isExecResponse = gMsgCmd == ToGatewayCommand.Exec_Response && stg.DataCase == StreamToGateway.DataOneofCase.ExecPack;
 
             // ExchangeInfo_R with ExchangeInfoRPack is also accepted here, besides the GM0 and GC1
             // pairs.
-            bool isG2 = gMsgCmd == ToGatewayCommand.ExchangeInfo_R && stg.DataCase == StreamToGateway.DataOneofCase.ExchangeInfoRPack;
+            bool isExchangeInfoResponse = gMsgCmd == ToGatewayCommand.ExchangeInfo_R && stg.DataCase == StreamToGateway.DataOneofCase.ExchangeInfoRPack;
 
-            bool isValidated = isM0 || isG1 || isG2;
+            bool isValidated = isGm0Response || isExecResponse || isExchangeInfoResponse;
 
             if (!isValidated)
             {
-                outErrMsg = $"Not valid ({isM0},{isG1},{isG2})";
+                outErrMsg = $"Not valid ({isGm0Response},{isExecResponse},{isExchangeInfoResponse})";
                 return false;
             }
 
@@ -483,7 +483,7 @@ namespace OMSGateway.Model.Session
 
             // This works from a snapshot array of the results, but the Select is deferred and runs
             // again on each enumeration and Count below.
-            var zz = item.LocalIPToResult.ToArray().Select(o => new
+            var localIPResults = item.LocalIPToResult.ToArray().Select(o => new
             {
                 LocalIP = o.Key,
                 Result = o.Value,
@@ -491,17 +491,17 @@ namespace OMSGateway.Model.Session
 
             // not success
             List<string> notSuccessMsgs = new List<string>();
-            foreach (var z0 in zz)
+            foreach (var entry in localIPResults)
             {
                 // When any IP failed, gave an invalid payload or (on a timeout) never answered, only
                 // the error action runs. Nothing is converted for the cloud, not even the IPs that
                 // succeeded.
-                if (z0.Result?.IsSuccess != true)
-                    notSuccessMsgs.Add($"('{z0.LocalIP}' failed: {z0.Result?.ErrorMessage ?? "no answer"})");
+                if (entry.Result?.IsSuccess != true)
+                    notSuccessMsgs.Add($"('{entry.LocalIP}' failed: {entry.Result?.ErrorMessage ?? "no answer"})");
             }
 
             // 且取出其內含值轉為 StreamToGateway型態
-            var valids = zz.Where(o => o?.Result?.IsSuccess ?? false);
+            var valids = localIPResults.Where(o => o?.Result?.IsSuccess ?? false);
 
             var localIPToValidStg = new List<(string LocalIP, StreamToGateway Stg)>();
             foreach (var o in valids)
@@ -513,7 +513,7 @@ namespace OMSGateway.Model.Session
             }
 
             string displayMsg = $"gMsgId: '{gMsgId}', MsgNo: {msgNo}, TargetCommand: {targetCmd}";
-            logger.Information($"{displayMsg}, Total Count: '{zz.Count()}, Valid Count: '{localIPToValidStg.Count()}");
+            logger.Information($"{displayMsg}, Total Count: '{localIPResults.Count()}, Valid Count: '{localIPToValidStg.Count()}");
 
             // 回覆廣域訊息內容
             if (notSuccessMsgs.Count > 0)
@@ -532,7 +532,7 @@ namespace OMSGateway.Model.Session
 
             // 清除
             TheMessageHandler.Remove(gMsgId);
-            logger.Information($"IsComplete: {zz.Count()}, vcount: {localIPToValidStg.Count()}, ecount {notSuccessMsgs.Count}");
+            logger.Information($"IsComplete: {localIPResults.Count()}, vcount: {localIPToValidStg.Count()}, ecount {notSuccessMsgs.Count}");
         }
 
         /// <summary>
