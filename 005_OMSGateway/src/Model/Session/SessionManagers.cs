@@ -188,13 +188,11 @@ namespace OMSGateway.Model.Session
         {
             // The callers already collect only the IPs whose replies passed IsStgValid, so each
             // Stg here is known to carry the pack that its command expects.
-            IEnumerable<(string LocalIP, StreamToGateway Stg)> localIPStgs = localIPToValidStg.Select(
-                o => (o.LocalIP, o.Stg));
             switch (targetCmd)
             {
                 case ToGatewayCommand.GM0_Response:
 
-                    var gm0T0Array = localIPStgs.Select(item =>
+                    var gm0T0Array = localIPToValidStg.Select(item =>
                     {
                         List<object> gm0InfoJsons = L2CMsgConverter.Create(
                             item.Stg.Gm0Pack.JsonRslts,
@@ -209,13 +207,13 @@ namespace OMSGateway.Model.Session
                     // GM0 is also queued locally, as one L2G command per local IP holding that
                     // server's raw results. This happens after the combined response has been
                     // queued for the cloud.
-                    foreach (var entry in localIPStgs)
+                    foreach (var entry in localIPToValidStg)
                         enqueueL2GCmd.Invoke(entry.LocalIP, entry.Stg.Gm0Pack.JsonRslts.ToList());
                     break;
 
                 case ToGatewayCommand.Exec_Response:
 
-                    var gc1t1Array = localIPStgs.Select(o => new IoTMsgResponse_T1_Gateway()
+                    var gc1t1Array = localIPToValidStg.Select(o => new IoTMsgResponse_T1_Gateway()
                     {
                         local_ip = o.LocalIP,
                         rslt = L2CMsgConverter.Create(o.Stg.ExecPack.JsonRslts,
