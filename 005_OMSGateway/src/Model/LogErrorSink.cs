@@ -38,8 +38,8 @@ namespace OMSGateway.Model
             
             // With no exception the text still ends in " stack: ", and with no mainMsg property it
             // starts with that.
-            string logAtThe = inputMsg + " stack: " + logEvent.Exception?.ToString();
-            ErrorAction?.Invoke(logAtThe);
+            string errorText = inputMsg + " stack: " + logEvent.Exception?.ToString();
+            ErrorAction?.Invoke(errorText);
         }
     }
 }
