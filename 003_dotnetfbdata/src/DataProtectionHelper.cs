@@ -23,8 +23,8 @@ namespace dotnet_fbdata
             }
             catch (Exception)
             {
-                // Any failure returns an empty string, which GenerateC32ID treats as "no stored
-                // id".
+                // Any failure returns an empty string, which GetOrCreateAppInstanceId treats as "no
+                // stored id".
                 return "";
             }
  

@@ -51,7 +51,7 @@ namespace dotnet_fbdata
                 // Never read after this point.
                 string uuid = System.Guid.NewGuid().ToString();
                 // Created once per run, so every event in the run shares one instance id.
-                string c32id = GenerateC32ID();
+                string appInstanceId = GetOrCreateAppInstanceId();
 
                 HttpClient client = new HttpClient();
 
@@ -69,7 +69,7 @@ namespace dotnet_fbdata
                     // other or end the loop.
                     try
                     {
-                        PostToFirebase(c32id, client, line);
+                        PostToFirebase(appInstanceId, client, line);
                     }
                     catch
                     {
@@ -109,54 +109,54 @@ namespace dotnet_fbdata
             }
         }
 
-        private static void PostToFirebase(string c32id, HttpClient httpClient, string data)
+        private static void PostToFirebase(string appInstanceId, HttpClient httpClient, string data)
         {
             // Throws on malformed JSON; a "null" line gives a null object and fails below, which
             // Main swallows.
             AnalyticsEventModel ev_data = JsonConvert.DeserializeObject<AnalyticsEventModel>(data);
 
 
-            MPCollect1 data_new = new MPCollect1();
-            data_new.app_instance_id = c32id;
-            data_new.events = new List<MPCollectEvent>();
+            MPCollect1 payload = new MPCollect1();
+            payload.app_instance_id = appInstanceId;
+            payload.events = new List<MPCollectEvent>();
 
-            MPCollectEvent me = new MPCollectEvent();
-            me.name = ev_data.name;
-            me.ev_param = ev_data.ev_param;
-            data_new.events.Add(me);
+            MPCollectEvent collectEvent = new MPCollectEvent();
+            collectEvent.name = ev_data.name;
+            collectEvent.ev_param = ev_data.ev_param;
+            payload.events.Add(collectEvent);
 
 
-            String str = JsonConvert.SerializeObject(data_new);
+            String str = JsonConvert.SerializeObject(payload);
             var contentPost = new StringContent(str, Encoding.UTF8, "application/json");
 
-            string np_1 = ConfigurationManager.AppSettings["GACollectUrl"] ?? "https://www.google-analytics.com/mp/collect?measurement_id=YOUR_MEASUREMENT_ID&api_secret=YOUR_API_SECRET";
+            string collectUrl = ConfigurationManager.AppSettings["GACollectUrl"] ?? "https://www.google-analytics.com/mp/collect?measurement_id=YOUR_MEASUREMENT_ID&api_secret=YOUR_API_SECRET";
             // Blocks on the result so events are sent in input order, one at a time.
-            var result_1 = httpClient.PostAsync(new Uri(np_1), contentPost).Result.Content.ReadAsStringAsync().Result;
+            var result_1 = httpClient.PostAsync(new Uri(collectUrl), contentPost).Result.Content.ReadAsStringAsync().Result;
         }
 
-        private static string GenerateC32ID()
+        private static string GetOrCreateAppInstanceId()
         {  
             string omsl_ref = Program.GetOMSLREF();  
-            string c32id = "";
+            string appInstanceId = "";
             if(omsl_ref != "")
             {
-                c32id = DataProtectionHelper.DecryptData(omsl_ref);
+                appInstanceId = DataProtectionHelper.DecryptData(omsl_ref);
             }
             // Any stored value that does not decrypt to exactly 32 characters is replaced with a
             // new id.
-            if (c32id == "" || c32id.Length != 32)
+            if (appInstanceId == "" || appInstanceId.Length != 32)
             {
                 RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider();
                 // 16 bytes, two hex digits each, give the 32 characters checked above.
-                var bit32 = new byte[16];
+                var idBytes = new byte[16];
                 // Non-zero bytes mean no pair is "00", e.g. 0x0a becomes "0a".
-                rng.GetNonZeroBytes(bit32);
-                c32id = string.Join("", bit32.Select(b => b.ToString("x2")));                
+                rng.GetNonZeroBytes(idBytes);
+                appInstanceId = string.Join("", idBytes.Select(b => b.ToString("x2")));                
                 // If encryption fails, an empty string is stored and the next run makes a new id.
-                Program.SetOMSLREF(DataProtectionHelper.EncryptData(c32id));
+                Program.SetOMSLREF(DataProtectionHelper.EncryptData(appInstanceId));
             }
             
-            return c32id;
+            return appInstanceId;
         }       
 
 
@@ -166,26 +166,26 @@ namespace dotnet_fbdata
         /// <returns>Stored reference, or empty string if none</returns>
         public static string GetOMSLREF()
         {
-            string current_path = "";
+            string reference = "";
 
             // Check as 32bit LocalMachine
-            current_path = GetOMSLREFEx(RegistryHive.LocalMachine, RegistryView.Registry32);
-            if (current_path != "") { return current_path; }
+            reference = GetOMSLREFEx(RegistryHive.LocalMachine, RegistryView.Registry32);
+            if (reference != "") { return reference; }
 
             // Check as 64bit LocalMachine
-            current_path = GetOMSLREFEx(RegistryHive.LocalMachine, RegistryView.Registry64);
-            if (current_path != "") { return current_path; }
+            reference = GetOMSLREFEx(RegistryHive.LocalMachine, RegistryView.Registry64);
+            if (reference != "") { return reference; }
 
             // Check as 32bit CurrentUser
-            current_path = GetOMSLREFEx(RegistryHive.CurrentUser, RegistryView.Registry32);
-            if (current_path != "") { return current_path; }
+            reference = GetOMSLREFEx(RegistryHive.CurrentUser, RegistryView.Registry32);
+            if (reference != "") { return reference; }
 
             // Check as 64bit CurrentUser
-            current_path = GetOMSLREFEx(RegistryHive.CurrentUser, RegistryView.Registry64);
-            if (current_path != "") { return current_path; }
+            reference = GetOMSLREFEx(RegistryHive.CurrentUser, RegistryView.Registry64);
+            if (reference != "") { return reference; }
 
             //No reference was found
-            return current_path;
+            return reference;
         }
 
 
@@ -199,16 +199,16 @@ namespace dotnet_fbdata
         {
             try
             {
-                string current_path = "";
+                string reference = "";
                 RegistryKey hive_key = RegistryKey.OpenBaseKey(hive, view);
-                RegistryKey good_key = hive_key.OpenSubKey(REG_Key_Base);
-                if (good_key != null)
+                RegistryKey key = hive_key.OpenSubKey(REG_Key_Base);
+                if (key != null)
                 {
-                    current_path = Convert.ToString(good_key.GetValue(REG_ValueName_OMSL_REF));
-                    good_key.Close();
+                    reference = Convert.ToString(key.GetValue(REG_ValueName_OMSL_REF));
+                    key.Close();
                 }
                 hive_key.Close();
-                return current_path;
+                return reference;
             }
             catch (Exception)
             {
@@ -219,13 +219,13 @@ namespace dotnet_fbdata
         /// <summary>
         /// Set OMSL reference
         /// </summary>
-        /// <param name="path">Path</param>
-        public static void SetOMSLREF(string path)
+        /// <param name="reference">Reference (the encrypted app instance id)</param>
+        public static void SetOMSLREF(string reference)
         {
-            SetOMSLREFEx(path, RegistryHive.LocalMachine, RegistryView.Registry32);
-            SetOMSLREFEx(path, RegistryHive.LocalMachine, RegistryView.Registry64);
-            SetOMSLREFEx(path, RegistryHive.CurrentUser, RegistryView.Registry32);
-            SetOMSLREFEx(path, RegistryHive.CurrentUser, RegistryView.Registry64);
+            SetOMSLREFEx(reference, RegistryHive.LocalMachine, RegistryView.Registry32);
+            SetOMSLREFEx(reference, RegistryHive.LocalMachine, RegistryView.Registry64);
+            SetOMSLREFEx(reference, RegistryHive.CurrentUser, RegistryView.Registry32);
+            SetOMSLREFEx(reference, RegistryHive.CurrentUser, RegistryView.Registry64);
         }
 
 
@@ -234,16 +234,16 @@ namespace dotnet_fbdata
         /// </summary>
         /// <param name="hive">Registry hive</param>
         /// <param name="view">Registry view</param>
-        private static void SetOMSLREFEx(string path, RegistryHive hive, RegistryView view)
+        private static void SetOMSLREFEx(string reference, RegistryHive hive, RegistryView view)
         {
             try
             {
                 RegistryKey hive_key = RegistryKey.OpenBaseKey(hive, view);
-                RegistryKey recently_key = hive_key.CreateSubKey(REG_Key_Base);
-                if (recently_key != null)
+                RegistryKey key = hive_key.CreateSubKey(REG_Key_Base);
+                if (key != null)
                 {
-                    recently_key.SetValue(REG_ValueName_OMSL_REF, path);
-                    recently_key.Close();
+                    key.SetValue(REG_ValueName_OMSL_REF, reference);
+                    key.Close();
                 }
                 hive_key.Close();
             }
@@ -265,11 +265,11 @@ namespace dotnet_fbdata
             try
             {
                 RegistryKey hive_key = RegistryKey.OpenBaseKey(hive, view);
-                RegistryKey recently_key = hive_key.CreateSubKey(REG_Key_Base);
-                if (recently_key != null)
+                RegistryKey key = hive_key.CreateSubKey(REG_Key_Base);
+                if (key != null)
                 {
-                    recently_key.SetValue(REG_ValueName_OMSL_UserID, uid);
-                    recently_key.Close();
+                    key.SetValue(REG_ValueName_OMSL_UserID, uid);
+                    key.Close();
                 }
                 hive_key.Close();
             }
@@ -286,12 +286,12 @@ namespace dotnet_fbdata
             try
             {             
                 RegistryKey hive_key = RegistryKey.OpenBaseKey(hive, view);
-                RegistryKey good_key = hive_key.OpenSubKey(REG_Key_Base);
+                RegistryKey key = hive_key.OpenSubKey(REG_Key_Base);
                 string result = "";
-                if (good_key != null)
+                if (key != null)
                 {
-                    result = Convert.ToString(good_key.GetValue(REG_ValueName_OMSL_UserID));
-                    good_key.Close();
+                    result = Convert.ToString(key.GetValue(REG_ValueName_OMSL_UserID));
+                    key.Close();
                 }
                 hive_key.Close();
                 return result;
