@@ -48,8 +48,6 @@ namespace dotnet_fbdata
         {
             try
             {
-                // Never read after this point.
-                string uuid = System.Guid.NewGuid().ToString();
                 // Created once per run, so every event in the run shares one instance id.
                 string appInstanceId = GetOrCreateAppInstanceId();
 
@@ -131,7 +129,7 @@ namespace dotnet_fbdata
 
             string collectUrl = ConfigurationManager.AppSettings["GACollectUrl"] ?? "https://www.google-analytics.com/mp/collect?measurement_id=YOUR_MEASUREMENT_ID&api_secret=YOUR_API_SECRET";
             // Blocks on the result so events are sent in input order, one at a time.
-            var result_1 = httpClient.PostAsync(new Uri(collectUrl), contentPost).Result.Content.ReadAsStringAsync().Result;
+            _ = httpClient.PostAsync(new Uri(collectUrl), contentPost).Result.Content.ReadAsStringAsync().Result;
         }
 
         private static string GetOrCreateAppInstanceId()
