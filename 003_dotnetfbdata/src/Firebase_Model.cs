@@ -3,14 +3,14 @@ using Newtonsoft.Json;
 namespace dotnet_fbdata
 {
     /// <summary>
-    /// Sent with app_instance_id; MPCollect2 is the same payload keyed by client_id instead.
+    /// Sent with app_instance_id; MPCollectByClientId is the same payload keyed by client_id instead.
     /// </summary>
-    public class MPCollect1
+    public class MPCollectByAppInstance
     {
         public string app_instance_id { get; set; }
         public List<MPCollectEvent> events { get; set; }
     }
-    public class MPCollect2
+    public class MPCollectByClientId
     {
         public string client_id { get; set; }
         public List<MPCollectEvent> events { get; set; }

@@ -114,7 +114,7 @@ namespace dotnet_fbdata
             AnalyticsEventModel ev_data = JsonConvert.DeserializeObject<AnalyticsEventModel>(data);
 
 
-            MPCollect1 payload = new MPCollect1();
+            MPCollectByAppInstance payload = new MPCollectByAppInstance();
             payload.app_instance_id = appInstanceId;
             payload.events = new List<MPCollectEvent>();
 
