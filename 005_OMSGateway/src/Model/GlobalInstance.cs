@@ -524,7 +524,7 @@ namespace OMSGateway.Model
         [Conditional("DEBUG")]
         private static void Debug_CheckLangHelperIsValid()
         {
-            var isValid = LangRescHelper.IsValid(out var errs);
+            LangRescHelper.IsValid(out _);
         }
         #endregion
     }
