@@ -126,10 +126,7 @@ namespace lanlaLia.Interface {
             }
             catch(Exception e) {
                 SingletonCmd.Instance.BroadcastMsg("Listen JsonRpc port(1688) fail. <MONITOR> <JsonRpcCtrl> [ReceiveBroadcast]:" + e.Message + ".");
-                if (_searchTaskCancelTS == searchCancelTS)
-                    StopSearch();
-                else
-                    receiveSocket.Close();
+                StopOwnSearch();
             }
 
             try {
@@ -180,13 +177,19 @@ namespace lanlaLia.Interface {
                 SingletonCmd.Instance.BroadcastMsg("Search receive socket fail. <MONITOR> <JsonRpcCtrl> [ReceiveBroadcast]:" + e.Message + ".");
             }
 
-            //Avoid duplicate close(to finish) by distinct one time close; a newer search keeps its own
-            if (_searchTaskCancelTS == searchCancelTS)
-                StopSearch();
-            else
-                receiveSocket.Close();
+            //Avoid duplicate close(to finish) by distinct one time close
+            StopOwnSearch();
 
             RaiseSearchCompleted();
+
+            // While this is still the current search, StopSearch ends it; a newer search keeps its
+            // own socket and table, and only this listener's socket is closed.
+            void StopOwnSearch() {
+                if (_searchTaskCancelTS == searchCancelTS)
+                    StopSearch();
+                else
+                    receiveSocket.Close();
+            }
         }
 
         //========For Instance
@@ -224,19 +227,14 @@ namespace lanlaLia.Interface {
                     //receive connection response
                     var buffer = new byte[256];
                     var content = string.Empty;
-                    int length = 0;
                     try {
                         _streamer = _client.GetStream();
-                        do {
-                            var task = _streamer.ReadAsync(buffer, 0, buffer.Length);
-                            if (!task.Wait((connTimeout))) {
-                                RaiseConnected(JsonRpcEnumConnectionCode.Timeout);
-                                LogWriteLine("ConnectAsync Response", "Read timeout");
-                                return JsonRpcEnumConnectionCode.Timeout;
-                            }
-                            length = task.Result;
-                            content += Encoding.ASCII.GetString(buffer, 0, length);
-                        } while (length > 0 && !IsCompleteJson(content));
+                        content = ReadJsonReply(buffer, connTimeout);
+                        if (content == null) {
+                            RaiseConnected(JsonRpcEnumConnectionCode.Timeout);
+                            LogWriteLine("ConnectAsync Response", "Read timeout");
+                            return JsonRpcEnumConnectionCode.Timeout;
+                        }
                         LogWriteLine("ConnectAsync Response", content);
                     }
                     catch(Exception e) {
@@ -292,18 +290,12 @@ namespace lanlaLia.Interface {
 
                     try {
                         //receive auth
-                        content = string.Empty;
-                        do {
-                            var task = _streamer.ReadAsync(buffer, 0, buffer.Length);
-                            if (!task.Wait((connTimeout))) {
-                                RaiseConnected(JsonRpcEnumConnectionCode.Timeout);
-                                LogWriteLine("ConnectAsync Auth", "Read timeout");
-                                return JsonRpcEnumConnectionCode.Timeout;
-                            }
-
-                            length = task.Result;
-                            content += Encoding.ASCII.GetString(buffer, 0, length);
-                        } while (length > 0 && !IsCompleteJson(content));
+                        content = ReadJsonReply(buffer, connTimeout);
+                        if (content == null) {
+                            RaiseConnected(JsonRpcEnumConnectionCode.Timeout);
+                            LogWriteLine("ConnectAsync Auth", "Read timeout");
+                            return JsonRpcEnumConnectionCode.Timeout;
+                        }
                         var responseData = JsonConvert.DeserializeObject<JsonRpcResponseModel>(content);
                         LogWriteLine("ConnectAsync Auth", "Raw response:" + content);
                         if (responseData.result != null) {
@@ -886,6 +878,24 @@ namespace lanlaLia.Interface {
                 var hashStr = BitConverter.ToString(hashBytes).Replace("-", string.Empty).ToUpper();
                 return hashStr;
             }
+        }
+
+        /// <summary>
+        /// Reads until the text gathered is whole JSON or the device closes the link, since a reply
+        /// can come in several pieces. Returns null when a read times out.
+        /// </summary>
+        private string ReadJsonReply(byte[] buffer, int timeout) {
+            var content = string.Empty;
+            int length;
+            do {
+                var task = _streamer.ReadAsync(buffer, 0, buffer.Length);
+                if (!task.Wait(timeout)) {
+                    return null;
+                }
+                length = task.Result;
+                content += Encoding.ASCII.GetString(buffer, 0, length);
+            } while (length > 0 && !IsCompleteJson(content));
+            return content;
         }
 
         private static bool IsCompleteJson(string content) {
