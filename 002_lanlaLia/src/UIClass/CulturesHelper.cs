@@ -358,7 +358,7 @@ namespace lanlaLia.UIClass
             if (shortDatePattern.Substring(shortDatePattern.Length - 1, 1) == culture.DateTimeFormat.DateSeparator)
                 shortDatePattern = shortDatePattern.Remove(shortDatePattern.Length - 1, 1);
 
-            dateStr = dt.ToString(shortDatePattern.Length == 1 ? "%" + shortDatePattern : shortDatePattern ?? "");
+            dateStr = dt.ToString(shortDatePattern.Length == 1 ? "%" + shortDatePattern : shortDatePattern);
 
             return dateStr;
         }
