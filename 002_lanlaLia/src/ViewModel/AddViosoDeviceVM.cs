@@ -652,16 +652,13 @@ namespace lanlaLia.ViewModel
                         else
                         {
                             string msg = (string)Application.Current.FindResource("str_ErrorConnectFail");
-                            Application.Current.Dispatcher.Invoke(() => { MessageDialog.Show(msg, "", false); });
+                            MessageDialog.Show(msg, "", false);
                         }
                     }
                     catch (Exception)
                     {
-                        Application.Current.Dispatcher.Invoke(() =>
-                        {
-                            string msg = (string)Application.Current.FindResource("str_ErrorConnectFail");
-                            MessageDialog.Show(msg, "", false);
-                        });
+                        string msg = (string)Application.Current.FindResource("str_ErrorConnectFail");
+                        MessageDialog.Show(msg, "", false);
                     }
                     // Always runs after the probe, success or not, so the view leaves the
                     // searching state.

@@ -890,8 +890,7 @@ namespace lanlaLia.ViewModel
             if (!IsUse24HoreTimeFormat)
             {
                 this.ChangeToAMPM();
-                for (int i = 1; i < rowHeader.Count; i++)
-                    rowHeader[i].HeaderText = i < 12 ? string.Format("{0}AM", i) : string.Format("{0}PM", i == 12 ? i : i % 12);
+                SetTwelveHourHeaderText(rowHeader);
             }
 
 
@@ -1245,9 +1244,27 @@ namespace lanlaLia.ViewModel
             }
             calColle.Clear();
 
+            SetTwelveHourHeaderText(result);
             for (int i = 0; i < result.Count; i++)
             {
                 CalendarItemVM item = result.ElementAt(i);
+                calColle.Add(item);
+            }
+
+            foreach (ScheduleVM ele in this.ScheduleColle)
+            {
+                ele.IsShowTwentyFourFormat = this.IsUse24HoreTimeFormat;
+            }
+        }
+
+        /// <summary>
+        /// Gives the hour rows of a week or day view their 12-hour text; the first row stays empty.
+        /// </summary>
+        private static void SetTwelveHourHeaderText(List<CalendarItemVM> rowHeader)
+        {
+            for (int i = 0; i < rowHeader.Count; i++)
+            {
+                CalendarItemVM item = rowHeader.ElementAt(i);
 
                 if (i == 0)
                 {
@@ -1265,12 +1282,6 @@ namespace lanlaLia.ViewModel
                 {
                     item.HeaderText = string.Format("{0}PM", i % 12);
                 }
-                calColle.Add(item);
-            }
-
-            foreach (ScheduleVM ele in this.ScheduleColle)
-            {
-                ele.IsShowTwentyFourFormat = this.IsUse24HoreTimeFormat;
             }
         }
 
@@ -1332,8 +1343,7 @@ namespace lanlaLia.ViewModel
             // The row headers are built in 24-hour text, so the 12-hour text is applied before
             // they are copied, as in the rebuild.
             if (!IsUse24HoreTimeFormat)
-                for (int i = 1; i < rowHeader.Count; i++)
-                    rowHeader[i].HeaderText = i < 12 ? string.Format("{0}AM", i) : string.Format("{0}PM", i == 12 ? i : i % 12);
+                SetTwelveHourHeaderText(rowHeader);
 
             Task tk = Task.Factory.StartNew(() =>
             {
