@@ -118,5 +118,20 @@ namespace OMSGateway.Tests
             Assert.Equal(GatewayConnectionErrorType.BadK2.ToString(), reply.ConnectionErrorPack.ErrorType);
             Assert.DoesNotContain(_statuses, s => s.Status == GatewayLocalStatus.Verified);
         }
+
+        [Fact]
+        public async Task StreamEndedAfterVerification_EndsTheCall()
+        {
+            var challenge = await Next();
+            await _call.RequestStream.WriteAsync(Answer(challenge, Md5(challenge.Connection.Key + "*" + _connID)));
+            Assert.Equal(FromGatewayCommand.ConnectionSuccess.ToString(), (await Next()).Command);
+
+            await _call.RequestStream.CompleteAsync();
+
+            var moved = _call.ResponseStream.MoveNext();
+            Assert.True(await Task.WhenAny(moved, Task.Delay(Wait)) == moved, "the gateway kept the call open");
+            Assert.False(moved.Result);
+            Assert.Contains(_statuses, s => s.Status == GatewayLocalStatus.Disconnected);
+        }
     }
 }

@@ -185,6 +185,7 @@ namespace OMSGateway.Model.gRPC
                 TheLogger.Information($"{logPrefix} streaming verified");
                 StatusChangedEvent?.Invoke(TheLogger, ip, GatewayLocalStatus.Verified);
 
+                bool isRequestEnded = false;
                 var receiveTask = TheTaskManager.AddTask($"gRpcReceiver'{ip}'", async logger =>
                 {
                     while(!context.CancellationToken.IsCancellationRequested)
@@ -194,6 +195,12 @@ namespace OMSGateway.Model.gRPC
                             if(await requestStream.MoveNext())
                             {
                                 ReceiveL2GMsg?.Invoke(new SessionL2GRelayItem(ip, requestStream.Current));
+                            }
+                            else
+                            {
+                                // The client ended its stream: nothing more is read, and the sender stops too.
+                                isRequestEnded = true;
+                                break;
                             }
                         }
                         catch(Exception ex)
@@ -205,7 +212,7 @@ namespace OMSGateway.Model.gRPC
 
                 var sendTask = TheTaskManager.AddTask($"gRpcSender'{ip}'", async logger =>
                 {
-                    while(!context.CancellationToken.IsCancellationRequested)
+                    while(!context.CancellationToken.IsCancellationRequested && !isRequestEnded)
                     {
                         try
                         {
