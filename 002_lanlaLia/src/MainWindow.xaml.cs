@@ -1347,6 +1347,7 @@ namespace lanlaLia
                 {
                     Stream stream = File.OpenRead(filePath);
                     BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new SaveFileDeserializationBinder();
                     List<object> items = (List<object>)formatter.Deserialize(stream);
                     stream.Close();
                     File.Copy(filePath, FileName, true);

@@ -51,6 +51,17 @@ namespace lanlaLia.Tests
         }
 
         [Fact]
+        public void AFileHoldingATypeThatIsNotTheProgramsIsNotLoaded()
+        {
+            using (Stream stream = File.Create(FileV4))
+            {
+                new BinaryFormatter().Serialize(stream, new List<object> { new GroupModel("Lobby", ""), new System.Text.StringBuilder("x") });
+            }
+
+            Assert.Equal("All", Assert.IsType<GroupModel>(Assert.Single(MainVM.LoadSaveFile(FileV4, FileV3))).Name);
+        }
+
+        [Fact]
         public void WithoutAReadableFileTheRootGroupAllIsCreated()
         {
             Assert.Equal("All", Assert.IsType<GroupModel>(Assert.Single(MainVM.LoadSaveFile(FileV4, FileV3))).Name);

@@ -197,6 +197,7 @@ namespace lanlaLia.ViewModel
                     using (Stream stream = File.OpenRead(fileName))
                     {
                         BinaryFormatter formatter = new BinaryFormatter();
+                        formatter.Binder = new SaveFileDeserializationBinder();
                         items = (List<object>)formatter.Deserialize(stream);
                     }
                 }
@@ -387,6 +388,7 @@ namespace lanlaLia.ViewModel
                 using (Stream stream = File.OpenRead(ErrorFileName))
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new SaveFileDeserializationBinder();
                     var errors = (ObservableCollection<ErrorProjector>)formatter.Deserialize(stream);
                     RootGroup.ErrorColle.Clear();
                     foreach (ErrorProjector error in errors)
