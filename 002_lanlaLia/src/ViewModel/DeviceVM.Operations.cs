@@ -127,7 +127,9 @@ namespace lanlaLia.ViewModel
         /// </summary>
         public void InitGroupTag(ObservableCollection<GroupTagVM> gTagColle)
         {
-            foreach (GroupTagVM gTag in gTagColle)
+            // A copy is walked, since AddGroupTag replaces the tag in GroupTagColle, which Reinit
+            // passes in here.
+            foreach (GroupTagVM gTag in gTagColle.ToList())
             {
                 List<ScheduleVM> deletionList = new List<ScheduleVM>();
                 foreach (ScheduleVM s in ScheduleColle)
@@ -135,7 +137,7 @@ namespace lanlaLia.ViewModel
                     ScheduleModel scheModel = s.GetModel();
                     // A string in Comefrom marks a schedule that came from a group tag, and the
                     // string is the tag ID.
-                    if (scheModel.Comefrom.GetType() == typeof(string))
+                    if (scheModel.Comefrom?.GetType() == typeof(string))
                     {
                         string sGroupTagID = scheModel.Comefrom as string;
                         if (gTag.ID == sGroupTagID)
@@ -260,7 +262,7 @@ namespace lanlaLia.ViewModel
                     }
                 }
                 tws.DeviceType = DeviceType;
-                tws.IsCrestron = false;
+                tws.IsCrestron = IsCrestron;
                 tws.updateIPName(IpAddress, Name);
                 tws.mModelName = RegulatoryModelName;
                 tws.mRegulatoryModelName = RegulatoryModelName;
