@@ -324,7 +324,7 @@ namespace lanlaLia.ViewModel
         private const string REG_SupportLensRegulatory_RD = "OMS_Regulatory_RD";
         private void LogWriteLine(string str)
         {
-            string mns = OrigDevice.IpAddress + " " + OrigDevice.Name + " " + "<MONITOR> " + "<LensSettingDevice>:" + str;
+            string mns = OrigDevice?.IpAddress + " " + OrigDevice?.Name + " " + "<MONITOR> " + "<LensSettingDevice>:" + str;
             SingletonCmd.Instance.BroadcastMsg(mns);
         }
 
