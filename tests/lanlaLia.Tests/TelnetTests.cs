@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using lanlaLia.Interface;
 using lanlaLia.Lib;
 using lanlaLia.Model;
@@ -100,10 +99,11 @@ namespace lanlaLia.Tests
         public void AReplyThatCameAfterItsCommandTimedOutDoesNotStopTheNextReplies()
         {
             // A device that answers the first command only after the client's 3 s receive wait,
-            // and the second at once.
+            // and the second at once. It has its own thread: a pool thread can start late when
+            // the tests keep the pool busy, and the late answer would then come with the second.
             var listener = new TcpListener(IPAddress.Loopback, 18761);
             listener.Start();
-            Task.Run(() =>
+            new Thread(() =>
             {
                 using (TcpClient client = listener.AcceptTcpClient())
                 {
@@ -116,7 +116,7 @@ namespace lanlaLia.Tests
                     stream.Write(Encoding.ASCII.GetBytes("Ok1\r"), 0, 4);
                     stream.Read(buffer, 0, buffer.Length);
                 }
-            });
+            }) { IsBackground = true }.Start();
             // A timeout reads SettingsManager.TimeoutCountForReconnect, and SettingsManager cannot be
             // made under Mono (it reads its version from the WPF Application): for this test it
             // holds the default settings, as on Windows, so one timeout does not close the link.
