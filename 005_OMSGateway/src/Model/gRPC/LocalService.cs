@@ -185,7 +185,6 @@ namespace OMSGateway.Model.gRPC
                 TheLogger.Information($"{logPrefix} streaming verified");
                 StatusChangedEvent?.Invoke(TheLogger, ip, GatewayLocalStatus.Verified);
 
-                bool isRequestEnded = false;
                 var receiveTask = TheTaskManager.AddTask($"gRpcReceiver'{ip}'", async logger =>
                 {
                     while(!context.CancellationToken.IsCancellationRequested)
@@ -198,8 +197,8 @@ namespace OMSGateway.Model.gRPC
                             }
                             else
                             {
-                                // The client ended its stream: nothing more is read, and the sender stops too.
-                                isRequestEnded = true;
+                                // The client ended its stream: nothing more is read, and the sender
+                                // stops once this task has ended.
                                 break;
                             }
                         }
@@ -212,7 +211,7 @@ namespace OMSGateway.Model.gRPC
 
                 var sendTask = TheTaskManager.AddTask($"gRpcSender'{ip}'", async logger =>
                 {
-                    while(!context.CancellationToken.IsCancellationRequested && !isRequestEnded)
+                    while(!context.CancellationToken.IsCancellationRequested && !receiveTask.IsCompleted)
                     {
                         try
                         {
